@@ -1,0 +1,823 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.Networking;
+using SimpleJSON;
+using Debug = UnityEngine.Debug;
+
+public partial class ApiController : MonoBehaviour
+{
+    public DataManager DataManager;
+    public static ApiController Instance;
+    
+    public GameEventStringSO Modal;
+    public GameEventSO OffCargaScreen;
+
+    [Header("Eventos Clientes")]
+    [Space]
+    public GameEventSO ListaClientesRecibida;
+    public GameEventStringSO RespuestaConsultaCliente;
+    public GameEventStringSO RespuestaConsultaClientes;
+    public GameEventSO RespuestaDatosPersona;
+    public GameEventSO RespuestaDatosEmpresa;
+    public GameEventSO AltaClientesExitosa;
+
+    [Header("Eventos Sucursales")]
+    [Space]
+    public GameEventSO ListaSucursalesRecibida;
+    public GameEventSO SucursalModificacionOAltaExitoso;
+    public GameEventSO ListaCajasRecibida;
+    public GameEventSO CajaModificacionOAltaExitoso;
+    public GameEventStringSO RespuestaConsultaSucursales;
+
+    [Header("Eventos Cargos")]
+    [Space]
+    public GameEventSO ListaCargosRecibida;
+    public GameEventStringSO RespuestaConsultaCargos;
+
+    [Header("Eventos Persona")]
+    [Space]
+    public GameEventSO PersonaConsultadaRecibida;
+    public GameEventStringSO RespuestaConsultaPersona;
+
+    [Header("Eventos Colaboradores")]
+    [Space]
+    public GameEventSO ListaColaboradoresRecibida;
+    public GameEventSO ColaboradorModificacionOAltaExitoso;
+    public GameEventSO AdministradorAutorizado;
+    public GameEventSO AdministradorAutorizaRetiro;
+    public GameEventSO AdministradorAutorizaDescuentoValor;
+    public GameEventSO ServiciosOperadorRecibidos;
+
+    [Header("Eventos Categorías")]
+    [Space]
+    public GameEventSO ListaCategoriasRecibida;
+    public GameEventSO CategoriaModificacionOAltaExitoso;
+    public GameEventSO SubcategoriaModificacionOAltaExitoso;
+
+    [Header("Eventos Clasificacion de Productos")]
+    [Space]
+    public GameEventSO ListaMedidasRecibida;
+    public GameEventSO MedidaModificacionOAltaExitoso;
+    public GameEventSO ListaOrigenesRecibida;
+    public GameEventSO OrigenModificacionOAltaExitoso;
+    public GameEventSO ListaMarcasRecibida;
+    public GameEventSO MarcaModificacionOAltaExitoso;
+
+    [Header("Eventos Descuentos")]
+    [Space]
+    public GameEventSO DescuentoCreacionOModificacionExitoso;
+    public GameEventSO DescuentoBajaExitosa;    
+    public GameEventSO DescuentoServicioCreacionOModificacionExitoso;    
+    public GameEventSO DescuentoProductoCreacionOModificacionExitoso;    
+    public GameEventSO DescuentosServiciosRecibidos;
+    public GameEventSO DescuentosProductosRecibidos;    
+    public GameEventSO DescuentosServiciosParticularRecibidos;
+    public GameEventSO DescuentosProductosParticularRecibidos;
+    public GameEventSO StockDocumentoActualizadoConExito;
+    public GameEventSO DescuentoSucursalCreacionExitosa;
+    public GameEventSO DescuentosSucursalRecibidos;
+
+    [Header("Eventos Negocio")]
+    [Space]
+    public GameEventSO NegocioModificacionOAltaExitoso;
+    public GameEventSO UltimoNegocioRecibido;
+    public GameEventSO HistorialNegocioRecibido;
+    public GameEventSO NegociosConsultadosRecibido;
+    public GameEventStringSO RespuestaConsultaNegocio;
+
+    [Header("Eventos Stock")]
+    [Space]
+    public GameEventSO StockModificacionOAltaExitoso;
+    public GameEventSO StockPorProductoRecibido;
+    public GameEventSO ListaStockGlobalRecibida;
+    public GameEventSO StockRotacionRecibido;
+    public GameEventSO StockDocumentoModificacionOAltaExitoso;
+
+    [Header("Eventos UbicacionStock")]
+    [Space]
+    public GameEventSO UbicacionStockModificacionOAltaExitoso;
+    public GameEventSO ListaUbicacionesRecibida;
+
+    [Header("Eventos Productos")]
+    [Space]
+    public GameEventSO ListaProductosRecibida;
+    public GameEventSO ProductoModificacionOAltaExitoso;
+
+    [Header("Eventos Productos Venta")]
+    [Space]
+    public GameEventSO ListaProductosVentaRecibida;
+
+    #region Eventos Plazas
+    [Header("Eventos Plazas")]
+    [Space]
+    [SerializeField] private GameEventSO ListaPlazasRecibida;
+    [SerializeField] private GameEventSO PlazaModificacionOAltaExitoso;
+    #endregion
+
+    #region Eventos Lista
+    [Header("Eventos Lista")]
+    [Space]
+    [SerializeField] private GameEventSO ListaRecibida;
+    [SerializeField] private GameEventSO ListasRecibidas;
+    [SerializeField] private GameEventSO ListaItemModificacionOAltaExitoso;
+
+    #endregion
+
+    [Header("Eventos Proveedor")]
+    [Space]
+    public GameEventSO ListaProveedoresProductoRecibida;
+    public GameEventSO ProveedorModificacionOAltaExitoso;
+    public GameEventSO ListaProveedoresRecibida;
+
+    [Header("Eventos Servicios")]
+    [Space]
+    public GameEventSO ServicioModificacionOAltaExitoso;
+    public GameEventSO ServiciosRecibidos;
+    public GameEventSO TipoServicioModificacionOAltaExitoso;
+    public GameEventSO TiposServiciosRecibidos;
+
+    [Header("Eventos Vehiculo")]
+    [Space]
+    public GameEventSO VehiculoModificacionOAltaExitoso;
+    public GameEventSO VehiculoRecibido;
+    public GameEventStringSO RespuestaConsultaPatente;
+
+    [Header("Documentos")]
+    [Space]
+    public GameEventSO DocumentoModificacionOAltaExitoso;
+    public GameEventSO CotizacionRecibida;
+    public GameEventSO ReservaDeStockRecibida;
+    public GameEventSO FacturaCompraAltaExitosa;
+    public GameEventSO DocumentosRecibidos;
+    public GameEventSO CotizacionesRecibidas;
+    public GameEventSO DocumentosFactura7Recibidos;
+    public GameEventSO DocumentosFactura8Recibidos;
+    public GameEventSO FacturasPorProductoYSucursalRecibidas;
+    public GameEventSO DocumentoRecibido;
+    public GameEventSO ItemsVendidosRecibidos;
+    public GameEventSO VoucherAnulado;
+
+    [Header("Ordenes")]
+    [Space]
+    public GameEventSO OrdenModificacionOAltaExitoso;
+    public GameEventSO OrdenesRecibidas;
+    public GameEventSO OperadoresRecibidos;
+    public GameEventSO OrdenRecibida;
+
+    [Header("Cargas Masivas")]
+    [Space]
+    public GameEventStringSO CargaMasivaExitosa;
+
+    [Header("Pagos")]
+    [Space]
+    public GameEventSO PagoExitoso;
+    public GameEventSO listaRecaudacionesDelMesRecibida;
+    public GameEventSO ListaRecaudacionDiariaRecibida;
+    public GameEventSO RetirosDiariosRecibidos;
+    public GameEventSO RetirosMensualesRecibidos;
+    public GameEventSO RetiroExitoso;
+
+    [Header("Eventos Login")]
+    [Space]
+    public GameEventSO LoginSuccessful;
+
+    #region API URIs
+
+    [Header("API URI's")]
+    [Space]
+    [SerializeField] private bool useLocalAPI;
+    private string DEFAULT_API;
+    
+    private const string MODIFICAR_STOCK = "/api/Stock/ModificarStock";
+
+    private const string TRAER_UBICACIONES = "/api/Stock/TraerTodasLasUbicacionesStock";
+    
+    public const string TRAER_TODOS_LOS_ULTIMOS_STOCK = "/api/Stock/TraerTodosLosUltimosStock";
+    
+    public const string MOVER_STOCK =  "/api/Stock/MoverStock";
+    
+    public const string ACTUALIZAR_STOCK_MULTIPLE = "/api/Stock/ActualizarStockMultiple";
+    
+    public const string MOVER_STOCK_MULTIPLE = "/api/Stock/MoverStockMultiple";
+    
+    public const string OBTENER_STOCK_POR_PRODUCTO_Y_SUCURSAL = "/api/Stock/ObtenerHistorialStockPorProductoYSucursal";
+    
+    public const string OBTENER_STOCK_POR_PRODUCTO_Y_SUCURSAL_Y_UBICACION = "/api/Stock/ObtenerHistorialStockPorProductoYSucursalYUbicacion";
+    
+    private const string LISTAR_TODOS_LOS_PRODUCTOS = "/api/Producto/ListarTodosLosProductos";
+
+    private const string OBTENER_DOCUMENTO = "/api/Documento/ObtenerDocumentoConListaItems";
+
+    private const string UPDATE_STOCK = "/api/Documento/ActualizarStockPorDocumento";
+
+    private const string ASIGNAR_DOCUMENTO_A_ORDEN = "/api/Documento/AsignarDocumentoAOrden";
+
+    private const string GET_ITEMS_VENDIDOS = "/api/Documento/ObtenerItemsVendidos";
+
+    private const string GET_PAGO = "/api/Documento/ObtenerPagoPorIdDocumento";
+    private const string OBTENER_DOCUMENTOS_POR_TIPO = "/api/Documento/ObtenerDocumentosPorTipoYSucursal";
+
+    //Obtener Documento por número
+
+    private const string OBTENER_DOCUMENTO_POR_NUMERO = "/api/Documento/ObtenerDocumentosPorNumero";
+
+    //Proveedores
+
+    private const string POST_AGREGAR_O_MODIFICAR_PROVEEDOR = "/api/Proveedor/AgregarOModificarProveedor";
+
+    private const string GET_PROVEEDORES = "/api/Proveedor/TraerProveedores";
+
+    //Servicios
+    
+    private const string GET_PLANILLA_SERVICIOS =
+        "/api/Servicio/GenerarPlantillaCargaMasivaServicios";
+
+    private const string POST_CARGA_MASIVA_SERVICIOS = "/api/Servicio/CargaMasivaServicios";
+    
+    private const string LISTA_ITEMS = "/api/Lista/ObtenerListaItemPorId";
+
+    private const string LISTA_ITEMS_POR_SUCURSAL = "/api/Lista/TraerListaItemsConItemsPorSucursal";
+
+    private const string CREAR_MODIFICAR_LISTA_ITEM = "/api/Lista/CrearOModificarListaItem";
+
+    private const string LISTA_DESCUENTOS_ACTIVOS = "/api/Descuento/ObtenerDescuentosActivosPorSucursal";
+
+    private const string LISTA_DESCUENTOS_SERVICIOS_ACTIVOS =
+        "/api/Descuento/ObtenerDescuentosServiciosPorSucursal";
+
+    private const string LISTA_DESCUENTOS_SUCURSAL = "/api/Descuento/ObtenerDescuentosActivosPorSucursal";
+
+    private const string LISTA_DESCUENTOS_PRODUCTOS_ACTIVOS =
+        "/api/Descuento/ObtenerDescuentosProductosPorSucursal";
+
+    private const string LISTA_DESCUENTOS_SERVICIOS_ACTIVOS_PARTICULAR =
+        "/api/Descuento/ObtenerDescuentosActivosPorServicioYSucursal";
+
+    private const string LISTA_DESCUENTOS_PRODUCTOS_ACTIVOS_PARTICULAR =
+        "/api/Descuento/ObtenerDescuentosActivosPorProductoYSucursal";
+
+    private const string BAJA_DESCUENTO = "/api/Descuento/DarBajaDescuento";
+
+    private const string ALTA_DESCUENTO = "/api/Descuento/CrearOModificarDescuento";
+
+    private const string ALTA_DESCUENTO_SUCURSAL = "/api/Descuento/CrearDescuentoSucursal";
+
+    private const string RELACION_PRODUCTO_DESCUENTO = "/api/Descuento/EstablecerRelacionDescuentoProducto";
+
+    private const string RELACION_SERVICIO_DESCUENTO = "/api/Descuento/EstablecerRelacionDescuentoServicio";
+
+    private const string ALTA_DESCUENTO_PRODUCTO = "/api/Descuento/CrearDescuentoYRelacionarProducto";
+
+    private const string ALTA_DESCUENTO_SERVICIO = "/api/Descuento/CrearDescuentoYRelacionarServicio";
+
+    private const string ALTA_VEHICULO = "/api/Vehiculo/AltaOModificarVehiculo";
+
+    private const string TRAER_VEHICULO_PATENTE = "/api/Vehiculo/TraerVehiculoPorPatente";
+
+    private const string TRAER_VEHICULO_ID = "/api/Vehiculo/TraerVehiculoPorId";
+
+    private const string ALTA_OT = "/api/OrdenDeTrabajo/CrearOModificarOrdenDeTrabajo";
+
+    private const string TRAER_OTS_DIA = "/api/OrdenDeTrabajo/ObtenerOrdenesDeTrabajoDiaActual";
+
+    private const string TRAER_OTS_SEMANA = "/api/OrdenDeTrabajo/ObtenerOrdenesDeTrabajoSemanaActual";
+
+    private const string TRAER_OTS = "/api/OrdenDeTrabajo/ObtenerOTsPorSucursal";
+
+    private const string TRAER_OPERADORES = "/api/OrdenDeTrabajo/ObtenerOperadoresPorOrdenDeTrabajo";
+
+    private const string TRAER_SERVICIOS_OPERADOR = "/api/OrdenDeTrabajo/ObtenerServiciosPorOperador";
+
+    private const string TRAER_OT_ID = "/api/OrdenDeTrabajo/ObtenerOTPorId";
+
+    private const string TRAER_IMPORTESDIA = "/api/Documento/ObtenerPagosPorCajaYDia";
+
+    private const string TRAER_IMPORTESDELMES = "/api/Documento/ObtenerTotalesRecaudadosPorDia";
+
+    private const string TRAER_IMPORTESDELMES_CAJA = "/api/Documento/ObtenerTotalesRecaudadosPorDiaYCaja";
+
+    private const string TRAER_FACTURAS7 = "/api/Documento/TraerDocumentosConListaItemsTipo7";
+
+    private const string TRAER_FACTURAS8 = "/api/Documento/TraerDocumentosConListaItemsTipo8";
+
+    private const string TRAER_FACTURAS_NEGOCIO = "/api/Documento/ObtenerFacturasPorProductoYSucursal";
+
+    private const string CARGARFACTURACOMPRA = "/api/Documento/CrearOModificarFacturaCompra";
+
+    private const string CARGARSTOCKFACTURASCOMPRA = "/api/Documento/AumentarStockPorDocumento";
+
+    #endregion
+
+    
+    private void Awake()
+    {
+        if (Instance != null && Instance != this)
+        {
+            Destroy(this);
+        }
+        else
+        {
+            Instance = this;
+        }
+
+        if (useLocalAPI)
+        {
+            DEFAULT_API = LOCAL_API;
+        }
+        else
+        {
+            DEFAULT_API = CLOUD_API;
+        }
+    }
+
+    #region APIS Get y Post Importes en Mes y Día GENERICAS
+
+    public void ObtenerTotalesRecaudadosPorDiaYCaja(int idSucursal, int? mes, int? anio, int? idCaja)
+    {
+        StartCoroutine(ObtenerTotalesRecaudadosPorDiaYCajaAPI(idSucursal, mes, anio, idCaja));
+    }
+
+    private IEnumerator ObtenerTotalesRecaudadosPorDiaYCajaAPI(int idSucursal, int? mes, int? anio, int? idCaja)
+    {
+        string fullApiUrl = DEFAULT_API + TRAER_IMPORTESDELMES_CAJA;
+
+        TotalesRecaudadosPorDiaYCajaRequest request = new TotalesRecaudadosPorDiaYCajaRequest
+        {
+            IdSucursal = idSucursal,
+            Mes = mes,
+            Anio = anio,
+            IdCaja = idCaja
+        };
+
+        UnityWebRequest webRequest = CreateRequestData(fullApiUrl, RequestType.POST, request);
+
+        yield return webRequest.SendWebRequest();
+        PrintResult(webRequest, fullApiUrl);
+
+        string response = webRequest.downloadHandler.text;
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+                yield break; // Si hay un error, sale de la corrutina
+            }
+
+            // Actualizar el modelo con los datos recibidos
+            List<TotalesRecaudadosPorDiaViewModel> totales = ConvertirJSONATotalesPorDia(jsonResponse["objetoGenerico"]);
+            DataManager.Instance.importesDelMesPorDia = totales;
+
+            listaRecaudacionesDelMesRecibida.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ObtenerTotalesRecaudadosPorDiaYCajaAPI: " + ex.Message);
+        }
+        finally
+        {
+            webRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+
+        #endregion
+    }
+
+    #region APIS Alta Pago Documento y Get Pago por Id Documento
+
+    public void ObtenerPagoPorIdDocumento(int idDocumento)
+    {
+        StartCoroutine(ObtenerPagoPorIdDocumentoAPI(idDocumento));
+    }
+
+    private IEnumerator ObtenerPagoPorIdDocumentoAPI(int idDocumento)
+    {
+        string endpoint = GET_PAGO;
+        string generic = "";
+        string fullApiUrl = DEFAULT_API + endpoint + generic;
+
+        IdDocumentoViewModel request = new IdDocumentoViewModel
+        {
+            IdDocumento = idDocumento
+        };
+
+        UnityWebRequest pagoRequest = CreateRequestData(fullApiUrl, RequestType.POST, request);
+
+        yield return pagoRequest.SendWebRequest();
+
+        string response = pagoRequest.downloadHandler.text;
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+                yield break;
+            }
+
+            // Parsear respuesta exitosa y actualizar el modelo de datos
+            Pago pagoRecibido = ConvertirJSONAPago(jsonResponse["objetoGenerico"]);
+            DataManager.Instance.pagoConsultado = pagoRecibido;
+
+            Modal.Raise("Pago obtenido con éxito.");
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ObtenerPagoPorIdDocumentoAPI: " + ex.Message);
+        }
+        finally
+        {
+            pagoRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    private Pago ConvertirJSONAPago(JSONNode data)
+    {
+        return new Pago
+        {
+            Id = data["id"].AsInt,
+            IdDocumento = data["id_documento"].AsInt,
+            IdColaborador = data["id_colaborador"].AsInt,
+            IdSucursal = data["id_sucursal"].AsInt,
+            IdCaja = data["id_caja"].AsInt,
+            IdListaItem = data["id_ListaItem"].AsInt,
+            IdEstadoPago = data["id_estado_pago"].AsInt,
+            FechaModificacion = DateTime.Parse((string)data["fecha_modificacion"]),
+            TotalPagado = data["total_Pagado"].AsDecimal
+        };
+    }
+
+    public void RegistrarPagoYActualizarDocumento(PagoViewModel pagoViewModel)
+    {
+        StartCoroutine(RegistrarPagoYActualizarDocumentoAPI(pagoViewModel));
+    }
+
+    private IEnumerator RegistrarPagoYActualizarDocumentoAPI(PagoViewModel pagoViewModel)
+    {
+        string fullApiUrl = DEFAULT_API + ALTA_PAGO;
+
+        UnityWebRequest pagoRequest = CreateRequestData(fullApiUrl, RequestType.POST, pagoViewModel);
+
+        yield return pagoRequest.SendWebRequest();
+
+        string response = pagoRequest.downloadHandler.text;
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+                yield break;
+            }
+
+            // Parsear respuesta exitosa y actualizar el modelo de datos
+            Documento documentoParaImprimir = ConvertirJSONADocumento(jsonResponse["objetoGenerico"]);
+            DataManager.Instance.documentoConsultado = documentoParaImprimir;
+            DataManager.Instance.documentoParaImpresion = documentoParaImprimir;
+
+            Modal.Raise("Pago registrado y documento actualizado con éxito.");
+
+            PagoExitoso.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en RegistrarPagoYActualizarDocumentoAPI: " + ex.Message);
+        }
+        finally
+        {
+            pagoRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    #endregion
+
+    #region APIS Get y Post Importes en Mes y Día General
+
+    public void ObtenerTotalesRecaudadosPorDia(int idSucursal, int mes, int anio)
+    {
+        StartCoroutine(ObtenerTotalesRecaudadosPorDiaAPI(idSucursal, mes, anio));
+    }
+
+    private IEnumerator ObtenerTotalesRecaudadosPorDiaAPI(int idSucursal, int mes, int anio)
+    {
+        TotalesRecaudadosPorMesRequest request = new TotalesRecaudadosPorMesRequest
+        {
+            IdSucursal = idSucursal,
+            Mes = mes,
+            Anio = anio
+        };
+
+        string fullApiUrl = DEFAULT_API + TRAER_IMPORTESDELMES;
+        UnityWebRequest totalesRequest = CreateRequestData(fullApiUrl, RequestType.POST, request);
+
+        yield return totalesRequest.SendWebRequest();
+
+        string response = totalesRequest.downloadHandler.text;
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+            }
+            else
+            {
+                List<TotalesRecaudadosPorDiaViewModel> totales = ConvertirJSONATotalesPorDia(jsonResponse["objetoGenerico"]);
+                DataManager.Instance.importesDelMesPorDia = totales;
+                listaRecaudacionesDelMesRecibida.Raise();
+            }
+
+            OffCargaScreen.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ObtenerTotalesRecaudadosPorDiaAPI: " + e.Message);
+            OffCargaScreen.Raise();
+        }
+        finally 
+        {
+            totalesRequest.Dispose();
+        }
+    }
+
+    public void ObtenerPagosPorCajaYDia(int idCaja, DateTime fecha)
+    {
+        StartCoroutine(ObtenerPagosPorCajaYDiaAPI(idCaja, fecha));
+    }
+
+    private IEnumerator ObtenerPagosPorCajaYDiaAPI(int idCaja, DateTime fecha)
+    {
+        string fullApiUrl = DEFAULT_API + TRAER_IMPORTESDIA;
+
+        var request = new PagosPorCajaYDiaRequest
+        {
+            IdCaja = idCaja,
+            Fecha = fecha
+        };
+
+        UnityWebRequest pagosRequest = CreateRequestData(fullApiUrl, RequestType.POST, request);
+
+        yield return pagosRequest.SendWebRequest();
+
+        string response = pagosRequest.downloadHandler.text;
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+            }
+            else
+            {
+                // Usa la función auxiliar para parsear y actualizar DataManager.Instance.importesDelDia
+                List<PagosPorCajaYDiaViewModel> pagos =
+                    ConvertirJSONAPagosPorCajaYDia(jsonResponse["objetoGenerico"]);
+                DataManager.Instance.importesDelDia = pagos;
+
+                ListaRecaudacionDiariaRecibida.Raise();
+            }
+
+            OffCargaScreen.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ObtenerPagosPorCajaYDiaAPI: " + e.Message);
+            OffCargaScreen.Raise();
+        }
+        finally
+        {
+            pagosRequest.Dispose();
+        }
+    }
+
+    #endregion
+
+    #region Conversión JSON a Listas
+
+    private List<TotalesRecaudadosPorDiaViewModel> ConvertirJSONATotalesPorDia(JSONNode data)
+    {
+        List<TotalesRecaudadosPorDiaViewModel> totalesPorDia = new List<TotalesRecaudadosPorDiaViewModel>();
+
+        foreach (JSONNode jsonNode in data.AsArray)
+        {
+            var nodo = (JSONNode)jsonNode;
+            totalesPorDia.Add(new TotalesRecaudadosPorDiaViewModel
+            {
+                Fecha = DateTime.Parse((string)nodo["fecha"]),
+                TotalRecaudado = nodo["totalRecaudado"].AsDecimal,
+                Efectivo = nodo["efectivo"].AsDecimal,
+                TarjetaCredito = nodo["tarjetaCredito"].AsDecimal,
+                TarjetaDebito = nodo["tarjetaDebito"].AsDecimal,
+                TransferenciaBancaria = nodo["transferenciaBancaria"].AsDecimal,
+                Cheque = nodo["cheque"].AsDecimal,
+                CuentaCorriente = nodo["cuentaCorriente"].AsDecimal
+            });
+        }
+
+        return totalesPorDia;
+    }
+
+    private List<PagosPorCajaYDiaViewModel> ConvertirJSONAPagosPorCajaYDia(JSONNode data)
+    {
+        List<PagosPorCajaYDiaViewModel> pagosPorCajaYDia = new List<PagosPorCajaYDiaViewModel>();
+
+        foreach (JSONNode jsonNode in data.AsArray)
+        {
+            var nodo = (JSONNode)jsonNode;
+            pagosPorCajaYDia.Add(new PagosPorCajaYDiaViewModel
+            {
+                FechaHoraPago = DateTime.Parse((string)nodo["fechaHoraPago"]),
+                TotalPagado = nodo["totalPagado"].AsDecimal,
+                IdDocumento = nodo["idDocumento"].AsInt,
+                IdSucursal = nodo["idSucursal"].AsInt,
+                IdColaborador = nodo["idColaborador"].AsInt,
+                Efectivo = nodo["efectivo"].AsDecimal,
+                TarjetaCredito = nodo["tarjetaCredito"].AsDecimal,
+                TarjetaDebito = nodo["tarjetaDebito"].AsDecimal,
+                TransferenciaBancaria = nodo["transferenciaBancaria"].AsDecimal,
+                Cheque = nodo["cheque"].AsDecimal,
+                CuentaCorriente = nodo["cuentaCorriente"].AsDecimal,
+                NumerosComprobante = nodo["numerosComprobante"].Value
+            });
+        }
+
+        return pagosPorCajaYDia;
+    }
+
+    #endregion
+
+    #region APIS OrdenDeTrabajo
+
+    public void ObtenerOTPorId(int idOrdenTrabajo)
+    {
+        StartCoroutine(ObtenerOTPorIdAPI(idOrdenTrabajo));
+    }
+
+    private IEnumerator ObtenerOTPorIdAPI(int idOrdenTrabajo)
+    {
+        string endpoint = TRAER_OT_ID;
+        string generic = "";
+        string fullApiUrl = DEFAULT_API + endpoint + generic;
+
+        var ordenTrabajoRequest = new IdOrdenTrabajoViewModel
+        {
+            IdOrdenTrabajo = idOrdenTrabajo
+        };
+
+        UnityWebRequest ordenRequest = CreateRequestData(fullApiUrl, RequestType.POST, ordenTrabajoRequest);
+
+        yield return ordenRequest.SendWebRequest();
+
+        string response = ordenRequest.downloadHandler.text;
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+            }
+            else
+            {
+                JSONNode objetoGenerico = jsonResponse["objetoGenerico"];
+                OrdenDeTrabajo ordenTrabajoResponse = ConvertirJSONAOrden(objetoGenerico);
+                DataManager.Instance.ordenConsultada = ordenTrabajoResponse;
+                Modal.Raise("Orden de Trabajo obtenida exitosamente.");
+                OrdenRecibida.Raise();
+            }
+
+            OffCargaScreen.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error: " + e.Message);
+            OffCargaScreen.Raise();
+        }
+
+        ordenRequest.Dispose();
+    }
+
+    public void CrearOModificarOrdenDeTrabajo(AltaOrdenDeTrabajoViewModel ordenDeTrabajo)
+    {
+        StartCoroutine(CrearOModificarOrdenDeTrabajoAPI(ordenDeTrabajo));
+    }
+
+    private IEnumerator CrearOModificarOrdenDeTrabajoAPI(AltaOrdenDeTrabajoViewModel ordenDeTrabajo)
+    {
+        string fullApiUrl = DEFAULT_API + ALTA_OT;
+
+        UnityWebRequest ordenRequest = CreateRequestData(fullApiUrl, RequestType.POST, ordenDeTrabajo);
+
+        yield return ordenRequest.SendWebRequest();
+
+        string response = ordenRequest.downloadHandler.text;
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+            }
+            else
+            {
+                JSONNode objetoGenerico = jsonResponse["objetoGenerico"];
+                OrdenDeTrabajo ordenTrabajoResponse = ConvertirJSONAOrden(objetoGenerico);
+                DataManager.Instance.ordenConsultada = ordenTrabajoResponse;
+                Modal.Raise("Orden de trabajo Guardada.");
+                OrdenModificacionOAltaExitoso.Raise();
+            }
+
+            OffCargaScreen.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error: " + e.Message);
+            OffCargaScreen.Raise();
+        }
+
+        OffCargaScreen.Raise();
+        ordenRequest.Dispose();
+    }
+
+    public void ObtenerOrdenesDiaActual(int idSucursal)
+    {
+        StartCoroutine(ObtenerOrdenesDiaActualAPI(idSucursal));
+    }
+
+    public void ObtenerOrdenesSemanaActual(int idSucursal)
+    {
+        StartCoroutine(ObtenerOrdenesSemanaActualAPI(idSucursal));
+    }
+
+    public void ObtenerTodasLasOrdenes(int idSucursal)
+    {
+        StartCoroutine(ObtenerTodasLasOrdenesAPI(idSucursal));
+    }
+
+    private IEnumerator ObtenerOrdenesDiaActualAPI(int idSucursal)
+    {
+        string endpoint = TRAER_OTS_DIA;
+        string generic = "";
+        string fullApiUrl = DEFAULT_API + endpoint + generic;
+
+        var sucursalRequest = new IdSucursalViewModel
+        {
+            IdSucursal = idSucursal
+        };
+
+        UnityWebRequest ordenRequest = CreateRequestData(fullApiUrl, RequestType.POST, sucursalRequest);
+
+        yield return ordenRequest.SendWebRequest();
+
+        string response = ordenRequest.downloadHandler.text;
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(response);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+            }
+            else
+            {
+                JSONNode objetoGenerico = jsonResponse["objetoGenerico"];
+                DataManager.Instance.ordenesConsultadas.Clear();
+
+                foreach (JSONNode jsonNode in objetoGenerico.AsArray)
+                {
+                    var nodo = (JSONNode)jsonNode;
+                    OrdenDeTrabajo myClass = ConvertirJSONAOrden(nodo);
+                    DataManager.Instance.ordenesConsultadas.Add(myClass);
+                }
+                OrdenesRecibidas.Raise();
+            }
+
+            OffCargaScreen.Raise();
+        }
+        catch (Exception e)
+        {
+            OffCargaScreen.Raise();
+            Modal.Raise("Error en ObtenerOrdenesDiaActualAPI: " + e.Message);
+        }
+
+        OffCargaScreen.Raise();
+        ordenRequest.Dispose();
+    }
+
+    #endregion
+}
