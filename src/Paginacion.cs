@@ -8,11 +8,11 @@ public class Paginacion
 
     public int TotalPaginas => Mathf.CeilToInt((float)TotalProductos / ProductosPorPagina);
 
-    public Paginacion(int totalProductos, int productosPorPagina, int paginactual = 1)
+    public Paginacion(int totalProductos, int productosPorPagina, int startPage = 1)
     {
         TotalProductos = totalProductos;
         ProductosPorPagina = productosPorPagina;
-        PaginaActual = paginactual;
+        PaginaActual = startPage;
     }
 
     public void SiguientePagina()

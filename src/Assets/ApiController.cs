@@ -309,6 +309,56 @@ public partial class ApiController : MonoBehaviour
 
     private const string CARGARSTOCKFACTURASCOMPRA = "/api/Documento/AumentarStockPorDocumento";
 
+    //Bases
+    private const string LOCAL_API = "http://127.0.0.1:5080";
+    private const string CLOUD_API = "https://api.ralretro.cl";
+
+    //Servicios y tipos de servicio
+    private const string OBTENER_SERVICIOS = "/api/Servicio/TraerServicios";
+    private const string TRAER_TIPOSERVICIO = "/api/Servicio/TraerTiposServicio";
+    private const string ALTA_TIPOSERVICIO = "/api/Servicio/AltaOModificarTipoServicio";
+    private const string ALTA_SERVICIO = "/api/Servicio/AltaOModificarServicio";
+
+    //Categorias
+    private const string GET_CATEGORIAS = "/api/Categoria/ListarCategorias";
+    private const string ALTA_CATEGORIA = "/api/Categoria/AltaOModificarCategoria";
+    private const string ALTA_SUBCATEGORIA = "/api/Categoria/AltaOModificarSubcategoria";
+
+    //Clientes
+    private const string GET_CLIENTES = "/api/Cliente/ListarClientes";
+    private const string CONSULTA_CLIENTE = "/api/Cliente/ConsultaCliente";
+    private const string DATA_EMPRESA = "/api/Cliente/DatosEmpresa";
+    private const string DATA_PERSONA = "/api/Cliente/DatosPersona";
+    private const string ALTA_CLIENTE_EMPRESA = "/api/Cliente/AltaOModificarClienteEmpresa";
+    private const string ALTA_CLIENTE_PERSONA = "/api/Cliente/AltaOModificarClientePersona";
+
+    //Colaboradores, sucursales y cajas
+    private const string GET_CARGOS = "/api/Colaborador/ListarCargos";
+    private const string GET_COLABORADORES = "/api/Colaborador/ListarColaboradores";
+    private const string GET_SUCURSALES = "/api/Sucursal/ListarSucursales";
+    private const string TRAER_CAJAS = "/api/Caja/TraerCajasPorSucursal";
+
+    //Clasificaciones, productos y stock
+    private const string GET_MARCAS = "/api/Marca/ListarMarcas";
+    private const string GET_MEDIDAS = "/api/Medida/ListarMedidas";
+    private const string LISTAR_PRODUCTOS_NEGOCIO = "/api/Producto/ListarProductosNegocio";
+    private const string OBTENER_ULTIMO_STOCK_PRODUCTO = "/api/Stock/ObtenerUltimoStockPorProducto";
+
+    //Documentos y pagos
+    private const string CREAR_DOCUMENTO = "/api/Documento/CrearOModificarDocumento";
+    private const string GET_DOCUMENTOS_DIA = "/api/Documento/ObtenerDocumentosDiaActual";
+    private const string GET_DOCUMENTOS_SEMANA = "/api/Documento/ObtenerDocumentosSemanaActual";
+    private const string ALTA_PAGO = "/api/Documento/RegistrarPagoYActualizarDocumento";
+
+    //Negocios
+    private const string OBTENER_ULTIMOS_NEGOCIOS = "/api/Negocio/ObtenerUltimosNegocios";
+    private const string CARGAR_NEGOCIO_FACTURA = "/api/Negocio/CargarNegocioFactura";
+
+    //Retiros
+    private const string TRAER_RETIROS_DIA = "/api/Retiro/TraerRetirosPorCajaYDia";
+    private const string TRAER_RETIROS_MES = "/api/Retiro/TraerRetirosPorMes";
+    private const string TRAER_RETIROS_MES_CAJA = "/api/Retiro/TraerRetirosPorMesYCaja";
+
     #endregion
 
     
@@ -332,6 +382,75 @@ public partial class ApiController : MonoBehaviour
             DEFAULT_API = CLOUD_API;
         }
     }
+
+    #region Peticiones
+
+    private UnityWebRequest CreateRequestData(string uri, RequestType requestType, object data)
+    {
+        UnityWebRequest request;
+        if (requestType == RequestType.GET)
+        {
+            request = UnityWebRequest.Get(uri);
+        }
+        else
+        {
+            request = new UnityWebRequest(uri, "POST");
+            byte[] cuerpo = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(data));
+            request.uploadHandler = new UploadHandlerRaw(cuerpo);
+            request.downloadHandler = new DownloadHandlerBuffer();
+            request.SetRequestHeader("Content-Type", "application/json");
+        }
+        request.SetRequestHeader("Accept", "application/json");
+
+        // Token de la sesión del colaborador, si ya inició sesión
+        string token = DataManager.Instance?.Credenciales?.Token;
+        if (!string.IsNullOrEmpty(token))
+        {
+            request.SetRequestHeader("Authorization", "Bearer " + token);
+        }
+        return request;
+    }
+
+    private void PrintResult(UnityWebRequest request, string uri)
+    {
+        Debug.Log(uri + " -> " + request.downloadHandler.text);
+    }
+
+    // Operaciones que solo confirman: se avisa el éxito y, en altas, bajas y movimientos, se muestra el mensaje de la API
+    private IEnumerator ConfirmarOperacionAPI(string ruta, RequestType tipo, object datos, GameEventSO exito, bool mostrarMensaje)
+    {
+        UnityWebRequest operacionRequest = CreateRequestData(DEFAULT_API + ruta, tipo, datos);
+
+        yield return operacionRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(operacionRequest.downloadHandler.text);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+                yield break;
+            }
+
+            if (mostrarMensaje)
+            {
+                Modal.Raise(jsonResponse["mensaje"]);
+            }
+            exito.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en " + ruta + ": " + ex.Message);
+        }
+        finally
+        {
+            operacionRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    #endregion
 
     #region APIS Get y Post Importes en Mes y Día GENERICAS
 
@@ -605,6 +724,67 @@ public partial class ApiController : MonoBehaviour
 
     #endregion
 
+    #region APIS Retiros por Día y Mes
+
+    public void TraerRetirosPorCajaYDia(int idCaja, DateTime fecha)
+    {
+        StartCoroutine(TraerRetirosAPI(TRAER_RETIROS_DIA, new PagosPorCajaYDiaRequest { IdCaja = idCaja, Fecha = fecha }, true));
+    }
+
+    public void TraerRetirosPorMes(int idSucursal, int mes, int anio)
+    {
+        StartCoroutine(TraerRetirosAPI(TRAER_RETIROS_MES, new TotalesRecaudadosPorMesRequest { IdSucursal = idSucursal, Mes = mes, Anio = anio }, false));
+    }
+
+    private IEnumerator TraerRetirosPorMesYCajaAPI(int idSucursal, int idCaja, int mes, int anio)
+    {
+        var request = new TotalesRecaudadosPorDiaYCajaRequest { IdSucursal = idSucursal, Mes = mes, Anio = anio, IdCaja = idCaja };
+        return TraerRetirosAPI(TRAER_RETIROS_MES_CAJA, request, false);
+    }
+
+    // Los retiros del día y del mes comparten respuesta; solo cambia dónde se guardan
+    private IEnumerator TraerRetirosAPI(string ruta, object consulta, bool delDia)
+    {
+        UnityWebRequest retirosRequest = CreateRequestData(DEFAULT_API + ruta, RequestType.POST, consulta);
+
+        yield return retirosRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject jsonResponse = (JSONObject)JSON.Parse(retirosRequest.downloadHandler.text);
+
+            if (!jsonResponse["success"].AsBool)
+            {
+                Modal.Raise(jsonResponse["error"]);
+                yield break;
+            }
+
+            List<RetiroResultViewModel> retiros = ConvertirLista(jsonResponse["objetoGenerico"],
+                nodo => new RetiroResultViewModel { Monto = nodo["monto"].AsDecimal });
+            if (delDia)
+            {
+                DataManager.Instance.retirosDelDia = retiros;
+                RetirosDiariosRecibidos.Raise();
+            }
+            else
+            {
+                DataManager.Instance.retirosDelMes = retiros;
+                RetirosMensualesRecibidos.Raise();
+            }
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en TraerRetirosAPI: " + ex.Message);
+        }
+        finally
+        {
+            retirosRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    #endregion
+
     #region Conversión JSON a Listas
 
     private List<TotalesRecaudadosPorDiaViewModel> ConvertirJSONATotalesPorDia(JSONNode data)
@@ -655,6 +835,31 @@ public partial class ApiController : MonoBehaviour
         }
 
         return pagosPorCajaYDia;
+    }
+
+    private List<T> ConvertirLista<T>(JSONNode data, Func<JSONNode, T> convertir)
+    {
+        List<T> lista = new List<T>();
+        foreach (JSONNode nodo in data.AsArray)
+        {
+            lista.Add(convertir(nodo));
+        }
+        return lista;
+    }
+
+    private List<string> ConvertirListaDeTextos(JSONNode data)
+    {
+        return data == null || data.IsNull ? null : ConvertirLista(data, nodo => (string)nodo);
+    }
+
+    private static int? EnteroONulo(JSONNode nodo)
+    {
+        return nodo == null || nodo.IsNull ? (int?)null : nodo.AsInt;
+    }
+
+    private static DateTime? FechaONula(JSONNode nodo)
+    {
+        return nodo == null || nodo.IsNull ? (DateTime?)null : DateTime.Parse((string)nodo);
     }
 
     #endregion

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using SimpleJSON;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -449,6 +451,81 @@ public partial class ApiController : MonoBehaviour
         return vehiculo;
     }
 
+    private Documento ConvertirJSONADocumento(JSONNode docNode)
+    {
+        var documento = new Documento
+        {
+            Id = EnteroONulo(docNode["id"]),
+            NumeroDocumento = docNode["numeroDocumento"].AsInt,
+            RutEmisor = docNode["rutEmisor"],
+            NombreEmisor = docNode["nombreEmisor"],
+            RutReceptor = docNode["rutReceptor"],
+            NombreReceptor = docNode["nombreReceptor"],
+            GiroEmisor = docNode["giroEmisor"],
+            GiroReceptor = docNode["giroReceptor"],
+            ComunaEmisor = docNode["comunaEmisor"],
+            ComunaReceptor = docNode["comunaReceptor"],
+            CiudadEmisor = docNode["ciudadEmisor"],
+            CiudadReceptor = docNode["ciudadReceptor"],
+            DireccionEmisor = docNode["direccionEmisor"],
+            DireccionReceptor = docNode["direccionReceptor"],
+            EmailEmisor = docNode["emailEmisor"],
+            EmailReceptor = docNode["emailReceptor"],
+            TelefonoEmisor = docNode["telefonoEmisor"],
+            TelefonoReceptor = docNode["telefonoReceptor"],
+            IdVendedor = EnteroONulo(docNode["idVendedor"]),
+            NombreVendedor = docNode["nombreVendedor"],
+            Comentarios = docNode["comentarios"],
+            TotalDescuentos = docNode["totalDescuentos"].AsDecimal,
+            Neto = docNode["neto"].AsDecimal,
+            Iva = docNode["iva"].AsDecimal,
+            Total = docNode["total"].AsDecimal,
+            FechaEmision = DateTime.Parse((string)docNode["fechaEmision"]),
+            FechaVencimiento = FechaONula(docNode["fechaVencimiento"]),
+            IdListaItem = docNode["idListaItem"].AsInt,
+            IdTipoDocumento = docNode["idTipoDocumento"].AsInt,
+            IdSucursal = docNode["idSucursal"].AsInt,
+            IdTipoCliente = docNode["idTipoCliente"].AsInt,
+            IdTipoAfecto = EnteroONulo(docNode["idTipoAfecto"]),
+            IdTipoPago = EnteroONulo(docNode["idTipoPago"]),
+            ListaItem = new ListaItem
+            {
+                IdListaItem = docNode["listaItem"]["idListaItem"].AsInt,
+                Comentario = docNode["listaItem"]["comentario"],
+                FechaModificacion = DateTime.Parse((string)docNode["listaItem"]["fechaModificacion"]),
+                IdSucursal = docNode["listaItem"]["idSucursal"].AsInt,
+                Estado = docNode["listaItem"]["estado"].AsBool,
+                Items = new List<Item>()
+            }
+        };
+
+        foreach (JSONNode itemNode in docNode["listaItem"]["items"].AsArray)
+        {
+            decimal precioUnitario;
+            decimal descuentoUnitario;
+            decimal descuentoTotal;
+            decimal valorTotal;
+            Item item = new Item
+            {
+                Id = EnteroONulo(itemNode["id"]),
+                IdTipoItem = itemNode["idTipoItem"].AsInt,
+                Codigo = EnteroONulo(itemNode["codigo"]),
+                CodigoInterno = itemNode["codigoInterno"],
+                Descripcion = itemNode["descripcion"],
+                Cantidad = itemNode["cantidad"].AsInt,
+                PrecioUnitario = decimal.TryParse((string)itemNode["precioUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out precioUnitario) ? precioUnitario : 0.0m,
+                DescuentoUnitario = decimal.TryParse((string)itemNode["descuentoUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoUnitario) ? descuentoUnitario : 0.0m,
+                DescuentoTotal = decimal.TryParse((string)itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoTotal) ? descuentoTotal : 0.0m,
+                ValorTotal = decimal.TryParse((string)itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out valorTotal) ? valorTotal : 0.0m,
+                Estado = itemNode["estado"].AsBool,
+                IdUbicacionStock = EnteroONulo(itemNode["idUbicacionStock"])
+            };
+            documento.ListaItem.Items.Add(item);
+        }
+
+        return documento;
+    }
+
     public void ObtenerDocumentosPorTipoYSucursal(int idSucursal, int idTipoDocumento)
     {
         StartCoroutine(ObtenerDocumentosPorTipoYSucursalAPI(idSucursal, idTipoDocumento));
@@ -668,4 +745,466 @@ public partial class ApiController : MonoBehaviour
             OffCargaScreen.Raise();
         }
     }
+
+    #region APIS Documentos de venta y compra
+
+    public void CrearOModificarDocumento(AltaOModificacionDocumentoViewModel documento)
+    {
+        StartCoroutine(CrearOModificarDocumentoAPI(documento));
+    }
+
+    private IEnumerator CrearOModificarDocumentoAPI(AltaOModificacionDocumentoViewModel documento)
+    {
+        UnityWebRequest documentoRequest = CreateRequestData(DEFAULT_API + CREAR_DOCUMENTO, RequestType.POST, documento);
+
+        yield return documentoRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(documentoRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            Documento guardado = ConvertirJSONADocumento(result["objetoGenerico"]);
+            DataManager.Instance.documentoConsultado = guardado;
+            DataManager.Instance.documentoParaImpresion = guardado;
+            // El pago del voucher necesita el id asignado por la API
+            if (DataManager.Instance.documentoAEmitir != null)
+            {
+                DataManager.Instance.documentoAEmitir.Id = guardado.Id;
+            }
+            Modal.Raise(result["mensaje"]);
+            DocumentoModificacionOAltaExitoso.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en CrearOModificarDocumentoAPI: " + ex.Message);
+        }
+        finally
+        {
+            documentoRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void CrearOModificarFacturaCompra(FacturaCompraViewModel factura)
+    {
+        StartCoroutine(GuardarDocumentoAPI(CARGARFACTURACOMPRA, factura, FacturaCompraAltaExitosa));
+    }
+
+    public void AumentarStockPorDocumento(int idDocumento)
+    {
+        StartCoroutine(GuardarDocumentoAPI(CARGARSTOCKFACTURASCOMPRA, new IdDocumentoViewModel { IdDocumento = idDocumento }, StockDocumentoModificacionOAltaExitoso));
+    }
+
+    // La factura de compra guardada o con su stock cargado vuelve como documento consultado
+    private IEnumerator GuardarDocumentoAPI(string ruta, object datos, GameEventSO exito)
+    {
+        UnityWebRequest guardadoRequest = CreateRequestData(DEFAULT_API + ruta, RequestType.POST, datos);
+
+        yield return guardadoRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(guardadoRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.documentoConsultado = ConvertirJSONADocumento(result["objetoGenerico"]);
+            Modal.Raise(result["mensaje"]);
+            exito.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en GuardarDocumentoAPI: " + ex.Message);
+        }
+        finally
+        {
+            guardadoRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ObtenerFacturasPorProductoYSucursal(int idSucursal, int idProducto)
+    {
+        StartCoroutine(ObtenerFacturasPorProductoYSucursalAPI(idSucursal, idProducto));
+    }
+
+    private IEnumerator ObtenerFacturasPorProductoYSucursalAPI(int idSucursal, int idProducto)
+    {
+        var request = new { IdSucursal = idSucursal, IdProducto = idProducto };
+        UnityWebRequest facturasRequest = CreateRequestData(DEFAULT_API + TRAER_FACTURAS_NEGOCIO, RequestType.POST, request);
+
+        yield return facturasRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(facturasRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.factrurasIngresadas = ConvertirLista(result["objetoGenerico"], ConvertirJSONADocumento);
+            FacturasPorProductoYSucursalRecibidas.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ObtenerFacturasPorProductoYSucursalAPI: " + ex.Message);
+        }
+        finally
+        {
+            facturasRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    #endregion
+
+    #region APIS Productos, Ubicaciones y Stock
+
+    public void ListarTodosLosProductos()
+    {
+        StartCoroutine(ListarTodosLosProductosAPI());
+    }
+
+    private IEnumerator ListarTodosLosProductosAPI()
+    {
+        UnityWebRequest productosRequest = CreateRequestData(DEFAULT_API + LISTAR_TODOS_LOS_PRODUCTOS, RequestType.GET, null);
+
+        yield return productosRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(productosRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.productos = ConvertirLista(result["objetoGenerico"], ConvertirJSONAProducto);
+            ListaProductosRecibida.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ListarTodosLosProductosAPI: " + ex.Message);
+        }
+        finally
+        {
+            productosRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ListarProductosNegocio(int idSucursal)
+    {
+        StartCoroutine(ListarProductosNegocioAPI(idSucursal));
+    }
+
+    private IEnumerator ListarProductosNegocioAPI(int idSucursal)
+    {
+        var request = new IdSucursalViewModel { IdSucursal = idSucursal };
+        UnityWebRequest productosRequest = CreateRequestData(DEFAULT_API + LISTAR_PRODUCTOS_NEGOCIO, RequestType.POST, request);
+
+        yield return productosRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(productosRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.productosVenta = ConvertirLista(result["objetoGenerico"], ConvertirJSONAProductoResultado);
+            ListaProductosVentaRecibida.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ListarProductosNegocioAPI: " + ex.Message);
+        }
+        finally
+        {
+            productosRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ListarUbicaciones()
+    {
+        StartCoroutine(ListarUbicacionesAPI());
+    }
+
+    private IEnumerator ListarUbicacionesAPI()
+    {
+        UnityWebRequest ubicacionesRequest = CreateRequestData(DEFAULT_API + TRAER_UBICACIONES, RequestType.GET, null);
+
+        yield return ubicacionesRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(ubicacionesRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.ubicaciones = ConvertirLista(result["objetoGenerico"], nodo => new UbicacionStock
+            {
+                Id = nodo["id"].AsInt,
+                IdSucursal = nodo["idSucursal"].AsInt,
+                NombreUbicacion = nodo["nombreUbicacion"],
+                Estado = nodo["estado"].AsBool
+            });
+            ListaUbicacionesRecibida.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ListarUbicacionesAPI: " + ex.Message);
+        }
+        finally
+        {
+            ubicacionesRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void TraerTodosLosUltimosStock()
+    {
+        StartCoroutine(TraerTodosLosUltimosStockAPI());
+    }
+
+    private IEnumerator TraerTodosLosUltimosStockAPI()
+    {
+        UnityWebRequest stockRequest = CreateRequestData(DEFAULT_API + TRAER_TODOS_LOS_ULTIMOS_STOCK, RequestType.GET, null);
+
+        yield return stockRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(stockRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.stockGlobal = ConvertirLista(result["objetoGenerico"], ConvertirJSONAStock);
+            ListaStockGlobalRecibida.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en TraerTodosLosUltimosStockAPI: " + ex.Message);
+        }
+        finally
+        {
+            stockRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ObtenerUltimoStockPorProducto(int idProducto)
+    {
+        StartCoroutine(ObtenerUltimoStockPorProductoAPI(idProducto));
+    }
+
+    private IEnumerator ObtenerUltimoStockPorProductoAPI(int idProducto)
+    {
+        var request = new { IdProducto = idProducto };
+        UnityWebRequest stockRequest = CreateRequestData(DEFAULT_API + OBTENER_ULTIMO_STOCK_PRODUCTO, RequestType.POST, request);
+
+        yield return stockRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(stockRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.stockConsultado = ConvertirLista(result["objetoGenerico"], ConvertirJSONAStock);
+            // El producto consultado sale del catálogo o, en el POS, de los productos de venta
+            Producto producto = DataManager.Instance.productos?.Find(p => p.Id == idProducto);
+            ProductoResultado venta = DataManager.Instance.productosVenta?.Find(p => p.Id == idProducto);
+            DataManager.Instance.ProductoConsultado = producto ?? new Producto
+            {
+                Id = idProducto,
+                CodigoInterno = venta?.CodigoInterno,
+                NombreCorto = venta?.NombreCorto ?? string.Empty,
+                DescripcionProducto = venta?.DescripcionProducto ?? string.Empty
+            };
+            StockPorProductoRecibido.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ObtenerUltimoStockPorProductoAPI: " + ex.Message);
+        }
+        finally
+        {
+            stockRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ActualizarStockMultiple(List<Stock> stock)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(ACTUALIZAR_STOCK_MULTIPLE, RequestType.POST, stock, ReservaDeStockRecibida, false));
+    }
+
+    public void MoverStock(MoverStockViewModel movimiento)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(MOVER_STOCK, RequestType.POST, movimiento, StockModificacionOAltaExitoso, true));
+    }
+
+    public void MoverStockMultiple(MoverStockMultipleViewModel movimiento)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(MOVER_STOCK_MULTIPLE, RequestType.POST, movimiento, StockModificacionOAltaExitoso, true));
+    }
+
+    private Producto ConvertirJSONAProducto(JSONNode nodo)
+    {
+        return new Producto
+        {
+            Id = nodo["id"].AsInt,
+            CodigoInterno = nodo["codigoInterno"],
+            CodigoProveedor = nodo["codigoProveedor"],
+            CodigoReferencia = nodo["codigoReferencia"],
+            NombreCorto = nodo["nombreCorto"],
+            DescripcionProducto = nodo["descripcionProducto"],
+            IdMarca = EnteroONulo(nodo["idMarca"]),
+            IdOrigen = EnteroONulo(nodo["idOrigen"]),
+            IdCategoria = EnteroONulo(nodo["idCategoria"]),
+            IdSubcategoria = EnteroONulo(nodo["idSubcategoria"]),
+            Medida = nodo["medida"],
+            FechaAlta = DateTime.Parse((string)nodo["fechaAlta"]),
+            FechaModificacion = DateTime.Parse((string)nodo["fechaModificacion"]),
+            Estado = nodo["estado"].AsBool,
+            Oems = ConvertirListaDeTextos(nodo["oems"]),
+            NumerosParte = ConvertirListaDeTextos(nodo["numerosParte"])
+        };
+    }
+
+    private ProductoResultado ConvertirJSONAProductoResultado(JSONNode nodo)
+    {
+        return new ProductoResultado
+        {
+            Id = nodo["id"].AsInt,
+            CodigoInterno = nodo["codigoInterno"],
+            CodigoProveedor = nodo["codigoProveedor"],
+            CodigoReferencia = nodo["codigoReferencia"],
+            NombreCorto = nodo["nombreCorto"],
+            DescripcionProducto = nodo["descripcionProducto"],
+            IdMarca = EnteroONulo(nodo["idMarca"]),
+            IdOrigen = EnteroONulo(nodo["idOrigen"]),
+            IdCategoria = EnteroONulo(nodo["idCategoria"]),
+            IdSubcategoria = EnteroONulo(nodo["idSubcategoria"]),
+            FechaAlta = FechaONula(nodo["fechaAlta"]),
+            FechaModificacion = FechaONula(nodo["fechaModificacion"]),
+            Estado = nodo["estado"].AsBool,
+            Precio = nodo["precio"].AsDecimal,
+            TotalStock = EnteroONulo(nodo["totalStock"]),
+            NombreUbicacion = nodo["nombreUbicacion"],
+            IdUbicacionStock = EnteroONulo(nodo["idUbicacionStock"]),
+            NombreSucursal = nodo["nombreSucursal"],
+            Medida = nodo["medida"],
+            Oems = ConvertirListaDeTextos(nodo["oems"]),
+            NumerosParte = ConvertirListaDeTextos(nodo["numerosParte"]),
+            PermiteDescuentos = nodo["permiteDescuentos"].AsBool
+        };
+    }
+
+    private Stock ConvertirJSONAStock(JSONNode nodo)
+    {
+        return new Stock
+        {
+            Id = nodo["id"].AsInt,
+            IdUbicacionStock = nodo["idUbicacionStock"].AsInt,
+            IdProducto = nodo["idProducto"].AsInt,
+            IdSucursal = nodo["idSucursal"].AsInt,
+            Cantidad = nodo["cantidad"].AsInt,
+            CantidadModificada = nodo["cantidadModificada"].AsInt,
+            IdTipoOperacion = nodo["idTipoOperacion"].AsInt,
+            CantidadAnterior = nodo["cantidadAnterior"].AsInt,
+            StockCritico = nodo["stockCritico"].AsInt,
+            FechaModificacion = DateTime.Parse((string)nodo["fechaModificacion"]),
+            IdDocumento = EnteroONulo(nodo["idDocumento"])
+        };
+    }
+
+    #endregion
+
+    #region APIS Negocios
+
+    public void ObtenerUltimosNegocios(NegociosPorSucursalYProductosViewModel consulta)
+    {
+        StartCoroutine(ObtenerUltimosNegociosAPI(consulta));
+    }
+
+    private IEnumerator ObtenerUltimosNegociosAPI(NegociosPorSucursalYProductosViewModel consulta)
+    {
+        UnityWebRequest negociosRequest = CreateRequestData(DEFAULT_API + OBTENER_ULTIMOS_NEGOCIOS, RequestType.POST, consulta);
+
+        yield return negociosRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject result = (JSONObject)JSON.Parse(negociosRequest.downloadHandler.text);
+            if (!result["success"].AsBool)
+            {
+                Modal.Raise(result["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.negocios = ConvertirLista(result["objetoGenerico"], nodo => new Negocio
+            {
+                Id = nodo["id"].AsInt,
+                IdProducto = nodo["idProducto"].AsInt,
+                IdSucursal = nodo["idSucursal"].AsInt,
+                Flete = nodo["flete"].AsDecimal,
+                FletePorcentaje = nodo["fletePorcentaje"].AsFloat,
+                LeyRep = nodo["leyRep"].AsDecimal,
+                LeyRepPorcentaje = nodo["leyRepPorcentaje"].AsFloat,
+                VariacionPorcentaje = nodo["variacionPorcentaje"].AsFloat,
+                OtrosCostos = nodo["otrosCostos"].AsDecimal,
+                CostoFacturaNeto = nodo["costoFacturaNeto"].AsDecimal,
+                CostoTotal = nodo["costoTotal"].AsDecimal,
+                Margen = nodo["margen"].AsFloat,
+                Neto = nodo["neto"].AsDecimal,
+                Iva = nodo["iva"].AsDecimal,
+                PrecioFinal = nodo["precioFinal"].AsDecimal,
+                CreditoPorcentaje = nodo["creditoPorcentaje"].AsFloat,
+                FechaRegistro = DateTime.Parse((string)nodo["fechaRegistro"]),
+                PermiteDescuentos = nodo["permiteDescuentos"].AsBool
+            });
+            NegociosConsultadosRecibido.Raise();
+        }
+        catch (Exception ex)
+        {
+            Modal.Raise("Error en ObtenerUltimosNegociosAPI: " + ex.Message);
+        }
+        finally
+        {
+            negociosRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void CargarNegocioFactura(List<NegocioFacturaCargaViewModel> negocios)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(CARGAR_NEGOCIO_FACTURA, RequestType.POST, negocios, NegocioModificacionOAltaExitoso, true));
+    }
+
+    #endregion
 }

@@ -361,7 +361,7 @@ public class VoucherHandler : MonoBehaviour
     public void SolicitarVoucherSemana()
     {
         OnCargaScreen.Raise();
-        ApiController.Instance.ObtenerDocumentosConListaItems(DataManager.Instance.sucursalActual.id);
+        ApiController.Instance.ObtenerDocumentosSemanaActual(DataManager.Instance.sucursalActual.id);
     }
     public void ActualizarListaVoucher()
     {

@@ -13,6 +13,11 @@ using SFB;
 public partial class ApiController : MonoBehaviour
 {
 
+    public void ObtenerServicios(int idSucursal)
+    {
+        StartCoroutine(ObtenerServiciosAPI(idSucursal));
+    }
+
     public IEnumerator ObtenerServiciosAPI(int idSucursal)
     {
         string URI = DEFAULT_API + OBTENER_SERVICIOS;
@@ -915,5 +920,345 @@ public partial class ApiController : MonoBehaviour
     public void TraerRetirosPorMesYCaja(int idSucursal, int idCaja, int mes, int anio)
     {
         StartCoroutine(TraerRetirosPorMesYCajaAPI( idSucursal,  idCaja,  mes,  anio));
+    }
+
+    public void AltaServicio(AltaModificarServicioViewModel servicio)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(ALTA_SERVICIO, RequestType.POST, servicio, ServicioModificacionOAltaExitoso, true));
+    }
+
+    //DESCUENTOS
+
+    public void ObtenerDescuentosProductosPorSucursal(int idSucursal)
+    {
+        // Nadie guarda esta lista todavía: solo se avisa que llegó
+        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_PRODUCTOS_ACTIVOS, RequestType.POST, new { IdSucursal = idSucursal }, DescuentosProductosRecibidos, false));
+    }
+
+    public void ObtenerDescuentosServiciosPorSucursal(int idSucursal)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_SERVICIOS_ACTIVOS, RequestType.POST, new { IdSucursal = idSucursal }, DescuentosServiciosRecibidos, false));
+    }
+
+    public void ObtenerDescuentosActivosPorServicioYSucursal(int idServicio, int idSucursal)
+    {
+        StartCoroutine(ObtenerDescuentosActivosPorServicioYSucursalAPI(idServicio, idSucursal));
+    }
+
+    private IEnumerator ObtenerDescuentosActivosPorServicioYSucursalAPI(int idServicio, int idSucursal)
+    {
+        var model = new { IdServicio = idServicio, IdSucursal = idSucursal };
+        UnityWebRequest descuentosRequest = CreateRequestData(DEFAULT_API + LISTA_DESCUENTOS_SERVICIOS_ACTIVOS_PARTICULAR, RequestType.POST, model);
+
+        yield return descuentosRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(descuentosRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.descuentosServiciosParticular = ConvertirLista(response["objetoGenerico"], item => new DescuentoActivoServicioViewModel
+            {
+                IdDescuento = item["idDescuento"].AsInt,
+                NombreDescuento = item["nombreDescuento"],
+                ProcentajeDescuento = item["porcentajeDescuento"].AsFloat,
+                FechaModificacion = DateTime.Parse((string)item["fechaModificacion"])
+            });
+            DescuentosServiciosParticularRecibidos.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ObtenerDescuentosActivosPorServicioYSucursalAPI: " + e.Message);
+        }
+        finally
+        {
+            descuentosRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void DarBajaDescuento(int idDescuento)
+    {
+        StartCoroutine(ConfirmarOperacionAPI(BAJA_DESCUENTO, RequestType.POST, new { IdDescuento = idDescuento }, DescuentoBajaExitosa, true));
+    }
+
+    //CLASIFICACIONES Y PROVEEDORES
+
+    public void ListarMarcas()
+    {
+        StartCoroutine(ListarMarcasAPI());
+    }
+
+    private IEnumerator ListarMarcasAPI()
+    {
+        UnityWebRequest marcasRequest = CreateRequestData(DEFAULT_API + GET_MARCAS, RequestType.GET, null);
+
+        yield return marcasRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(marcasRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.marcas = ConvertirLista(response["objetoGenerico"], item => new Marca { Id = item["id"].AsInt, Nombre = item["nombre"] });
+            ListaMarcasRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ListarMarcasAPI: " + e.Message);
+        }
+        finally
+        {
+            marcasRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ListarMedidas()
+    {
+        // Ninguna pantalla lee las medidas: solo se avisa que llegaron
+        StartCoroutine(ConfirmarOperacionAPI(GET_MEDIDAS, RequestType.GET, null, ListaMedidasRecibida, false));
+    }
+
+    public void ListarProveedores()
+    {
+        StartCoroutine(ListarProveedoresAPI());
+    }
+
+    private IEnumerator ListarProveedoresAPI()
+    {
+        UnityWebRequest proveedoresRequest = CreateRequestData(DEFAULT_API + GET_PROVEEDORES, RequestType.GET, null);
+
+        yield return proveedoresRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(proveedoresRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.proveedores = ConvertirLista(response["objetoGenerico"], item => new Proveedor
+            {
+                Id = item["id"].AsInt,
+                Empresa = new Empresa
+                {
+                    rut_empresa = item["empresa"]["id_rut"],
+                    razon_social = item["empresa"]["razon_social"],
+                    giro = item["empresa"]["giro"],
+                    direccion = ConvertirJSONADireccion(item["empresa"]["direccion"]),
+                    contacto = ConvertirJSONAContacto(item["empresa"]["contacto"])
+                },
+                IdProductosProveedor = ConvertirLista(item["idProductosProveedor"], id => id.AsInt),
+                Estado = item["estado"].AsBool
+            });
+            ListaProveedoresRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ListarProveedoresAPI: " + e.Message);
+        }
+        finally
+        {
+            proveedoresRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    //SUCURSALES, CAJAS Y COLABORADORES
+
+    public void ListarSucursales()
+    {
+        StartCoroutine(ListarSucursalesAPI());
+    }
+
+    private IEnumerator ListarSucursalesAPI()
+    {
+        UnityWebRequest sucursalesRequest = CreateRequestData(DEFAULT_API + GET_SUCURSALES, RequestType.GET, null);
+
+        yield return sucursalesRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(sucursalesRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.sucursales = ConvertirLista(response["objetoGenerico"], ConvertirJSONASucursal);
+            // Las plazas son las distintas plazas de las sucursales
+            DataManager.Instance.Plazas = new List<Plaza>();
+            foreach (Sucursal sucursal in DataManager.Instance.sucursales)
+            {
+                if (sucursal.Plaza != null && !DataManager.Instance.Plazas.Exists(p => p.Id == sucursal.Plaza.Id))
+                {
+                    DataManager.Instance.Plazas.Add(sucursal.Plaza);
+                }
+            }
+            ListaSucursalesRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ListarSucursalesAPI: " + e.Message);
+        }
+        finally
+        {
+            sucursalesRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void TraerCajasPorSucursal(int idSucursal)
+    {
+        StartCoroutine(TraerCajasPorSucursalAPI(idSucursal));
+    }
+
+    private IEnumerator TraerCajasPorSucursalAPI(int idSucursal)
+    {
+        var model = new IdSucursalViewModel { IdSucursal = idSucursal };
+        UnityWebRequest cajasRequest = CreateRequestData(DEFAULT_API + TRAER_CAJAS, RequestType.POST, model);
+
+        yield return cajasRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(cajasRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.cajasConsultadas = ConvertirLista(response["objetoGenerico"], item => new Caja
+            {
+                Id = item["id"].AsInt,
+                IdSucursal = item["idSucursal"].AsInt,
+                NombreCaja = item["nombreCaja"]
+            });
+            ListaCajasRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en TraerCajasPorSucursalAPI: " + e.Message);
+        }
+        finally
+        {
+            cajasRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    public void ListarColaboradores()
+    {
+        StartCoroutine(ListarColaboradoresAPI());
+    }
+
+    private IEnumerator ListarColaboradoresAPI()
+    {
+        UnityWebRequest colaboradoresRequest = CreateRequestData(DEFAULT_API + GET_COLABORADORES, RequestType.GET, null);
+
+        yield return colaboradoresRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(colaboradoresRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.colaboradores = ConvertirLista(response["objetoGenerico"], ConvertirJSONAColaborador);
+            ListaColaboradoresRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ListarColaboradoresAPI: " + e.Message);
+        }
+        finally
+        {
+            colaboradoresRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
+    private Colaborador ConvertirJSONAColaborador(JSONNode item)
+    {
+        JSONNode persona = item["persona"];
+        JSONNode permisos = item["permisos"];
+        return new Colaborador
+        {
+            id = item["id"].AsInt,
+            rut_persona = item["rut_persona"],
+            fecha_alta = DateTime.Parse((string)item["fecha_alta"]),
+            fecha_baja = FechaONula(item["fecha_baja"]),
+            password = item["password"],
+            id_cargo = item["id_cargo"].AsInt,
+            id_permisos = item["id_permisos"].AsInt,
+            estado = item["estado"].AsBool,
+            id_sucursal = item["id_sucursal"].AsInt,
+            Persona = new Persona
+            {
+                rut_persona = persona["rut_persona"],
+                nombre_completo = persona["nombre_completo"],
+                fecha_nacimiento = persona["fecha_nacimiento"],
+                id_direccion = persona["id_direccion"].AsInt,
+                id_contacto = persona["id_contacto"].AsInt,
+                Contacto = ConvertirJSONAContacto(persona["contacto"]),
+                Direccion = ConvertirJSONADireccion(persona["direccion"])
+            },
+            Permisos = new Permisos
+            {
+                id = permisos["id"].AsInt,
+                permiso_1 = permisos["permiso_1"].AsBool,
+                permiso_2 = permisos["permiso_2"].AsBool,
+                permiso_3 = permisos["permiso_3"].AsBool,
+                permiso_4 = permisos["permiso_4"].AsBool,
+                permiso_5 = permisos["permiso_5"].AsBool
+            },
+            Cargo = new Cargo { id = item["cargo"]["id"].AsInt, cargo = item["cargo"]["cargo"] },
+            Sucursal = ConvertirJSONASucursal(item["sucursal"])
+        };
+    }
+
+    private Sucursal ConvertirJSONASucursal(JSONNode item)
+    {
+        return new Sucursal
+        {
+            id = item["id"].AsInt,
+            Nombre = item["nombre"],
+            Direccion = ConvertirJSONADireccion(item["direccion"]),
+            Contacto = ConvertirJSONAContacto(item["contacto"]),
+            Plaza = item["plaza"] == null || item["plaza"].IsNull
+                ? null
+                : new Plaza { Id = item["plaza"]["id"].AsInt, NombrePlaza = item["plaza"]["nombrePlaza"] }
+        };
+    }
+
+    private Direccion ConvertirJSONADireccion(JSONNode item)
+    {
+        return new Direccion { direccion = item["direccion"], comuna = item["comuna"], ciudad = item["ciudad"] };
+    }
+
+    private Contacto ConvertirJSONAContacto(JSONNode item)
+    {
+        return new Contacto
+        {
+            telefono_principal = item["telefono_principal"],
+            telefono_secundario = item["telefono_secundario"],
+            email = item["email"]
+        };
     }
 }

@@ -1,0 +1,6 @@
+// Verbos HTTP que usa ApiController
+public enum RequestType
+{
+    GET,
+    POST
+}

@@ -1,0 +1,4 @@
+public class IdOrdenTrabajoViewModel
+{
+    public int IdOrdenTrabajo { get; set; }
+}

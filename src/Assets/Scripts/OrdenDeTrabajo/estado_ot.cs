@@ -1,0 +1,5 @@
+public enum estado_ot
+{
+    LISTO = 3,
+    CANCELADO = 4
+}

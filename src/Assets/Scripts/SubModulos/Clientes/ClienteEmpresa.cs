@@ -1,0 +1,4 @@
+// Alta o modificacion: mismos datos que Empresa
+public class ClienteEmpresa : Empresa
+{
+}

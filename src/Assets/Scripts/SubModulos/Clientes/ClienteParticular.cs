@@ -1,0 +1,4 @@
+// Alta o modificacion: mismos datos que DatosParticular
+public class ClienteParticular : DatosParticular
+{
+}

@@ -1,0 +1,4 @@
+public class ConsultaPersonaViewModel
+{
+    public string rut { get; set; }
+}

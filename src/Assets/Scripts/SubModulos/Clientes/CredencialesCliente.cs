@@ -1,0 +1,4 @@
+public class CredencialesCliente
+{
+    public string rut { get; set; }
+}

@@ -1,0 +1,5 @@
+public class AltaModificarTipoServicioViewModel
+{
+    public int? Id { get; set; }
+    public string TipoServicioNombre { get; set; }
+}

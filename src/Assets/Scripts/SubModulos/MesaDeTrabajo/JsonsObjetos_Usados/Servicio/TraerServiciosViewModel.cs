@@ -1,0 +1,4 @@
+public class TraerServiciosViewModel
+{
+    public int IdSucursal { get; set; }
+}

@@ -1,0 +1,5 @@
+public class DocumentoPorNumeroViewModel
+{
+    public int IdSucursal { get; set; }
+    public int NumeroDocumento { get; set; }
+}

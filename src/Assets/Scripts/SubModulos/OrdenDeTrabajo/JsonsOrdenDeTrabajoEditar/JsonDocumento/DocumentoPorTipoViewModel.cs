@@ -1,0 +1,5 @@
+public class DocumentoPorTipoViewModel
+{
+    public int IdSucursal { get; set; }
+    public int IdTipoDocumento { get; set; }
+}

@@ -1,0 +1,4 @@
+public class IdDocumentoViewModel
+{
+    public int IdDocumento { get; set; }
+}

@@ -1,0 +1,4 @@
+public class IdOperarioViewModel
+{
+    public int IdOperario { get; set; }
+}

@@ -1,0 +1,4 @@
+public class RetiroResultViewModel
+{
+    public decimal Monto { get; set; }
+}

@@ -1,0 +1,6 @@
+public class TotalesRecaudadosPorMesRequest
+{
+    public int IdSucursal { get; set; }
+    public int Mes { get; set; }
+    public int Anio { get; set; }
+}

@@ -1,0 +1,4 @@
+public class IdVehiculoViewModel
+{
+    public int IdVehiculo { get; set; }
+}

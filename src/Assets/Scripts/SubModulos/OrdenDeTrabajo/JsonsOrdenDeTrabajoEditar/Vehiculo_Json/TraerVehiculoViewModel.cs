@@ -1,0 +1,4 @@
+public class TraerVehiculoViewModel
+{
+    public string Patente { get; set; }
+}

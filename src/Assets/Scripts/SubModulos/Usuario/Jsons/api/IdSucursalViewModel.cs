@@ -1,0 +1,4 @@
+public class IdSucursalViewModel
+{
+    public int IdSucursal { get; set; }
+}
