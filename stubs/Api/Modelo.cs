@@ -10,7 +10,7 @@ namespace Api
     public class Cliente
     {
         public int id, id_credito, id_tipoCliente, id_direccion, id_contacto;
-        public string id_rut, nombre, fecha_alta, fecha_baja, email, telefono_principal;
+        public string id_rut, nombre, fecha_alta, fecha_baja = "", email, telefono_principal;
         public bool estado = true, posee_credito;
     }
     public class Cargo { public int id; public string cargo; }

@@ -23,7 +23,7 @@ namespace Api
         public static WebApplication Construir(string[] args)
         {
             var b = WebApplication.CreateBuilder(args);
-            b.Logging.SetMinimumLevel(LogLevel.Warning);
+            b.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
             b.Services.ConfigureHttpJsonOptions(o => Ajustar(o.SerializerOptions));
             b.Services.Configure<RouteHandlerOptions>(o => o.ThrowOnBadRequest = true);
             var app = b.Build();
@@ -41,14 +41,20 @@ namespace Api
             return app;
         }
 
-        // Claves camelCase, campos públicos, dinero en pesos enteros, fechas sin zona; null en un número se lee 0
+        // Claves camelCase, campos públicos, dinero en pesos enteros, fechas sin zona; null se lee 0 (o null si el campo admite null)
         static JsonSerializerOptions Ajustar(JsonSerializerOptions o)
         {
             o.IncludeFields = true;
-            o.Converters.Add(new Conv<int>(s => (int)decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture), (w, v) => w.WriteNumberValue(v), true));
-            o.Converters.Add(new Conv<decimal>(s => decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture), (w, v) => w.WriteNumberValue((long)Math.Round(v, MidpointRounding.AwayFromZero)), true));
-            o.Converters.Add(new Conv<DateTime>(Fecha, (w, v) => w.WriteStringValue(Iso(v)), false));
+            Par(o, s => (int)decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture), (w, v) => w.WriteNumberValue(v));
+            Par(o, s => decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture), (w, v) => w.WriteNumberValue((long)Math.Round(v, MidpointRounding.AwayFromZero)));
+            Par(o, Fecha, (w, v) => w.WriteStringValue(Iso(v)));
             return o;
+        }
+
+        static void Par<T>(JsonSerializerOptions o, Func<string, T> leer, Action<Utf8JsonWriter, T> escribir) where T : struct
+        {
+            o.Converters.Add(new Conv<T>(leer, escribir, true));
+            o.Converters.Add(new Conv<T?>(s => leer(s), (w, v) => escribir(w, v.Value), false));
         }
 
         class Conv<T>(Func<string, T> leer, Action<Utf8JsonWriter, T> escribir, bool nulo) : JsonConverter<T>

@@ -10,7 +10,7 @@ namespace Api
         {
             var d = s.D;
             void G(string r, Func<object> f) => app.MapGet("/api/" + r, () => Backend.Ok(s, f));
-            void P<T>(string r, Func<T, object> f) => app.MapPost("/api/" + r, ([FromBody] T b) => Backend.Ok(s, () => f(b)));
+            void P<T>(string r, Func<T, object> f) => app.MapPost("/api/" + r, ([FromBody] T b) => Backend.Ok(s, () => f(b ?? throw new Falla("Solicitud sin cuerpo"))));
             void C(string r, Func<Consulta, object> f) => P(r, f);
 
             // Documento: pagos y reportes

@@ -64,12 +64,14 @@ namespace Api
         public static bool Igual(string a, string b) => a != null && b != null && Rut(a) == Rut(b);
         public static T Pide<T>(T x, string valor, string campo = "Nombre") => string.IsNullOrWhiteSpace(valor) ? throw new Falla(campo + " requerido") : x;
         public T Buscar<T>(IEnumerable<T> l, Func<T, bool> f, string error) where T : class => l.FirstOrDefault(f) ?? throw new Falla(error);
+        // Copia los campos del mismo nombre y tipo; un null no borra lo guardado
         public static void Copiar(object de, object a, params string[] salvo)
         {
             foreach (var f in a.GetType().GetFields())
             {
                 var g = de.GetType().GetField(f.Name);
-                if (g != null && !salvo.Contains(f.Name) && f.FieldType.IsAssignableFrom(g.FieldType)) f.SetValue(a, g.GetValue(de));
+                var v = g != null && !salvo.Contains(f.Name) && f.FieldType.IsAssignableFrom(g.FieldType) ? g.GetValue(de) : null;
+                if (v != null) f.SetValue(a, v);
             }
         }
         static bool EnMes(DateTime f, int mes, int anio) => f.Month == (mes > 0 ? mes : Ahora.Month) && f.Year == (anio > 0 ? anio : Ahora.Year);

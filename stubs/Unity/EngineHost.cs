@@ -40,6 +40,7 @@ namespace UnityEngine
                 foreach (var o in l) Destruir(o);
             }
             teclas.Clear();
+            diferidas.Clear();
         }
 
         public static void Frames(int n)
@@ -74,6 +75,30 @@ namespace UnityEngine
             porDestruir.Clear();
             assets.Clear();
             teclas.Clear();
+        }
+
+        // Una rutina iniciada mientras se activan objetos (Awake/OnEnable) corre al terminar esa activación:
+        // como en Unity, la respuesta de la red llega después de que todos los OnEnable se ejecutaron.
+        internal static int activando;
+        internal static readonly List<IEnumerator> diferidas = new List<IEnumerator>();
+
+        internal static void Activando(Action a)
+        {
+            activando++;
+            try
+            {
+                a();
+            }
+            finally
+            {
+                activando--;
+            }
+            while (activando == 0 && diferidas.Count > 0)
+            {
+                var r = diferidas[0];
+                diferidas.RemoveAt(0);
+                MonoBehaviour.Correr(r);
+            }
         }
 
         internal static void LogException(Exception e) => Console.Error.WriteLine(e);

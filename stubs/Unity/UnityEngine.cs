@@ -100,7 +100,7 @@ namespace UnityEngine
         {
             if (activo == value) return;
             activo = value;
-            EngineHost.Refrescar(this);
+            EngineHost.Activando(() => EngineHost.Refrescar(this));
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -115,7 +115,7 @@ namespace UnityEngine
             {
                 EngineHost.conductas.Add(b);
                 EngineHost.Rellenar(b);
-                EngineHost.Sincronizar(b);
+                EngineHost.Activando(() => EngineHost.Sincronizar(b));
             }
             return c;
         }
@@ -160,21 +160,27 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
+            if (EngineHost.activando > 0) EngineHost.diferidas.Add(routine);
+            else Correr(routine);
+            return new Coroutine();
+        }
+
+        internal static void Correr(IEnumerator r)
+        {
             try
             {
-                Correr(routine);
+                Avanzar(r);
             }
             catch (Exception e)
             {
                 EngineHost.LogException(e);
             }
-            return new Coroutine();
         }
 
-        static void Correr(IEnumerator r)
+        static void Avanzar(IEnumerator r)
         {
             while (r.MoveNext())
-                if (r.Current is IEnumerator anidada) Correr(anidada);
+                if (r.Current is IEnumerator anidada) Avanzar(anidada);
         }
     }
 
