@@ -67,6 +67,7 @@ public class Escena
         { "TipoDocumento", new[] { "Boleta", "Factura" } },
         { "TipoPago", new[] { "Efectivo", "Tarjeta de Débito", "Tarjeta de Crédito", "Transferencia Bancaria", "Cheque", "Cuenta Corriente" } },
         { "TipoDTE", new[] { "Afecta", "Exenta" } },
+        { "resolucionDropdown", new[] { "1280x720", "1366x768", "1920x1080", "3840x2160" } },
     };
 
     public static Escena Construir(Sesion sesion)
@@ -157,6 +158,7 @@ public class Escena
         Escuchar(sistema, "ConsultarRutPersona", (string rut) => Api.ConsultarRutPersona(rut));
         Escuchar(sistema, "ConsultarRutEmpresa", (string rut) => Api.ConsultarDatosEmpresa(rut));
         Escuchar(sistema, "SeleccionarVenta", (int id) => Api.ObtenerPagoPorIdDocumento(id));
+        Escuchar(sistema, "TipoServicioModificacionOAltaExitoso", Api.ObtenerTiposServicio);
         Escuchar(menu, "LoginSuccessful", BotonAdministracion.VerificarCredenciales);
 
         Escuchar(Clientes, "ListaClientesRecibida", Clientes.ListarClientes);
@@ -185,12 +187,13 @@ public class Escena
         Escuchar(Factura, "PersonaConsultadaRecibida", Factura.PopulateClientePersonaData);
         Escuchar(Factura, "RespuestaDatosEmpresa", Factura.PopulateClienteEmpresaData);
         Escuchar(Factura, "RespuestaConsultaPersona", FacturaConsulta.RespuestaConsulta);
+        Escuchar(Factura, "RespuestaConsultaCliente", FacturaConsulta.RespuestaConsulta);
         Escuchar(Factura, "FacturaCompraAltaExitosa", Factura.PopulateFacturaDocumentoConsultado);
         Escuchar(Factura, "StockDocumentoModificacionOAltaExitoso", Factura.PopulateFacturaDocumentoConsultado);
         Escuchar(Factura, "SeleccionarDocumentoFactura", Factura.PopulateFacturaSeleccionada);
-        Escuchar(Factura, "VerDescuento", Factura.PopulateFacturaSeleccionada);
+        Escuchar(FacturasNegocio, "VerDescuento", (int id) => { Abrir(Factura); Factura.PopulateFacturaSeleccionada(id); });
         Escuchar(Negocio, "NegociosConsultadosRecibido", Negocio.NegociosRecibidos);
-        Escuchar(FacturasNegocio, "FacturasPorProductoYSucursalRecibidas", FacturasNegocio.ListarFacturas);
+        Escuchar(FacturasNegocio, "FacturasPorProductoYSucursalRecibidas", () => { FacturasNegocio.PanelCargaFactura.SetActive(false); FacturasNegocio.ListarFacturas(); });
         Escuchar(FacturasNegocio, "SeleccionarProducto", FacturasNegocio.SolicitarFacturas);
 
         Escuchar(Servicio, "DescuentosServiciosParticularRecibidos", Servicio.ListarDescuentos);
@@ -205,7 +208,7 @@ public class Escena
         Escuchar(PosServicios, "ServiciosRecibidos", PosServicios.ActualizarListaServicios);
         Escuchar(PosServicios, "TiposServiciosRecibidos", PosServicios.ActualizarDropdowns);
         Escuchar(pos, "AgregarProductoACarro", Pos.AgregarProductoACarro);
-        Escuchar(Detalle, "StockPorProductoRecibido", Detalle.ListarStock);
+        Escuchar(Detalle, "StockPorProductoRecibido", () => { Detalle.PanelCargaStock.SetActive(false); Detalle.ListarStock(); });
 
         Escuchar(Vouchers, "ListaCajasRecibida", Vouchers.UpdateCajaActual);
         Escuchar(Vouchers, "DocumentosRecibidos", Vouchers.ActualizarListaVoucher);
@@ -213,12 +216,14 @@ public class Escena
         Escuchar(Vouchers, "PersonaConsultadaRecibida", Vouchers.PopulateClientePersonaData);
         Escuchar(Vouchers, "RespuestaDatosEmpresa", Vouchers.PopulateClienteEmpresaData);
         Escuchar(Vouchers, "RespuestaConsultaPersona", VoucherConsulta.RespuestaConsulta);
+        Escuchar(Vouchers, "RespuestaConsultaCliente", VoucherConsulta.RespuestaConsulta);
         Escuchar(Vouchers, "PagoExitoso", () => { Vouchers.VaciarVoucher(); Vouchers.SolicitarVouchersDia(); Vouchers.BotonIngresarPago.SetActive(false); });
         Escuchar(Vouchers.BotonIngresarPago, "DocumentoModificacionOAltaExitoso", () => { Pago.gameObject.SetActive(true); Pago.FormularioDePago(); });
 
         Escuchar(Documento, "PersonaConsultadaRecibida", Documento.PopulateClientePersonaData);
         Escuchar(Documento, "RespuestaDatosEmpresa", Documento.PopulateClienteEmpresaData);
         Escuchar(Documento, "RespuestaConsultaPersona", DocumentoConsulta.RespuestaConsulta);
+        Escuchar(Documento, "RespuestaConsultaCliente", DocumentoConsulta.RespuestaConsulta);
         Escuchar(Documento, "DocumentoModificacionOAltaExitoso", () => { Vouchers.SolicitarVouchersDia(); Documento.gameObject.SetActive(false); });
         Escuchar(Cotizaciones, "CotizacionesRecibidas", Cotizaciones.ActualizarListaCotizaciones);
         Escuchar(Cotizaciones, "SeleccionarCotizacion", Cotizaciones.CargarCotizacion);
@@ -234,6 +239,7 @@ public class Escena
         Escuchar(ClienteOT, "PersonaConsultadaRecibida", ClienteOT.PopulateClientePersonaData);
         Escuchar(ClienteOT, "RespuestaDatosEmpresa", ClienteOT.PopulateClienteEmpresaData);
         Escuchar(ClienteOT, "RespuestaConsultaPersona", ClienteOT.RespuestaConsulta);
+        Escuchar(ClienteOT, "RespuestaConsultaCliente", ClienteOT.RespuestaConsulta);
 
         // Entradas que la escena conecta a sus métodos (campos RUT, toggles de extranjero, fechas).
         Entrada(ConsultaRut, "Contenido", ConsultaRut.CheckRut, ConsultaRut.AssingStringValue);
@@ -245,6 +251,12 @@ public class Escena
         }
         Vouchers.Extranjero.onValueChanged.AddListener(Vouchers.EsExtranjero);
         Vouchers.Extranjero.onValueChanged.AddListener(VoucherConsulta.EsExtranjero);
+        // Precio y bonificaciones recalculan la bonificación total del servicio.
+        foreach (string c in new[] { "PrecioNeto_field", "BonificacionValor_field", "BonificacionPorcentaje_field" })
+        {
+            Campo campo = (Campo)typeof(VistaServicio).GetField(c, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Servicio);
+            campo.inputField.onValueChanged.AddListener(t => Servicio.CalcularBonificacionTotal());
+        }
     }
 
     void Iniciar(Sesion sesion)
@@ -277,6 +289,7 @@ public class Escena
         Api.ObtenerTiposServicio();
         Api.ListarCategorias();
         Api.ListarCargos();
+        Api.ListarUbicaciones();
         EngineHost.Frame();
     }
 

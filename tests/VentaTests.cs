@@ -42,4 +42,29 @@ public class VentaTests : Prueba
         Assert.Equal("10.000", venta.TotalEfectivo.text);
         Assert.Equal("11.470", venta.TotalCredito.text);
     }
+
+    // Factura sin número en el comentario y abonos que no suman el total; corregido, el pago se registra y se muestra para imprimir.
+    [Fact]
+    public void Pago_FacturaSinNumeroYAbonoIncompleto_LuegoImprime()
+    {
+        escena.Abrir(escena.Vouchers);
+        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == "2" && f.RutCliente.text == "77234567-4").Seleccionar();
+        escena.Vouchers.TipoDocumento.value = 1;
+        escena.Vouchers.ValidarVoucher();
+        FilaImporte importe = Filas<FilaImporte>(escena.Pago).Single();
+        importe.UpdateComprobante("TR-5");
+        importe.OnDropdownTipoPagoChange(3);
+        importe.UpdateAbono("60000");
+        escena.Pago.RegistrarPago();
+        Assert.Contains("Debe ingresar el numero de Factura en comentario", escena.UltimoMensaje);
+        Assert.Contains("El Total abonado y el Total a Pagar deben coincidir", escena.UltimoMensaje);
+
+        escena.Pago.pagoComentariosText.text = "Factura 881";
+        importe.UpdateAbono("65980");
+        escena.Pago.RegistrarPago();
+        Assert.Equal(1, Datos.documentoConsultado.IdTipoDocumento);
+        Assert.True(escena.Impresion.gameObject.activeSelf);
+        Assert.Equal(("RalRetro SpA", "77234567-4", "Transportes del Sur Ltda."),
+            (Texto(escena.Impresion, "RazonSocialEmisorText"), Texto(escena.Impresion, "RutReceptorText"), Texto(escena.Impresion, "NombreReceptorText")));
+    }
 }

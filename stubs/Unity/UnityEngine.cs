@@ -165,16 +165,20 @@ namespace UnityEngine
             return new Coroutine();
         }
 
+        // Una rutina iniciada mientras otra corre (p. ej. desde el evento de su respuesta) corre después de ella, como en Unity.
         internal static void Correr(IEnumerator r)
         {
-            try
+            EngineHost.Activando(() =>
             {
-                Avanzar(r);
-            }
-            catch (Exception e)
-            {
-                EngineHost.LogException(e);
-            }
+                try
+                {
+                    Avanzar(r);
+                }
+                catch (Exception e)
+                {
+                    EngineHost.LogException(e);
+                }
+            });
         }
 
         static void Avanzar(IEnumerator r)

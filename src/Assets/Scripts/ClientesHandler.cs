@@ -126,14 +126,13 @@ public class ClientesHandler : MonoBehaviour
     public void ListarCliente()
     {
         LimpiarLista();
-        InicializarPaginacion(1);
+        // Solo el cliente consultado (antes la pagina tambien mostraba el primero de la lista)
+        ClientesActuales = new List<Cliente>();
         if (DataManager.Instance.clienteConsultado != null)
         {
-            Cliente c = DataManager.Instance.clienteConsultado;
-            FilaCliente n = Instantiate(clientePrefab, ColumnTransform);
-            PopularDatosCliente(1, n, c);
-            n.Background.color = evenColor;
+            ClientesActuales.Add(DataManager.Instance.clienteConsultado);
         }
+        InicializarPaginacion(ClientesActuales.Count);
     }
 
     public void ListarClientes()

@@ -30,6 +30,7 @@ public class ConsultarRutCliente: MonoBehaviour
         if (_rut.All(c => c == '0') )
         {
             OutText.text = "Rut inválido - solo contiene ceros";
+            BotonConsulta.interactable = false;
             return;
         }
         if (_rut.Length > 1)

@@ -31,5 +31,5 @@ public class FacturaCompraViewModel
     public decimal Neto { get; set; }
     public decimal IVA { get; set; }
     public decimal Total { get; set; }
-    public ListaItem ListaItem { get; set; }
+    public ListaItem ListaItem { get; set; } = new ListaItem();
 }

@@ -689,7 +689,7 @@ public class FacturaHandler : MonoBehaviour
 
         if (!ValidacionesGenerales())
         {
-            return ValidacionesGenerales();
+            return false;
         }
 
         return output;
@@ -737,7 +737,7 @@ public class FacturaHandler : MonoBehaviour
       
         if (!ValidacionesGenerales())
         {
-            return ValidacionesGenerales();
+            return false;
         }
 
         return output;

@@ -356,7 +356,7 @@ public class VistaServicio : MonoBehaviour
     }
 
     // Calculo de Bonificción total
-    private void CalcularBonificacionTotal(){
+    public void CalcularBonificacionTotal(){
         decimal precio = 0m;
         decimal bonifV =  0m;
         decimal bonifP = 0m;

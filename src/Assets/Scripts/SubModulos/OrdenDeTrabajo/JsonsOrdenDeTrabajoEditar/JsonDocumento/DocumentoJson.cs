@@ -35,6 +35,6 @@ public class Documento
     public int IdSucursal { get; set; }
     public int IdTipoCliente { get; set; }
     public int? IdTipoAfecto { get; set; }
-    public ListaItem ListaItem { get; set; }
+    public ListaItem ListaItem { get; set; } = new ListaItem();
     public int? IdTipoPago { get; set; }
 }

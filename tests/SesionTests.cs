@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class SesionTests : Prueba
+{
+    [Fact]
+    public void BotonAdministracion_VisibleParaAdministrador()
+    {
+        Assert.Equal("Administrador", Datos.Credenciales.cargo);
+        Assert.True(escena.BotonAdministracion.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void PantallaDeCarga_SeMuestraYSeOcultaTrasLaConsulta()
+    {
+        escena.Evento<GameEventSO>("OnCargaScreen").Raise();
+        Assert.True(escena.Carga.activeSelf);
+        escena.Abrir(escena.Colaboradores);
+        Assert.False(escena.Carga.activeSelf);
+    }
+
+    [Fact]
+    public void ModalDeConfirmacion_ConfirmaOCancela()
+    {
+        GameObject panel = Campo<GameObject>(escena.Confirmacion, "modalPanel");
+        Assert.False(panel.activeSelf);
+        string elegido = null;
+        escena.Confirmacion.ShowModal("¿Anular el voucher?", () => elegido = "si", () => elegido = "no");
+        Assert.True(panel.activeSelf);
+        Assert.Equal("¿Anular el voucher?", Texto(escena.Confirmacion, "messageText"));
+        Click(escena.Confirmacion, "cancelButton");
+        Assert.Equal("no", elegido);
+        Assert.False(panel.activeSelf);
+
+        escena.Confirmacion.ShowModal("¿Quitar el descuento?", () => elegido = "si");
+        Click(escena.Confirmacion, "confirmButton");
+        Assert.Equal("si", elegido);
+        Assert.False(panel.activeSelf);
+    }
+
+    [Fact]
+    public void Configuracion_RecuerdaLaResolucionElegida()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid());
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+        try
+        {
+            PlayerPrefs.SetInt("ResolucionIndex", 9);
+            escena.Abrir(escena.Config);
+            TMP_Dropdown dropdown = escena.Config.resolucionDropdown;
+            Assert.Equal(3, dropdown.value);
+            Assert.Equal(3840, Screen.width);
+
+            dropdown.value = 0;
+            Assert.Equal(0, PlayerPrefs.GetInt("ResolucionIndex"));
+            Assert.Equal(720, Screen.height);
+            Assert.False(Screen.fullScreen);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void ListaColaboradores_MuestraCargoYSucursal()
+    {
+        escena.Abrir(escena.Colaboradores);
+        var filas = Filas<FilaColaborador>(escena.Colaboradores);
+        Assert.Equal(4, filas.Count);
+        FilaColaborador ana = filas.Single(f => f.Nombre.text == "Ana Torres Fuentes");
+        Assert.Equal("Vendedor", ana.Cargo.text);
+        Assert.Equal("Temuco Centro", ana.Sucursal.text);
+        Assert.Equal("atorres@ralretro.cl", ana.Email.text);
+        Assert.Equal("Santiago Ñuñoa", filas.Single(f => f.Nombre.text == "Luisa Díaz Paredes").Sucursal.text);
+        Assert.False(EngineHost.Click(Campo<UnityEngine.UI.Button>(escena.Colaboradores, "botonPaginaSiguiente")));
+    }
+
+    [Fact]
+    public void AsignarSupervisor_SinElegirAvisaYLuegoEnviaElId()
+    {
+        int asignado = 0;
+        GameEventIntSO evento = escena.Evento<GameEventIntSO>("ActualizarSupervisor");
+        GameEventIntListener l = new GameObject("Oyente").AddComponent<GameEventIntListener>();
+        l.Event = evento;
+        evento.RegisterListener(l);
+        l.Response.AddListener(id => asignado = id);
+
+        escena.Abrir(escena.Supervisor);
+        escena.Supervisor.AsignarColaborador();
+        Assert.Equal("Revisar los siguientes valores :  Debe seleccionar un Colaborador.", escena.UltimoMensaje);
+
+        DropdownControllerWithSearch dropdown = Campo<DropdownControllerWithSearch>(escena.Supervisor, "ColaboradoresDropdown");
+        Assert.Equal(5, dropdown.lista.options.Count);
+        dropdown.searchInput.text = "ana";
+        Assert.Equal("Ana Torres Fuentes", dropdown.lista.options[1].text);
+        dropdown.lista.value = 1;
+        escena.Supervisor.AsignarColaborador();
+        Assert.Equal(2, asignado);
+    }
+
+    [Fact]
+    public void ListarCargos_LlenaCargosYAvisa()
+    {
+        int avisos = 0;
+        GameEventSO evento = escena.Evento<GameEventSO>("ListaCargosRecibida");
+        GameEventListener l = new GameObject("Oyente").AddComponent<GameEventListener>();
+        l.Event = evento;
+        evento.RegisterListener(l);
+        l.Response.AddListener(() => avisos++);
+
+        escena.Api.ListarCargos();
+        Assert.Equal(1, avisos);
+        Assert.Equal(new[] { "Administrador", "Vendedor", "Mecánico" }, Datos.Cargos.Select(c => c.cargo));
+    }
+}
+
+public class SesionVendedorTests : Prueba
+{
+    public SesionVendedorTests() : base(2) { }
+
+    [Fact]
+    public void BotonAdministracion_OcultoParaVendedor()
+    {
+        Assert.Equal("Vendedor", Datos.Credenciales.cargo);
+        Assert.False(escena.BotonAdministracion.gameObject.activeSelf);
+    }
+}
