@@ -290,6 +290,7 @@ public class Escena
         Api.ListarCategorias();
         Api.ListarCargos();
         Api.ListarUbicaciones();
+        Api.ListarMarcas();
         EngineHost.Frame();
     }
 
