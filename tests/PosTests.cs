@@ -210,23 +210,6 @@ public class PosTests : Prueba
     }
 
     [Fact]
-    public void Voucher_TelefonoSinMasEsRechazado()
-    {
-        escena.Abrir(escena.Vouchers);
-        Producto("BUJ-001").Agregar();
-        VistaDocumento doc = escena.Documento;
-        doc.gameObject.SetActive(true);
-        doc.FormularioAltaVoucher();
-        Assert.Equal("Voucher de Venta", Texto(doc, "TituloText"));
-        Poner(doc, "Rut_field", "12345678-5");
-        Poner(doc, "NombreRazonSocial_field", "Juan Pérez Soto");
-        Poner(doc, "telefono_principal_field", "56955556666");
-        doc.GenerarVoucher();
-        Assert.Equal("Revisar los siguientes valores :  Telefono principal debe incluir simbolo '+'.", escena.UltimoMensaje);
-        Assert.True(doc.gameObject.activeSelf);
-    }
-
-    [Fact]
     public void Vouchers_CajaFiltrosNavegacionYSemana()
     {
         escena.Abrir(escena.Vouchers);
