@@ -251,6 +251,8 @@ public class Escena
         }
         Vouchers.Extranjero.onValueChanged.AddListener(Vouchers.EsExtranjero);
         Vouchers.Extranjero.onValueChanged.AddListener(VoucherConsulta.EsExtranjero);
+        ClienteOT.Extranjero.onValueChanged.AddListener(ClienteOT.EsExtranjero);
+        ClienteOT.Extranjero.onValueChanged.AddListener(OTConsulta.EsExtranjero);
         // Precio y bonificaciones recalculan la bonificación total del servicio.
         foreach (string c in new[] { "PrecioNeto_field", "BonificacionValor_field", "BonificacionPorcentaje_field" })
         {
