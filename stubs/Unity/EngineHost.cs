@@ -43,11 +43,6 @@ namespace UnityEngine
             diferidas.Clear();
         }
 
-        public static void Frames(int n)
-        {
-            for (int i = 0; i < n; i++) Frame();
-        }
-
         public static void Press(KeyCode k) => teclas.Add(k);
 
         public static bool Click(Button b)

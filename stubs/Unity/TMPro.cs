@@ -65,7 +65,6 @@ namespace TMPro
         public int value { get => m_Value; set => SetValue(value, true); }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-        public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
         // Como TMP_Dropdown.SetValue: sin opciones o sin cambio no hace nada; si no, acota y avisa.
         void SetValue(int v, bool notificar)

@@ -14,7 +14,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> llamadas = new List<UnityAction>();
         public void AddListener(UnityAction call) => llamadas.Add(call);
         public void RemoveListener(UnityAction call) => llamadas.RemoveAll(x => x.Equals(call));
-        public void RemoveAllListeners() => llamadas.Clear();
 
         public void Invoke()
         {
@@ -27,7 +26,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> llamadas = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => llamadas.Add(call);
         public void RemoveListener(UnityAction<T0> call) => llamadas.RemoveAll(x => x.Equals(call));
-        public void RemoveAllListeners() => llamadas.Clear();
 
         public void Invoke(T0 arg0)
         {
@@ -40,7 +38,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0, T1>> llamadas = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => llamadas.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => llamadas.RemoveAll(x => x.Equals(call));
-        public void RemoveAllListeners() => llamadas.Clear();
 
         public void Invoke(T0 arg0, T1 arg1)
         {

@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool notificar)
         {

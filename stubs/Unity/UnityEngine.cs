@@ -127,12 +127,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            var a = GetComponentsInChildren<T>(includeInactive);
-            return a.Length > 0 ? a[0] : default;
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var l = new List<T>();
