@@ -10,8 +10,9 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        // Las máquinas de la tienda corren en español de Chile, y Unity toma la cultura del sistema.
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-CL");
+        CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture;
         string archivo = Path.Combine(AppContext.BaseDirectory, "escena.json");
         Sesion sesion = JsonConvert.DeserializeObject<Sesion>(File.ReadAllText(archivo));
         Escena escena = Escena.Construir(sesion);

@@ -82,6 +82,7 @@ public class ClientesTests : Prueba
         FilaCliente particular = Fila("Juan Pérez Soto");
 
         empresa.VerMas();
+        Assert.False(escena.Carga.activeSelf);
         Assert.Equal("Transporte de carga", Datos.EmpresaConsultada.giro);
         Assert.Equal("Camino a Labranza 1200", Datos.EmpresaConsultada.direccion.direccion);
 

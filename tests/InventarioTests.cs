@@ -18,6 +18,7 @@ public class InventarioTests : Prueba
     {
         escena.Abrir(escena.Productos);
         Assert.Equal(8, Filas<FilaProducto>(escena.Productos).Count);
+        Assert.Equal(new[] { "Todas", "Filtros", "Encendido", "Lubricantes", "Suspensión" }, Campo<TMPro.TMP_Dropdown>(escena.Productos, "FiltroCategorias").options.Select(o => o.text));
         FilaProducto bujia = Filas<FilaProducto>(escena.Productos).Single(f => f.CodInterno.text == "BUJ-001");
         Assert.Equal("NGK", bujia.Marca.text);
         Assert.Equal("BKR6E; 2756", bujia.NPartes.text);

@@ -58,10 +58,18 @@ public class PosTests : Prueba
         EngineHost.Frame();
         Assert.Equal("Cliente frecuente", Filas<FilaDescuentoProducto>(v).Single().Descuento.text);
 
-        Poner(v, "PrecioNeto_field", "16000");
+        Poner(v, "PrecioNeto_field", "45.000");
+        Poner(v, "BonificacionPorcentaje_field", "12,5");
+        Poner(v, "BonificacionValor_field", "0");
         v.ModificarServicio();
         escena.Api.ObtenerServicios(1);
-        Assert.Equal(16000m, Datos.ObtenerServicioPorId(1).Precio);
+        aceite.Seleccionar();
+        Assert.Equal("12,5", Campo<Campo>(v, "BonificacionPorcentaje_field").GetInput());
+        v.ModificarServicio();
+        escena.Api.ObtenerServicios(1);
+        Assert.Equal(45000m, Datos.ObtenerServicioPorId(1).Precio);
+        Assert.Equal(12.5f, Datos.ObtenerServicioPorId(1).BonificacionPorcentaje);
+        Assert.Equal(5625m, Datos.ObtenerServicioPorId(1).BonificacionTotal);
     }
 
     [Fact]

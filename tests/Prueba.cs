@@ -18,7 +18,7 @@ public abstract class Prueba : IDisposable
 
     protected Prueba(int idColaborador = 1)
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-CL");
         EngineHost.Reset();
         string url = "http://127.0.0.1:" + PuertoLibre();
         api = Api.Backend.Construir(new[] { "--urls", url });

@@ -21,16 +21,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            for (int i = 0; i < porIniciar.Count; i++)
-            {
-                var b = porIniciar[i];
-                if (!b.destroyed && b.activado && !b.iniciado)
-                {
-                    b.iniciado = true;
-                    Llamar(b, "Start");
-                }
-            }
-            porIniciar.Clear();
+            Iniciar();
             foreach (var b in conductas.ToArray())
                 if (!b.destroyed && b.activado && b.iniciado) Llamar(b, "Update");
             while (porDestruir.Count > 0)
@@ -72,8 +63,23 @@ namespace UnityEngine
             teclas.Clear();
         }
 
-        // Una rutina iniciada mientras se activan objetos (Awake/OnEnable) corre al terminar esa activación:
-        // como en Unity, la respuesta de la red llega después de que todos los OnEnable se ejecutaron.
+        static void Iniciar()
+        {
+            for (int i = 0; i < porIniciar.Count; i++)
+            {
+                var b = porIniciar[i];
+                if (!b.destroyed && b.activado && !b.iniciado)
+                {
+                    b.iniciado = true;
+                    Llamar(b, "Start");
+                }
+            }
+            porIniciar.Clear();
+        }
+
+        // Una rutina iniciada durante una acción (una activación: Awake, OnEnable y luego Start de lo activado;
+        // o el despacho de un UnityEvent) corre al terminar esa acción: como en Unity, la respuesta de la red
+        // llega frames después.
         internal static int activando;
         internal static readonly List<IEnumerator> diferidas = new List<IEnumerator>();
 
@@ -87,6 +93,10 @@ namespace UnityEngine
             finally
             {
                 activando--;
+            }
+            while (activando == 0 && porIniciar.Count > 0)
+            {
+                Activando(Iniciar);
             }
             while (activando == 0 && diferidas.Count > 0)
             {

@@ -46,7 +46,7 @@ namespace SimpleJSON
         public virtual float AsFloat => (float)AsDouble;
         public virtual bool AsBool => bool.TryParse(Value, out var v) ? v : !string.IsNullOrEmpty(Value);
         // SimpleJSONDotNetTypes: con la cultura actual, como el original.
-        public virtual decimal AsDecimal => decimal.TryParse(Value, out var v) ? v : 0m;
+        public virtual decimal AsDecimal => decimal.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0m;
         public virtual short AsShort => short.TryParse(Value, out var v) ? v : (short)0;
         public virtual JSONArray AsArray => this as JSONArray;
 

@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events: runtime listeners only (no persistent calls).
+// A request started while an event is dispatched finishes after the dispatch, as its answer would in Unity.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -17,7 +18,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (var c in llamadas.ToArray()) c();
+            EngineHost.Activando(() => { foreach (var c in llamadas.ToArray()) c(); });
         }
     }
 
@@ -29,7 +30,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (var c in llamadas.ToArray()) c(arg0);
+            EngineHost.Activando(() => { foreach (var c in llamadas.ToArray()) c(arg0); });
         }
     }
 
@@ -41,7 +42,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (var c in llamadas.ToArray()) c(arg0, arg1);
+            EngineHost.Activando(() => { foreach (var c in llamadas.ToArray()) c(arg0, arg1); });
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 
@@ -16,10 +17,10 @@ public class Campo : MonoBehaviour
         return (inputField.text ?? "").Trim();
     }
 
-    // Numero sin separador de miles "." y con "." como decimal
+    // Numero sin separador de miles "." y con "," como decimal, leido con la cultura actual (es-CL en la tienda)
     public string GetValue()
     {
-        return GetInput().Replace(".", "").Replace(",", ".");
+        return GetInput().Replace(".", "").Replace(",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
     }
 
     public void LimpiarInput()
