@@ -22,12 +22,14 @@ public class Escena
     public readonly List<GameObject> Pantallas = new List<GameObject>();
     readonly List<Component> componentes = new List<Component>();
     GameObject raiz, prefabs;
+    bool busquedaPorRut;
 
     public ApiController Api;
     public DataManager Datos;
     public GameObject Carga;
     public ClientesHandler Clientes;
     public ConsultarRutCliente ConsultaRut;
+    public VistaDatosCliente DatosCliente;
     public ColaboradoresHandler Colaboradores;
     public ProductosHandler Productos;
     public ClasificacionesHandler Clasificaciones;
@@ -102,6 +104,7 @@ public class Escena
 
         Clientes = Agregar<ClientesHandler>(Pantalla("Clientes"));
         ConsultaRut = Agregar<ConsultarRutCliente>(Clientes.gameObject);
+        DatosCliente = Agregar<VistaDatosCliente>(Objeto("DatosCliente", Clientes.gameObject));
         Colaboradores = Agregar<ColaboradoresHandler>(Pantalla("Colaboradores"));
         Productos = Agregar<ProductosHandler>(Pantalla("Productos"));
         Clasificaciones = Agregar<ClasificacionesHandler>(Pantalla("Clasificaciones"));
@@ -138,6 +141,11 @@ public class Escena
         OTConsulta = ClienteOT.consultarCliente;
         Supervisor = Agregar<VistaSupervisor>(Objeto("Supervisor", ot));
         Config = Agregar<Configuracion>(Pantalla("Configuracion"));
+        // Cada búsqueda de RUT usa el tipo de cliente, el campo RUT y el botón de su formulario.
+        UnirConsulta(FacturaConsulta, Factura, Factura.ConsutlarRutBoton);
+        UnirConsulta(VoucherConsulta, Vouchers, VoucherConsulta.BotonConsulta);
+        UnirConsulta(DocumentoConsulta, Documento, DocumentoConsulta.BotonConsulta);
+        UnirConsulta(OTConsulta, ClienteOT, ClienteOT.BuscarRut);
 
         foreach (Component c in componentes.ToArray())
         {
@@ -154,7 +162,7 @@ public class Escena
         Escuchar(sistema, "Modal", (string m) => { Mensajes.Add(m); Console.WriteLine("[Modal] " + m); });
         Escuchar(sistema, "OnCargaScreen", () => Carga.SetActive(true));
         Escuchar(sistema, "OffCargaScreen", () => Carga.SetActive(false));
-        Escuchar(sistema, "ConsultarRut", (string rut) => Api.ConsultarCliente(rut));
+        Escuchar(sistema, "ConsultarRut", (string rut) => { busquedaPorRut = true; Api.ConsultarCliente(rut); });
         Escuchar(sistema, "ConsultarRutPersona", (string rut) => Api.ConsultarRutPersona(rut));
         Escuchar(sistema, "ConsultarRutEmpresa", (string rut) => Api.ConsultarDatosEmpresa(rut));
         Escuchar(sistema, "SeleccionarVenta", (int id) => Api.ObtenerPagoPorIdDocumento(id));
@@ -163,10 +171,13 @@ public class Escena
 
         Escuchar(Clientes, "ListaClientesRecibida", Clientes.ListarClientes);
         Escuchar(Clientes, "RespuestaConsultaCliente", ConsultaRut.RespuestaConsulta);
-        Escuchar(Clientes, "RespuestaConsultaCliente", (string m) => Clientes.ListarCliente());
+        // La lista se redibuja solo con la respuesta de la búsqueda por RUT, no con las de "ver más".
+        Escuchar(Clientes, "RespuestaConsultaCliente", (string m) => { if (busquedaPorRut) Clientes.ListarCliente(); busquedaPorRut = false; });
         Escuchar(Clientes, "RespuestaConsultaClientes", Clientes.RespuestaConsulta);
         Escuchar(Clientes, "AltaClientesExitosa", Clientes.SolicitarListaCliente);
         Escuchar(Clientes, "VerMasCliente", Clientes.ConsutlarMasDatosCliente);
+        Escuchar(DatosCliente, "RespuestaDatosEmpresa", DatosCliente.PopulateEmpresaData);
+        Escuchar(DatosCliente, "RespuestaDatosPersona", DatosCliente.PopulateParticularData);
 
         Escuchar(Colaboradores, "ListaColaboradoresRecibida", Colaboradores.ListarColaboradores);
         Escuchar(Supervisor, "ListaColaboradoresRecibida", Supervisor.ColaboradoresHabilitados);
@@ -200,7 +211,7 @@ public class Escena
         Escuchar(Servicio, "DescuentoBajaExitosa", Servicio.SolicitarDescuentos);
         Escuchar(Servicio, "QuitarDescuento", Servicio.DarBajaDescuento);
         Escuchar(Servicio, "TiposServiciosRecibidos", Servicio.PopulateDropdownTipoServico);
-        Escuchar(Servicio, "SeleccionarServicio", Servicio.FormularioModificarServicio);
+        Escuchar(sistema, "SeleccionarServicio", (int id) => { Abrir(Servicio); Servicio.FormularioModificarServicio(id); });
 
         Escuchar(PosProductos, "ListaProductosVentaRecibida", PosProductos.ActualizarListaProductos);
         Escuchar(PosProductos, "ListaCategoriasRecibida", PosProductos.ActualizarDropdowns);
@@ -208,6 +219,8 @@ public class Escena
         Escuchar(PosServicios, "ServiciosRecibidos", PosServicios.ActualizarListaServicios);
         Escuchar(PosServicios, "TiposServiciosRecibidos", PosServicios.ActualizarDropdowns);
         Escuchar(pos, "AgregarProductoACarro", Pos.AgregarProductoACarro);
+        Escuchar(pos, "AgregarServicioACarro", Pos.AgregarServicioACarro);
+        Escuchar(PosProductos, "ReservaDeStockRecibida", PosProductos.SolicitarListaProductos);
         Escuchar(Detalle, "StockPorProductoRecibido", () => { Detalle.PanelCargaStock.SetActive(false); Detalle.ListarStock(); });
 
         Escuchar(Vouchers, "ListaCajasRecibida", Vouchers.UpdateCajaActual);
@@ -240,13 +253,15 @@ public class Escena
         Escuchar(ClienteOT, "RespuestaDatosEmpresa", ClienteOT.PopulateClienteEmpresaData);
         Escuchar(ClienteOT, "RespuestaConsultaPersona", ClienteOT.RespuestaConsulta);
         Escuchar(ClienteOT, "RespuestaConsultaCliente", ClienteOT.RespuestaConsulta);
+        Escuchar(OT, "ActualizarSupervisor", OT.ActualizarSupervisor);
 
         // Entradas que la escena conecta a sus métodos (campos RUT, toggles de extranjero, fechas).
-        Entrada(ConsultaRut, "Contenido", ConsultaRut.CheckRut, ConsultaRut.AssingStringValue);
+        // El valor se guarda antes de que CheckRut lo formatee: así queda el RUT formateado del cambio anidado.
+        Entrada(ConsultaRut, "Contenido", ConsultaRut.AssingStringValue, ConsultaRut.CheckRut);
         ConsultaRut.BotonConsulta.onClick.AddListener(ConsultaRut.ConsultarRutIngresado);
         foreach (ConsultarCliente c in new[] { FacturaConsulta, VoucherConsulta, DocumentoConsulta, OTConsulta })
         {
-            Entrada(c, "Contenido", c.CheckRut, c.AssingStringValue);
+            Entrada(c, "Contenido", c.AssingStringValue, c.CheckRut);
             c.BotonConsulta.onClick.AddListener(c.ConsultarRutIngresado);
         }
         Vouchers.Extranjero.onValueChanged.AddListener(Vouchers.EsExtranjero);
@@ -473,6 +488,14 @@ public class Escena
         GameEventIntIntListener l = en.AddComponent<GameEventIntIntListener>();
         l.Event = Evento<GameEventIntIntSO>(evento);
         l.Response.AddListener(r);
+    }
+
+    static void UnirConsulta(ConsultarCliente c, Component formulario, UnityEngine.UI.Button boton)
+    {
+        c.TipoCliente = (TMP_Dropdown)formulario.GetType().GetField("TipoCliente").GetValue(formulario);
+        Campo rut = (Campo)formulario.GetType().GetField("Rut_field", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(formulario);
+        typeof(ConsultarCliente).GetField("Contenido", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, rut.inputField);
+        c.BotonConsulta = boton;
     }
 
     static void Entrada(Component c, string campo, UnityAction<string> a, UnityAction<string> b)

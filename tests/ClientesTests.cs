@@ -41,8 +41,10 @@ public class ClientesTests : Prueba
         Assert.Equal("Rut inválido", Texto(escena.ConsultaRut, "OutText"));
         Assert.False(EngineHost.Click(escena.ConsultaRut.BotonConsulta));
 
-        Escribir(escena.ConsultaRut, "Contenido", "123456785");
-        Assert.Equal("12345678-5", Campo<TMPro.TMP_InputField>(escena.ConsultaRut, "Contenido").text);
+        TMPro.TMP_InputField rut = Campo<TMPro.TMP_InputField>(escena.ConsultaRut, "Contenido");
+        rut.text = "";
+        foreach (char c in "123456785") rut.text += c;
+        Assert.Equal("12345678-5", rut.text);
         Click(escena.ConsultaRut, "BotonConsulta");
         EngineHost.Frame();
         Assert.Equal("Cliente encontrado", Texto(escena.ConsultaRut, "OutConsultaText"));
@@ -81,15 +83,17 @@ public class ClientesTests : Prueba
         FilaCliente empresa = Fila("Transportes del Sur Ltda.");
         FilaCliente particular = Fila("Juan Pérez Soto");
 
+        int filas = Filas<FilaCliente>(escena.Clientes).Count;
+        VistaDatosCliente datos = escena.DatosCliente;
+
         empresa.VerMas();
         Assert.False(escena.Carga.activeSelf);
-        Assert.Equal("Transporte de carga", Datos.EmpresaConsultada.giro);
-        Assert.Equal("Camino a Labranza 1200", Datos.EmpresaConsultada.direccion.direccion);
+        Assert.Equal(("Transporte de carga", "Camino a Labranza 1200"), (datos.GiroText.text, datos.DireccionText.text));
 
         particular.VerMas();
-        Assert.Equal("Juan Pérez Soto", Datos.ParticularConsultado.nombre);
-        Assert.Equal("Los Aromos 123", Datos.ParticularConsultado.direccion);
-        Assert.Equal("+56452998877", Datos.ParticularConsultado.telefono_secundario);
+        EngineHost.Frame();
+        Assert.Equal(("Juan Pérez Soto", "Los Aromos 123", "+56452998877"), (datos.NombreRazonSocialText.text, datos.DireccionText.text, datos.TelefonoSecundarioText.text));
+        Assert.Equal(filas, Filas<FilaCliente>(escena.Clientes).Count);
     }
 
     [Fact]
@@ -134,7 +138,7 @@ public class ClientesTests : Prueba
     public void ConsultaEmpresaEnVoucher_LlenaReceptorYAvisaSiNoExiste()
     {
         escena.Abrir(escena.Vouchers);
-        escena.VoucherConsulta.TipoCliente.value = 1;
+        escena.Vouchers.TipoCliente.value = 1;
         Escribir(escena.VoucherConsulta, "Contenido", "111111111");
         Click(escena.VoucherConsulta, "BotonConsulta");
         Assert.Equal("Empresa no encontrada", escena.UltimoMensaje);

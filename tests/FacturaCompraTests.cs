@@ -104,6 +104,8 @@ public class FacturaCompraTests : Prueba
         Assert.Equal("Stock actualizado con éxito", escena.UltimoMensaje);
         Assert.Equal(8, Datos.documentoConsultado.IdTipoDocumento);
         Assert.True(F.CargarNegocioButton.activeSelf);
+        Assert.False(Campo<TMPro.TMP_InputField>(escena.FacturaConsulta, "Contenido").interactable);
+        Assert.False(EngineHost.Click(escena.FacturaConsulta.BotonConsulta));
         escena.Abrir(escena.PosProductos);
         Assert.Equal("17", Filas<FilaProductoVenta>(escena.PosProductos).Single(f => f.CodInterno.text == "FIL-002").Stock.text);
     }

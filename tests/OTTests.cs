@@ -21,12 +21,15 @@ public class OTTests : Prueba
         Assert.Equal(1, Datos.ordenesConsultadas.Single().NumeroOrden);
         api.CrearOModificarOrdenDeTrabajo(new AltaOrdenDeTrabajoViewModel
         {
-            IdCliente = 1, RutCliente = cliente.RutCliente, IdTipoCliente = cliente.TipoCliente, IdVehiculo = 1, IdEstadoOT = 1,
+            IdCliente = 1, RutCliente = cliente.RutCliente, IdTipoCliente = cliente.TipoCliente, IdVehiculo = 1, IdEstadoOT = (int)estado_ot.LISTO,
             IdSupervisor = 1, IdSucursal = 1, Comentario = "Ruido en frenos", FechaEntrada = DateTime.Now, TiempoEstimado = 45,
             Carro = new ListaItem { Items = { new Item { IdTipoItem = 2, Codigo = 2, Descripcion = "Diagnóstico scanner", Cantidad = 1, PrecioUnitario = 25000 } } }
         });
         Assert.Equal("Orden de trabajo Guardada.", escena.UltimoMensaje);
         Assert.Equal((2, "12345678-5"), (Datos.ordenConsultada.NumeroOrden, Datos.ordenConsultada.RutCliente));
+        Click(escena.OTConsulta, "BotonConsulta");
+        Assert.False(escena.ClienteOT.TipoCliente.interactable);
+        Assert.False(Campo<TMPro.TMP_InputField>(escena.OTConsulta, "Contenido").interactable);
         api.ObtenerOrdenesSemanaActual(1);
         Assert.Equal(2, Datos.ordenesConsultadas.Count);
         api.ObtenerTodasLasOrdenes(1);

@@ -47,8 +47,8 @@ public class PosTests : Prueba
         Assert.Equal("1 Hora 30 min", Servicios().Single(f => f.Nombre.text == "Lavado de motor").HH.text);
         Assert.Equal(1500m, Datos.servicios.Single(s => s.Nombre == "Lavado de motor").BonificacionTotal);
         FilaServicioVenta aceite = Servicios().Single(f => f.Nombre.text == "Cambio de aceite");
-        escena.Abrir(v);
         aceite.Seleccionar();
+        Assert.True(v.gameObject.activeInHierarchy);
         Assert.Equal("1", Texto(v, "CodServicio"));
         Assert.Equal("Temuco Centro", Texto(v, "NombreSucursal"));
         List<FilaDescuentoProducto> descuentos = Filas<FilaDescuentoProducto>(v);
@@ -165,6 +165,30 @@ public class PosTests : Prueba
         pos.descuentoAdicional = 10;
         pos.ObtenerListaActual();
         Assert.Equal((152064m, 16896m, 127784.87m), (pos.TOTAL, pos.TOTAL_DESCUENTOS, pos.NETO));
+
+        pos.descuentoAdicional = 0;
+        FilaServicioVenta alineacion = Servicios().Single(f => f.Nombre.text == "Alineación");
+        alineacion.Agregar();
+        alineacion.Agregar();
+        Item servicio = Datos.CarroActual.Items.Last();
+        Assert.Equal((2, 3, "Alineación", 2, 208960m), (servicio.IdTipoItem, servicio.Codigo.Value, servicio.Descripcion, servicio.Cantidad, pos.TOTAL));
+
+        // El voucher reserva el stock: la lista del POS se actualiza y el carro ya no acepta lo que no queda.
+        escena.Documento.gameObject.SetActive(true);
+        escena.Documento.FormularioAltaVoucher();
+        Escribir(escena.DocumentoConsulta, "Contenido", "12345678-5");
+        Click(escena.DocumentoConsulta, "BotonConsulta");
+        escena.Documento.GenerarVoucher();
+        string numero = Datos.documentoConsultado.NumeroDocumento.ToString();
+        escena.Vouchers.VaciarVoucher();
+        EngineHost.Frame();
+        Assert.Equal("0", Producto("BOB-001").Stock.text);
+        Producto("BOB-001").Agregar();
+        Assert.Empty(Datos.CarroActual.Items);
+
+        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero).Seleccionar();
+        Servicios().Single(f => f.Nombre.text == "Alineación").Agregar();
+        Assert.Equal("El voucher cargado no se puede modificar.", escena.UltimoMensaje);
     }
 
     [Fact]

@@ -84,13 +84,7 @@ public class SesionTests : Prueba
     [Fact]
     public void AsignarSupervisor_SinElegirAvisaYLuegoEnviaElId()
     {
-        int asignado = 0;
-        GameEventIntSO evento = escena.Evento<GameEventIntSO>("ActualizarSupervisor");
-        GameEventIntListener l = new GameObject("Oyente").AddComponent<GameEventIntListener>();
-        l.Event = evento;
-        evento.RegisterListener(l);
-        l.Response.AddListener(id => asignado = id);
-
+        escena.Api.ObtenerOTPorId(1);
         escena.Abrir(escena.Supervisor);
         escena.Supervisor.AsignarColaborador();
         Assert.Equal("Revisar los siguientes valores :  Debe seleccionar un Colaborador.", escena.UltimoMensaje);
@@ -101,7 +95,7 @@ public class SesionTests : Prueba
         Assert.Equal("Ana Torres Fuentes", dropdown.lista.options[1].text);
         dropdown.lista.value = 1;
         escena.Supervisor.AsignarColaborador();
-        Assert.Equal(2, asignado);
+        Assert.Equal(2, Datos.ordenConsultada.IdSupervisor);
     }
 
     [Fact]

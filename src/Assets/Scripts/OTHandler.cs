@@ -11,6 +11,12 @@ public class OTHandler : MonoBehaviour
         return orden != null ? orden.IdEstadoOT : -1;
     }
 
+    // Supervisor elegido en VistaSupervisor para la OT cargada
+    public void ActualizarSupervisor(int idColaborador)
+    {
+        DataManager.Instance.ordenConsultada.IdSupervisor = idColaborador;
+    }
+
     public void CompletarTarea()
     {
         tareasPendientes = Mathf.Max(0, tareasPendientes - 1);

@@ -14,6 +14,7 @@ public class FilaServicioVenta : MonoBehaviour
 
     public Image Background;
     public GameEventIntSO SeleccionarServicio;
+    public GameEventIntSO AgregarServicioACarro;
     private int id;
 
     public void SetId(int _id)
@@ -24,5 +25,10 @@ public class FilaServicioVenta : MonoBehaviour
     public void Seleccionar()
     {
         SeleccionarServicio.Raise(id);
+    }
+
+    public void Agregar()
+    {
+        AgregarServicioACarro.Raise(id);
     }
 }

@@ -84,6 +84,26 @@ public class PosHandler : MonoBehaviour
         ActualizarCarro();
     }
 
+    public void AgregarServicioACarro(int idServicio)
+    {
+        if (reservado)
+        {
+            Modal.Raise("El voucher cargado no se puede modificar.");
+            return;
+        }
+        Servicio s = DataManager.Instance.ObtenerServicioPorId(idServicio);
+        Item item = carro.Items.Find(i => i.IdTipoItem == 2 && i.Codigo == idServicio);
+        if (item != null)
+        {
+            item.Cantidad++;
+        }
+        else
+        {
+            carro.Items.Add(new Item { IdTipoItem = 2, Codigo = idServicio, Descripcion = s.Nombre, Cantidad = 1, PrecioUnitario = s.Precio, Estado = true });
+        }
+        ActualizarCarro();
+    }
+
     // Reserva de stock de los productos del carro (null si no hay nada que reservar)
     public List<Stock> GetStock(int idSucursal)
     {
