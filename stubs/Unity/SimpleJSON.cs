@@ -39,7 +39,6 @@ namespace SimpleJSON
 
         public virtual JSONNode this[string aKey] { get => null; set { } }
         public virtual string Value { get => ""; set { } }
-        public virtual int Count => 0;
         public virtual bool IsNull => false;
         public virtual double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0.0;
         public virtual int AsInt => (int)AsDouble;
@@ -50,19 +49,6 @@ namespace SimpleJSON
         public virtual short AsShort => short.TryParse(Value, out var v) ? v : (short)0;
         public virtual JSONArray AsArray => this as JSONArray;
 
-        internal virtual IEnumerable<KeyValuePair<string, JSONNode>> Pares() => Enumerable.Empty<KeyValuePair<string, JSONNode>>();
-        public virtual Enumerator GetEnumerator() => new Enumerator(Pares().GetEnumerator());
-
-        public struct Enumerator
-        {
-            readonly IEnumerator<KeyValuePair<string, JSONNode>> e;
-            internal Enumerator(IEnumerator<KeyValuePair<string, JSONNode>> e) { this.e = e; }
-            public KeyValuePair<string, JSONNode> Current => e.Current;
-            public bool MoveNext() => e.MoveNext();
-        }
-
-        public override string ToString() => tok == null ? "" : tok.ToString(Formatting.None);
-
         static bool Nulo(object o) => o == null || o is JSONNull || o is JSONLazy;
         public static bool operator ==(JSONNode a, object b) => ReferenceEquals(a, b) || (Nulo(a) && Nulo(b)) || (!Nulo(a) && a.Equals(b));
         public static bool operator !=(JSONNode a, object b) => !(a == b);
@@ -71,17 +57,10 @@ namespace SimpleJSON
 
         public static implicit operator string(JSONNode d) => d == null ? null : d.Value;
         public static implicit operator int(JSONNode d) => d == null ? 0 : d.AsInt;
-        public static implicit operator long(JSONNode d) => d == null ? 0 : (long)d.AsDouble;
-        public static implicit operator double(JSONNode d) => d == null ? 0 : d.AsDouble;
-        public static implicit operator float(JSONNode d) => d == null ? 0 : d.AsFloat;
-        public static implicit operator decimal(JSONNode d) => d == null ? 0 : d.AsDecimal;
-        public static implicit operator bool(JSONNode d) => d == null ? false : d.AsBool;
-        public static implicit operator JSONNode(KeyValuePair<string, JSONNode> aKeyValue) => aKeyValue.Value;
     }
 
     public class JSONObject : JSONNode
     {
-        public JSONObject() : this(new JObject()) { }
         internal JSONObject(JObject o) { tok = o; }
 
         public override JSONNode this[string aKey]
@@ -92,10 +71,6 @@ namespace SimpleJSON
                 return t == null ? new JSONLazy() : Envolver(t);
             }
         }
-
-        public override int Count => ((JObject)tok).Count;
-        internal override IEnumerable<KeyValuePair<string, JSONNode>> Pares() =>
-            ((JObject)tok).Properties().Select(p => new KeyValuePair<string, JSONNode>(p.Name, Envolver(p.Value)));
     }
 
     public class JSONArray : JSONNode
@@ -103,12 +78,8 @@ namespace SimpleJSON
         public JSONArray() : this(new JArray()) { }
         internal JSONArray(JArray a) { tok = a; }
 
-        public override int Count => ((JArray)tok).Count;
-        internal override IEnumerable<KeyValuePair<string, JSONNode>> Pares() =>
-            ((JArray)tok).Select(t => new KeyValuePair<string, JSONNode>(string.Empty, Envolver(t)));
-
         // A diferencia del original, `foreach (var n in arreglo)` entrega JSONNode (ver gaps.md c-1).
-        public new IEnumerator<JSONNode> GetEnumerator() => ((JArray)tok).Select(Envolver).GetEnumerator();
+        public IEnumerator<JSONNode> GetEnumerator() => ((JArray)tok).Select(Envolver).GetEnumerator();
     }
 
     public class JSONNull : JSONNode

@@ -38,7 +38,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0, T1>> llamadas = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => llamadas.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => llamadas.RemoveAll(x => x.Equals(call));
 
         public void Invoke(T0 arg0, T1 arg1)
         {

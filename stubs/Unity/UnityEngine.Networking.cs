@@ -29,7 +29,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success = 1, ConnectionError, ProtocolError }
 
         static readonly HttpClient cliente = new HttpClient();
         readonly List<KeyValuePair<string, string>> cabeceras = new List<KeyValuePair<string, string>>();

@@ -17,17 +17,13 @@ namespace UnityEngine
         static bool Nulo(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object x, Object y) => Nulo(x) ? Nulo(y) : !Nulo(y) && ReferenceEquals(x, y);
         public static bool operator !=(Object x, Object y) => !(x == y);
-        public static implicit operator bool(Object o) => !Nulo(o);
         public override bool Equals(object o) => (o == null || o is Object) && this == (Object)o;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj)
         {
             if (obj is object) EngineHost.porDestruir.Add(obj);
         }
-
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -48,7 +44,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public T GetComponent<T>() => go.GetComponent<T>();
     }
 
     public class Transform : Component
@@ -267,8 +262,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
     }
 
     public static class Mathf
@@ -292,7 +285,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Delete = 127,
+        Tab = 9, Return = 13, Delete = 127,
         KeypadEnter = 271, PageUp = 280, PageDown = 281
     }
 
@@ -310,7 +303,6 @@ namespace UnityEngine
     public class SpaceAttribute : Attribute
     {
         public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
     }
 }
 
