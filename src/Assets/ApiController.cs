@@ -401,13 +401,6 @@ public partial class ApiController : MonoBehaviour
             request.SetRequestHeader("Content-Type", "application/json");
         }
         request.SetRequestHeader("Accept", "application/json");
-
-        // Token de la sesión del colaborador, si ya inició sesión
-        string token = DataManager.Instance?.Credenciales?.Token;
-        if (!string.IsNullOrEmpty(token))
-        {
-            request.SetRequestHeader("Authorization", "Bearer " + token);
-        }
         return request;
     }
 
