@@ -165,7 +165,7 @@ public class FacturaCompraTests : Prueba
         Assert.Equal("8.990", filas[0].PrecioFinalActual_Text.text);
         Assert.Equal("4.500", filas[0].PrecioUnitarioAnterior_Text.text);
 
-        filas[0].UpdatePrecioFinal("4000");
+        filas[0].precioFinal_Input.text = "4.000";
         escena.Negocio.CargarPreciosDeFacturaDeCompra();
         Assert.Contains("FIL-001 no puede ser menor a su costo total", escena.UltimoMensaje);
 
@@ -193,9 +193,10 @@ public class FacturaCompraTests : Prueba
         Assert.Equal("5.090", f.CostoTotal_Text.text);
         f.margen_Input.text = "20";
         f.variacionPorcentaje_Input.text = "-5";
-        f.UpdatePorcentaje("");
+        f.AutoCalcularValor();
         Assert.Equal("6.905", f.Sugerido_Text.text);
-        f.UpdatePrecioFinal("11.900");
+        f.precioFinal_Input.text = "11.900";
+        f.AutoCalcularValor();
         Assert.Equal("10.000,00", f.Neto_Text.text);
         Assert.Equal("1.900,00", f.IVA_Text.text);
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -128,25 +127,6 @@ public class FilaNegocioFactura : MonoBehaviour
     private decimal Leer(TMP_InputField input)
     {
         return decimal.TryParse(input.text, NumberStyles.Number, cl, out decimal valor) ? valor : 0;
-    }
-
-    // Entradas (las conecta la escena a onValueChanged)
-    public void UpdatePorcentaje(string text)
-    {
-        AutoCalcularValor();
-    }
-
-    public void UpdateFleteValor(string text) { UpdateEntero(text, fleteValor_Input); }
-    public void UpdateLeyRepValor(string text) { UpdateEntero(text, leyRepValor_Input); }
-    public void UpdatePrecioFinal(string text) { UpdateEntero(text, precioFinal_Input); }
-
-    private void UpdateEntero(string text, TMP_InputField input)
-    {
-        string digitos = new string(text.Where(char.IsDigit).ToArray());
-        decimal valor = digitos.Length > 0 ? decimal.Parse(digitos) : 0;
-        input.SetTextWithoutNotify(valor.ToString("N0", cl));
-        input.stringPosition = input.text.Length;
-        AutoCalcularValor();
     }
 
     public void CargarSugeridoComoPrecioFinal()
