@@ -126,7 +126,6 @@ public class ClientesHandler : MonoBehaviour
     public void ListarCliente()
     {
         LimpiarLista();
-        // Solo el cliente consultado (antes la pagina tambien mostraba el primero de la lista)
         ClientesActuales = new List<Cliente>();
         if (DataManager.Instance.clienteConsultado != null)
         {

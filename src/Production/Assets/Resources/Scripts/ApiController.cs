@@ -932,12 +932,12 @@ public partial class ApiController : MonoBehaviour
     public void ObtenerDescuentosProductosPorSucursal(int idSucursal)
     {
         // Nadie guarda esta lista todavía: solo se avisa que llegó
-        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_PRODUCTOS_ACTIVOS, RequestType.POST, new { IdSucursal = idSucursal }, DescuentosProductosRecibidos, false));
+        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_PRODUCTOS_ACTIVOS, RequestType.POST, new IdSucursalViewModel { IdSucursal = idSucursal }, DescuentosProductosRecibidos, false));
     }
 
     public void ObtenerDescuentosServiciosPorSucursal(int idSucursal)
     {
-        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_SERVICIOS_ACTIVOS, RequestType.POST, new { IdSucursal = idSucursal }, DescuentosServiciosRecibidos, false));
+        StartCoroutine(ConfirmarOperacionAPI(LISTA_DESCUENTOS_SERVICIOS_ACTIVOS, RequestType.POST, new IdSucursalViewModel { IdSucursal = idSucursal }, DescuentosServiciosRecibidos, false));
     }
 
     public void ObtenerDescuentosActivosPorServicioYSucursal(int idServicio, int idSucursal)
