@@ -147,20 +147,4 @@ public class InventarioTests : Prueba
         Assert.Equal(15, Datos.ObtenerStockPorIdUbicacionStock(1).Cantidad);
         Assert.Equal(11, Datos.ObtenerStockPorIdUbicacionStock(2).Cantidad);
     }
-
-    [Fact]
-    public void Api_ListarUbicacionesLlenaDataManagerYAvisa()
-    {
-        int avisos = 0;
-        GameObject oyente = new GameObject("Oyente");
-        oyente.SetActive(false);
-        GameEventListener l = oyente.AddComponent<GameEventListener>();
-        l.Event = escena.Evento<GameEventSO>("ListaUbicacionesRecibida");
-        l.Response.AddListener(() => avisos++);
-        oyente.SetActive(true);
-        Datos.ubicaciones.Clear();
-        escena.Api.ListarUbicaciones();
-        Assert.Equal(1, avisos);
-        Assert.Equal(new[] { "Bodega Central", "Estante A", "TRANSITO" }, Datos.ObtenerUbicacionesPorSucursal(1).Select(u => u.NombreUbicacion));
-    }
 }

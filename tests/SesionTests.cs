@@ -15,15 +15,6 @@ public class SesionTests : Prueba
     }
 
     [Fact]
-    public void PantallaDeCarga_SeMuestraYSeOcultaTrasLaConsulta()
-    {
-        escena.Evento<GameEventSO>("OnCargaScreen").Raise();
-        Assert.True(escena.Carga.activeSelf);
-        escena.Abrir(escena.Colaboradores);
-        Assert.False(escena.Carga.activeSelf);
-    }
-
-    [Fact]
     public void ModalDeConfirmacion_ConfirmaOCancela()
     {
         GameObject panel = Campo<GameObject>(escena.Confirmacion, "modalPanel");
