@@ -62,4 +62,15 @@ public abstract class Prueba : IDisposable
     protected static void Escribir(object o, string nombre, string texto) => Campo<TMP_InputField>(o, nombre).text = texto;
 
     protected static void Click(object o, string nombre) => Assert.True(EngineHost.Click(Campo<UnityEngine.UI.Button>(o, nombre)));
+
+    // Un oyente como los de la escena: se agrega inactivo, recibe el evento y se registra al activarse
+    protected static T Oyente<T>(ScriptableObject evento) where T : MonoBehaviour
+    {
+        GameObject objeto = new GameObject("Oyente");
+        objeto.SetActive(false);
+        T oyente = objeto.AddComponent<T>();
+        typeof(T).GetField("Event").SetValue(oyente, evento);
+        objeto.SetActive(true);
+        return oyente;
+    }
 }

@@ -93,11 +93,7 @@ public class SesionTests : Prueba
     public void ListarCargos_LlenaCargosYAvisa()
     {
         int avisos = 0;
-        GameEventSO evento = escena.Evento<GameEventSO>("ListaCargosRecibida");
-        GameEventListener l = new GameObject("Oyente").AddComponent<GameEventListener>();
-        l.Event = evento;
-        evento.RegisterListener(l);
-        l.Response.AddListener(() => avisos++);
+        Oyente<GameEventListener>(escena.Evento<GameEventSO>("ListaCargosRecibida")).Response.AddListener(() => avisos++);
 
         escena.Api.ListarCargos();
         Assert.Equal(1, avisos);
