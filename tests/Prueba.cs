@@ -16,14 +16,14 @@ public abstract class Prueba : IDisposable
     protected readonly Escena escena;
     protected DataManager Datos => DataManager.Instance;
 
-    protected Prueba(int idColaborador = 1)
+    protected Prueba()
     {
         CultureInfo.CurrentCulture = new CultureInfo("es-CL");
         EngineHost.Reset();
         string url = "http://127.0.0.1:" + PuertoLibre();
         api = Api.Backend.Construir(new[] { "--urls", url });
         api.StartAsync().GetAwaiter().GetResult();
-        escena = Escena.Construir(new Sesion { idSucursal = 1, idColaborador = idColaborador, rutCasaMatriz = "76123456-0", urlApi = url });
+        escena = Escena.Construir(new Sesion { idSucursal = 1, idColaborador = 1, rutCasaMatriz = "76123456-0", urlApi = url });
     }
 
     static int PuertoLibre()

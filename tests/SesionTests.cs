@@ -7,11 +7,16 @@ using Xunit;
 
 public class SesionTests : Prueba
 {
+    // LoginSuccessful verifica el cargo de la sesión: el botón queda solo para el Administrador
     [Fact]
-    public void BotonAdministracion_VisibleParaAdministrador()
+    public void BotonAdministracion_VisibleParaAdministradorYOcultoParaVendedor()
     {
         Assert.Equal("Administrador", Datos.Credenciales.cargo);
         Assert.True(escena.BotonAdministracion.gameObject.activeInHierarchy);
+
+        Datos.Credenciales = new CredencialesColaborador { id = 2, cargo = "Vendedor" };
+        escena.Evento<GameEventSO>("LoginSuccessful").Raise();
+        Assert.False(escena.BotonAdministracion.gameObject.activeSelf);
     }
 
     [Fact]
@@ -98,17 +103,5 @@ public class SesionTests : Prueba
         escena.Api.ListarCargos();
         Assert.Equal(1, avisos);
         Assert.Equal(new[] { "Administrador", "Vendedor", "Mecánico" }, Datos.Cargos.Select(c => c.cargo));
-    }
-}
-
-public class SesionVendedorTests : Prueba
-{
-    public SesionVendedorTests() : base(2) { }
-
-    [Fact]
-    public void BotonAdministracion_OcultoParaVendedor()
-    {
-        Assert.Equal("Vendedor", Datos.Credenciales.cargo);
-        Assert.False(escena.BotonAdministracion.gameObject.activeSelf);
     }
 }
