@@ -252,19 +252,21 @@ public class PosTests : Prueba
             EngineHost.Frame();
             return Filas<FilaVoucher>(v);
         }
+        string[] Vistas() => Lista().Select(f => f.Numero.text + " " + f.RutCliente.text + " " + f.Total.text).ToArray();
+        // La lista es la del día; el día 1 el seed se junta en hoy y la lista trae también los documentos anteriores
+        bool dia1 = DateTime.Today.Day == 1;
 
         v.searchNRut.text = "77234567";
         EngineHost.Press(KeyCode.Return);
-        Assert.All(Lista(), f => Assert.Equal("77234567-4", f.RutCliente.text));
+        Assert.Equal(dia1 ? new[] { "2 77234567-4 65.980", "1 77234567-4 25.000" } : new[] { "2 77234567-4 65.980" }, Vistas());
         v.searchNRut.text = "";
         v.searchNombre.text = "juan";
         v.AplicarFiltrosVoucher();
-        Assert.All(Lista(), f => Assert.Equal("Juan Pérez Soto", f.NombreCliente.text));
+        Assert.Equal(dia1 ? new[] { "1 12345678-5 23.990", "1 12345678-5 13.960" } : new[] { "1 12345678-5 23.990" }, Vistas());
         v.searchNombre.text = "";
         v.searchNDocumento.text = "2";
         v.AplicarFiltrosVoucher();
-        Assert.All(Lista(), f => Assert.Equal("2", f.Numero.text));
-        Assert.NotEmpty(Lista());
+        Assert.Equal(dia1 ? new[] { "2 77234567-4 65.980", "4512 76123456-0 64.000", "2 15678432-K 20.000" } : new[] { "2 77234567-4 65.980", "2 15678432-K 20.000" }, Vistas());
 
         v.LimpiarFiltrosVoucher();
         Lista()[0].Seleccionar();
