@@ -186,7 +186,7 @@ public class PosTests : Prueba
         Producto("BOB-001").Agregar();
         Assert.Empty(Datos.CarroActual.Items);
 
-        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero).Seleccionar();
+        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5").Seleccionar();
         Servicios().Single(f => f.Nombre.text == "Alineación").Agregar();
         Assert.Equal("El voucher cargado no se puede modificar.", escena.UltimoMensaje);
     }

@@ -8,10 +8,11 @@ public class ReportesTests : Prueba
 {
     static decimal N(string texto) => decimal.Parse(texto.Replace(".", ""));
 
-    // Los pagos de hoy dependen de la fecha (el seed se junta en el día 1), así que se comparan los totales entre sí
+    // Pagos y retiros de hoy en la Caja 1; el día 1 el seed se junta en hoy y se suman también los anteriores
     [Fact]
     public void ReporteDelDia_TotalesRetirosYPagoDeUnaVenta()
     {
+        bool dia1 = DateTime.Today.Day == 1;
         escena.Abrir(escena.Vouchers);
         ReporteDelDia r = escena.ReporteDia;
         escena.Abrir(r);
@@ -19,8 +20,7 @@ public class ReportesTests : Prueba
         FilaVenta venta = filas.Single(f => f.Comprobantes.text.Contains("TC-7788"));
         Assert.Equal(("5.000", "15.000", "20.000"), (venta.TotalEfectivo.text, venta.TotalCredito.text, venta.TotalGeneral.text));
         Assert.Equal(filas.Sum(f => N(f.TotalGeneral.text)), N(Texto(r, "TotalGeneral")));
-        Assert.True(N(Texto(r, "TotalRetiros")) >= 10000);
-        Assert.Equal(N(Texto(r, "TotalGeneral")) - N(Texto(r, "TotalRetiros")), N(Texto(r, "TotalDiario")));
+        Assert.Equal(dia1 ? ("58.960", "15.000", "43.960") : ("20.000", "10.000", "10.000"), (Texto(r, "TotalGeneral"), Texto(r, "TotalRetiros"), Texto(r, "TotalDiario")));
 
         venta.Seleccionar();
         Assert.Equal("Pago obtenido con éxito.", escena.UltimoMensaje);
@@ -38,11 +38,12 @@ public class ReportesTests : Prueba
         escena.Abrir(r);
         r.SolicitarListaVentas();
         string[] totales = { "TotalGeneral", "TotalEfectivo", "TotalDebito", "TotalCredito", "TotalTranferencias", "TotalRetiros", "TotalDiario" };
-        Assert.Equal(new[] { "58.960", "18.960", "10.000", "15.000", "15.000", "15.000", "43.960" }, totales.Select(t => Texto(r, t)));
+        Assert.Equal(new[] { "73.960", "33.960", "10.000", "15.000", "15.000", "18.000", "55.960" }, totales.Select(t => Texto(r, t)));
         EngineHost.Frame();
-        Assert.Equal(58960m, Filas<FilaVentaMes>(r).Sum(f => N(f.TotalGeneral.text)));
+        Assert.Equal(73960m, Filas<FilaVentaMes>(r).Sum(f => N(f.TotalGeneral.text)));
     }
 
+    // La Caja 2 de la sucursal tiene un pago de 15.000 y un retiro de 3.000: entran en la sucursal, no en la Caja 1
     [Fact]
     public void ReporteDelMesCaja_TotalesDeLaCajaConRetiros()
     {
@@ -51,6 +52,10 @@ public class ReportesTests : Prueba
         escena.Abrir(r);
         r.SolicitarListaVentas();
         Assert.Equal(("58.960", "15.000", "43.960"), (Texto(r, "TotalGeneral"), Texto(r, "TotalRetiros"), Texto(r, "TotalDiario")));
+        ReporteDelMes sucursal = escena.ReporteMes;
+        escena.Abrir(sucursal);
+        sucursal.SolicitarListaVentas();
+        Assert.Equal(("73.960", "18.000", "55.960"), (Texto(sucursal, "TotalGeneral"), Texto(sucursal, "TotalRetiros"), Texto(sucursal, "TotalDiario")));
     }
 
     [Fact]

@@ -21,7 +21,7 @@ public class VentaTests : Prueba
         escena.Documento.GenerarVoucher();
         string numero = Datos.documentoConsultado.NumeroDocumento.ToString();
 
-        FilaVoucher fila = Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero);
+        FilaVoucher fila = Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5");
         fila.Seleccionar();
         escena.Vouchers.ValidarVoucher();
         Assert.True(escena.Pago.gameObject.activeSelf);
