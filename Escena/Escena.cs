@@ -308,6 +308,7 @@ public class Escena
         Api.ListarCargos();
         Api.ListarUbicaciones();
         Api.ListarMarcas();
+        Api.ListarOrigenes();
         EngineHost.Frame();
     }
 

@@ -20,7 +20,7 @@ public class InventarioTests : Prueba
         Assert.Equal(8, Filas<FilaProducto>(escena.Productos).Count);
         Assert.Equal(new[] { "Todas", "Filtros", "Encendido", "Lubricantes", "Suspensión" }, Campo<TMPro.TMP_Dropdown>(escena.Productos, "FiltroCategorias").options.Select(o => o.text));
         FilaProducto bujia = Filas<FilaProducto>(escena.Productos).Single(f => f.CodInterno.text == "BUJ-001");
-        Assert.Equal("NGK", bujia.Marca.text);
+        Assert.Equal(("NGK", "Japón"), (bujia.Marca.text, bujia.Origen.text));
         Assert.Equal("BKR6E; 2756", bujia.NPartes.text);
 
         Escribir(escena.Productos, "searchCodigo", "FIL*");
@@ -44,6 +44,7 @@ public class InventarioTests : Prueba
     [InlineData("bo*ch", "BOB-001,FIL-003")]
     [InlineData("\"filtro aire c2774\"", "FIL-002")]
     [InlineData("\"filtro\"", "")]
+    [InlineData("\"alemania\"", "BOB-001,FIL-001,FIL-002,FIL-003")]
     public void Busqueda_ComodinesYFraseExacta(string busqueda, string esperados)
     {
         escena.Abrir(escena.Productos);

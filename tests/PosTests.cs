@@ -116,6 +116,8 @@ public class PosTests : Prueba
         Assert.Equal(("26", "Bodega Central", "8.990"), (filtro.Stock.text, filtro.Ubicacion.text, filtro.Precio.text));
         escena.PosProductos.searchInputField.text = "bosch";
         Assert.Equal(new[] { "BOB-001", "FIL-003" }, Codigos());
+        escena.PosProductos.searchInputField.text = "japón";
+        Assert.Equal(new[] { "BUJ-001" }, Codigos());
         escena.PosProductos.searchInputField.text = "";
         escena.PosProductos.FiltroCategorias.value = 2;
         Assert.Equal(new[] { "BOB-001", "BUJ-001" }, Codigos());

@@ -340,6 +340,7 @@ public partial class ApiController : MonoBehaviour
 
     //Clasificaciones, productos y stock
     private const string GET_MARCAS = "/api/Marca/ListarMarcas";
+    private const string GET_ORIGENES = "/api/Origen/ListarOrigenes";
     private const string GET_MEDIDAS = "/api/Medida/ListarMedidas";
     private const string LISTAR_PRODUCTOS_NEGOCIO = "/api/Producto/ListarProductosNegocio";
     private const string OBTENER_ULTIMO_STOCK_PRODUCTO = "/api/Stock/ObtenerUltimoStockPorProducto";

@@ -52,11 +52,12 @@ namespace Api
                 "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "PlantillaCargaMasivaServicios.xlsx"));
             P<List<Servicio>>("Servicio/CargaMasivaServicios", l => l.Select(s.GuardarServicio).ToList());
 
-            // Categorías, marcas, medidas
+            // Categorías, marcas, orígenes, medidas
             G("Categoria/ListarCategorias", () => d.Categorias);
             P<Categoria>("Categoria/AltaOModificarCategoria", c => s.Guardar(d.Categorias, Store.Pide(c, c.Nombre), "Categoría no encontrada", "Subcategorias"));
             P<Subcategoria>("Categoria/AltaOModificarSubcategoria", s.GuardarSub);
             G("Marca/ListarMarcas", () => d.Marcas);
+            G("Origen/ListarOrigenes", () => d.Origenes);
             G("Medida/ListarMedidas", () => d.Medidas);
 
             // Clientes, personas, colaboradores, sucursales y cajas

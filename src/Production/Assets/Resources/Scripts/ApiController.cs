@@ -1022,6 +1022,40 @@ public partial class ApiController : MonoBehaviour
         }
     }
 
+    public void ListarOrigenes()
+    {
+        StartCoroutine(ListarOrigenesAPI());
+    }
+
+    private IEnumerator ListarOrigenesAPI()
+    {
+        UnityWebRequest origenesRequest = CreateRequestData(DEFAULT_API + GET_ORIGENES, RequestType.GET, null);
+
+        yield return origenesRequest.SendWebRequest();
+
+        try
+        {
+            JSONObject response = (JSONObject)JSON.Parse(origenesRequest.downloadHandler.text);
+            if (!response["success"].AsBool)
+            {
+                Modal.Raise(response["error"]);
+                yield break;
+            }
+
+            DataManager.Instance.origenes = ConvertirLista(response["objetoGenerico"], item => new Origen { Id = item["id"].AsInt, Nombre = item["nombre"] });
+            ListaOrigenesRecibida.Raise();
+        }
+        catch (Exception e)
+        {
+            Modal.Raise("Error en ListarOrigenesAPI: " + e.Message);
+        }
+        finally
+        {
+            origenesRequest.Dispose();
+            OffCargaScreen.Raise();
+        }
+    }
+
     public void ListarMedidas()
     {
         // Ninguna pantalla lee las medidas: solo se avisa que llegaron
