@@ -182,7 +182,7 @@ public class Escena
         Escuchar(Colaboradores, "ListaColaboradoresRecibida", Colaboradores.ListarColaboradores);
         Escuchar(Supervisor, "ListaColaboradoresRecibida", Supervisor.ColaboradoresHabilitados);
 
-        Escuchar(Productos, "ListaProductosRecibida", Productos.ActualizarListaProductos);
+        Escuchar(sistema, "ListaProductosRecibida", Productos.ActualizarListaProductos);
         Escuchar(Productos, "ListaCategoriasRecibida", Productos.ActualizarDropdowns);
         Escuchar(Productos, "DocumentosRecibidos", Productos.FiltrarBusquedaDeProductoPorDocumentosEncontrados);
         Escuchar(Productos, "SeleccionarProducto", (int id) => Api.ObtenerUltimoStockPorProducto(id));
@@ -309,6 +309,7 @@ public class Escena
         Api.ListarUbicaciones();
         Api.ListarMarcas();
         Api.ListarOrigenes();
+        Api.ListarTodosLosProductos();
         EngineHost.Frame();
     }
 

@@ -6,9 +6,6 @@ public class FacturaCompraTests : Prueba
 {
     FacturaHandler F => escena.Factura;
 
-    // La administración de productos carga el catálogo que la factura de compra consulta
-    public FacturaCompraTests() => escena.Abrir(escena.Productos);
-
     FilaFactura Fila(int i) => Filas<FilaFactura>(F)[i];
 
     static void Llenar(FilaFactura f, string codigo, int cantidad, int precio)
