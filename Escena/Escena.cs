@@ -114,7 +114,8 @@ public class Escena
         FacturaConsulta = Agregar<ConsultarCliente>(Objeto("ConsultarEmisor", Factura.gameObject));
         FacturaConsulta.defaultEmpresa = true;
         Negocio = Agregar<NegocioFacturaHandler>(Pantalla("NegocioFactura"));
-        FacturasNegocio = Agregar<FacturasNegocioHandler>(Pantalla("FacturasNegocio"));
+        // Historial de costos: panel de Productos, oye la fila elegida del catálogo
+        FacturasNegocio = Agregar<FacturasNegocioHandler>(Objeto("FacturasNegocio", Productos.gameObject));
         StockNegocio = Agregar<StockNegocioHandler>(FacturasNegocio.gameObject);
         Servicio = Agregar<VistaServicio>(Pantalla("Servicio"));
 
@@ -206,6 +207,7 @@ public class Escena
         Escuchar(Negocio, "NegociosConsultadosRecibido", Negocio.NegociosRecibidos);
         Escuchar(FacturasNegocio, "FacturasPorProductoYSucursalRecibidas", () => { FacturasNegocio.PanelCargaFactura.SetActive(false); FacturasNegocio.ListarFacturas(); });
         Escuchar(FacturasNegocio, "SeleccionarProducto", FacturasNegocio.SolicitarFacturas);
+        Escuchar(FacturasNegocio, "StockPorProductoRecibido", FacturasNegocio.UpdateValorTotalStock);
 
         Escuchar(Servicio, "DescuentosServiciosParticularRecibidos", Servicio.ListarDescuentos);
         Escuchar(Servicio, "DescuentoBajaExitosa", Servicio.SolicitarDescuentos);

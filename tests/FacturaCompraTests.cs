@@ -33,18 +33,24 @@ public class FacturaCompraTests : Prueba
         F.SubirFacturaDeCompra();
     }
 
-    // Historial de costos del producto -> "ver documento" de la factura con ese número
-    void VerFactura(int idProducto, string numero)
+    // Fila del catálogo en Productos -> historial de costos del producto
+    void Catalogo(string codigo)
     {
-        escena.Abrir(escena.FacturasNegocio);
-        escena.FacturasNegocio.SolicitarFacturas(idProducto);
+        escena.Abrir(escena.Productos);
+        Filas<FilaProducto>(escena.Productos).Single(f => f.CodInterno.text == codigo).Seleccionar();
+    }
+
+    // Historial de costos del producto -> "ver documento" de la factura con ese número
+    void VerFactura(string codigo, string numero)
+    {
+        Catalogo(codigo);
         Filas<FilaFacturaProducto>(escena.FacturasNegocio).Single(f => f.NumeroFactura.text == numero).VerDocumento();
         EngineHost.Frame();
     }
 
     void CargarStock4512()
     {
-        VerFactura(2, "4512");
+        VerFactura("FIL-002", "4512");
         F.CargarStockDeFacturaDeCompra();
         EngineHost.Frame();
     }
@@ -94,7 +100,7 @@ public class FacturaCompraTests : Prueba
         F.CargarStockDeFacturaDeCompra();
         Assert.Equal("Revisar los siguientes valores :  La Factura debe estar guardada.", escena.UltimoMensaje);
 
-        VerFactura(2, "4512");
+        VerFactura("FIL-002", "4512");
         Assert.True(F.CargarStockButton.activeSelf);
         F.CargarStockDeFacturaDeCompra();
         EngineHost.Frame();
@@ -111,7 +117,7 @@ public class FacturaCompraTests : Prueba
     public void FacturasGuardadas_SeleccionaAnteriorYSiguiente()
     {
         GuardarFactura("9001", "FIL-001", 30, 4100);
-        VerFactura(1, "4512");
+        VerFactura("FIL-001", "4512");
         Assert.Equal("4512", Valor("NumeroFactura_field"));
         Assert.Equal(new[] { "FIL-001", "FIL-002" }, Filas<FilaFactura>(F).Select(f => f.CodInterno_Input.text));
         Assert.False(Campo<GameObject>(F, "BotonAnteriorDocumento").activeSelf);
@@ -143,7 +149,7 @@ public class FacturaCompraTests : Prueba
 
         InventarioTests.Elegir(Campo<DropdownControllerWithSearch>(m, "Destino_UbicacionesDropdown"), "Bodega Central");
         m.IntentarMoverFacturaStock();
-        VerFactura(2, "4512");
+        VerFactura("FIL-002", "4512");
         Assert.All(Datos.documentoConsultado.ListaItem.Items, i => Assert.Equal(1, i.IdUbicacionStock));
         Assert.False(F.MoverStockButton.activeSelf);
         escena.Api.ObtenerUltimoStockPorProducto(2);
@@ -180,7 +186,7 @@ public class FacturaCompraTests : Prueba
     [Fact]
     public void FilaNegocio_CostosMargenSugeridoYNetoIvaDelPrecioFinal()
     {
-        VerFactura(2, "4512");
+        VerFactura("FIL-002", "4512");
         escena.Abrir(escena.Negocio);
         escena.Negocio.PopulateItemList();
         FilaNegocioFactura f = Filas<FilaNegocioFactura>(escena.Negocio)[0];
@@ -201,18 +207,15 @@ public class FacturaCompraTests : Prueba
     [Fact]
     public void HistorialCostos_FacturasDelProductoYCostoPromedioPonderado()
     {
-        GuardarFactura("9001", "FIL-001", 30, 4100);
-        escena.Abrir(escena.FacturasNegocio);
-        escena.FacturasNegocio.SolicitarFacturas(3);
+        Catalogo("BUJ-001");
         Assert.Equal("0 Facturas de Compra encontradas.", Texto(escena.FacturasNegocio, "facturasOutText"));
 
-        escena.FacturasNegocio.SolicitarFacturas(1);
+        Catalogo("BOB-001");
         var filas = Filas<FilaFacturaProducto>(escena.FacturasNegocio);
         Assert.False(escena.FacturasNegocio.PanelCargaFactura.activeSelf);
-        Assert.Equal(new[] { "9001", "4512" }, filas.Select(f => f.NumeroFactura.text));
-        Assert.Equal("Repuestos Andes S.A.", filas[1].Proveedor.text);
-        Assert.Equal("4.500", filas[1].PrecioUnitario.text);
-        Assert.Equal("4.100", escena.FacturasNegocio.CostoUltimaFacturaText.text);
-        Assert.Equal("4.200", escena.FacturasNegocio.CostoPromedioPonderadoText.text);
+        Assert.Equal(new[] { "4630", "3870" }, filas.Select(f => f.NumeroFactura.text));
+        Assert.Equal(("Repuestos Andes S.A.", "19.000", "6"), (filas[1].Proveedor.text, filas[1].PrecioUnitario.text, filas[1].Cantidad.text));
+        FacturasNegocioHandler h = escena.FacturasNegocio;
+        Assert.Equal(new[] { "20.500", "19.500", "175.500" }, new[] { h.CostoUltimaFacturaText, h.CostoPromedioPonderadoText, h.ValorEnStockText }.Select(t => t.text));
     }
 }
