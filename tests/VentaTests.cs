@@ -1,8 +1,24 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class VentaTests : Prueba
 {
+    FilaProductoVenta Bujia() => Filas<FilaProductoVenta>(escena.PosProductos).First(f => f.CodInterno.text == "BUJ-001");
+
+    // Voucher del carro actual para Juan Pérez; devuelve su número
+    string Voucher()
+    {
+        escena.Documento.gameObject.SetActive(true);
+        escena.Documento.FormularioAltaVoucher();
+        Escribir(escena.DocumentoConsulta, "Contenido", "");
+        Escribir(escena.DocumentoConsulta, "Contenido", "12345678-5");
+        Click(escena.DocumentoConsulta, "BotonConsulta");
+        Assert.Equal("Juan Pérez Soto", Campo<Campo>(escena.Documento, "NombreRazonSocial_field").GetInput());
+        escena.Documento.GenerarVoucher();
+        return Datos.documentoConsultado.NumeroDocumento.ToString();
+    }
+
     [Fact]
     public void VentaCompleta_CarroVoucherPagoYReporteDelDia()
     {
@@ -10,16 +26,17 @@ public class VentaTests : Prueba
         FilaProductoVenta filtro = Filas<FilaProductoVenta>(escena.PosProductos).First(f => f.CodInterno.text == "FIL-001");
         filtro.Agregar();
         filtro.Agregar();
-        Filas<FilaProductoVenta>(escena.PosProductos).First(f => f.CodInterno.text == "BUJ-001").Agregar();
+        Bujia().Agregar();
         Assert.Equal(2 * 8990 + 3490, escena.Pos.TOTAL);
 
-        escena.Documento.gameObject.SetActive(true);
-        escena.Documento.FormularioAltaVoucher();
-        Escribir(escena.DocumentoConsulta, "Contenido", "12345678-5");
-        Click(escena.DocumentoConsulta, "BotonConsulta");
-        Assert.Equal("Juan Pérez Soto", Campo<Campo>(escena.Documento, "NombreRazonSocial_field").GetInput());
-        escena.Documento.GenerarVoucher();
-        string numero = Datos.documentoConsultado.NumeroDocumento.ToString();
+        string numero = Voucher();
+        // Un segundo voucher desde el carro vaciado es otro documento
+        escena.Vouchers.VaciarVoucher();
+        Bujia().Agregar();
+        string segundo = Voucher();
+        Assert.NotEqual(numero, segundo);
+        EngineHost.Frame();
+        Assert.Equal(2, Filas<FilaVoucher>(escena.Vouchers).Count(f => f.Numero.text == numero || f.Numero.text == segundo));
 
         FilaVoucher fila = Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5");
         fila.Seleccionar();
@@ -35,7 +52,13 @@ public class VentaTests : Prueba
         importes[1].UpdateAbono((2 * 8990 + 3490 - 10000).ToString());
         escena.Pago.RegistrarPago();
         Assert.Equal("Pago registrado y documento actualizado con éxito.", escena.UltimoMensaje);
-        Assert.Equal(2, Datos.documentoConsultado.IdTipoDocumento);
+        Assert.Equal(2, Datos.documentoParaImpresion.IdTipoDocumento);
+        // Tras el pago, la venta siguiente es un documento nuevo y la boleta queda
+        int boleta = Datos.documentoParaImpresion.Id.Value;
+        Bujia().Agregar();
+        Voucher();
+        Assert.NotEqual(boleta, Datos.documentoConsultado.Id);
+        Assert.Equal(2, Datos.documentos.Single(d => d.Id == boleta).IdTipoDocumento);
 
         escena.Abrir(escena.ReporteDia);
         FilaVenta venta = Filas<FilaVenta>(escena.ReporteDia).Last();
@@ -62,7 +85,7 @@ public class VentaTests : Prueba
         escena.Pago.pagoComentariosText.text = "Factura 881";
         importe.UpdateAbono("65980");
         escena.Pago.RegistrarPago();
-        Assert.Equal(1, Datos.documentoConsultado.IdTipoDocumento);
+        Assert.Equal(1, Datos.documentoParaImpresion.IdTipoDocumento);
         Assert.True(escena.Impresion.gameObject.activeSelf);
         Assert.Equal(("RalRetro SpA", "77234567-4", "Transportes del Sur Ltda."),
             (Texto(escena.Impresion, "RazonSocialEmisorText"), Texto(escena.Impresion, "RutReceptorText"), Texto(escena.Impresion, "NombreReceptorText")));

@@ -33,6 +33,11 @@ public class PosHandler : MonoBehaviour
         carro = new ListaItem();
         reservado = false;
         descuentoAdicional = 0;
+        // Venta nueva: el documento guardado, pagado o cargado antes no se reutiliza (solo una cotizacion cargada se convierte)
+        if (DataManager.Instance != null)
+        {
+            DataManager.Instance.documentoConsultado = new Documento();
+        }
         ActualizarCarro();
     }
 
