@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -86,8 +87,13 @@ public class VentaTests : Prueba
         importe.UpdateAbono("65980");
         escena.Pago.RegistrarPago();
         Assert.Equal(1, Datos.documentoParaImpresion.IdTipoDocumento);
-        Assert.True(escena.Impresion.gameObject.activeSelf);
+        VistaImpresionDocumento v = escena.Impresion;
+        Assert.True(v.gameObject.activeSelf);
         Assert.Equal(("RalRetro SpA", "77234567-4", "Transportes del Sur Ltda."),
-            (Texto(escena.Impresion, "RazonSocialEmisorText"), Texto(escena.Impresion, "RutReceptorText"), Texto(escena.Impresion, "NombreReceptorText")));
+            (Texto(v, "RazonSocialEmisorText"), Texto(v, "RutReceptorText"), Texto(v, "NombreReceptorText")));
+        Assert.Equal(("FACTURA", "2", DateTime.Today.ToString("dd-MM-yyyy") + " 10:15"), (Texto(v, "TipoDocumento"), Texto(v, "NDocumento"), Texto(v, "FechaEmision")));
+        Assert.Equal(("55.445", "10.535", "65.980"), (Texto(v, "NetoText"), Texto(v, "IVAText"), Texto(v, "TotalText")));
+        FilaItem item = Filas<FilaItem>(v).Single();
+        Assert.Equal(("ACE-001", "2", "65.980"), (item.CodInterno.text, item.cantidad.text, item.Valor.text));
     }
 }

@@ -84,6 +84,41 @@ public class VistaImpresionDocumento : MonoBehaviour
         CiudadReceptorText.text = documento.CiudadReceptor;
         TelefonoReceptorText.text = documento.TelefonoReceptor;
         EmailReceptorText.text = documento.EmailReceptor;
+        CultureInfo cultura = CultureInfo.GetCultureInfo("es-ES");
+        TipoDocumento.text = NombreTipoDocumento(documento.IdTipoDocumento);
+        NDocumento.text = documento.NumeroDocumento.ToString();
+        FechaEmision.text = documento.FechaEmision.HasValue ? documento.FechaEmision.Value.ToString("dd-MM-yyyy HH:mm") : "";
+        NetoText.text = documento.Neto.ToString("N0", cultura);
+        IVAText.text = documento.Iva.ToString("N0", cultura);
+        TotalText.text = documento.Total.ToString("N0", cultura);
+        TotalDescuentosText.text = documento.TotalDescuentos.GetValueOrDefault().ToString("N0", cultura);
+        TotalItems.text = documento.ListaItem.Items.Count.ToString();
+        LimpiarItems();
+        foreach (Item item in documento.ListaItem.Items)
+        {
+            PopularDatosItem(Instantiate(filaItem, ItemsTransform), item);
+        }
+    }
+
+    private string NombreTipoDocumento(int idTipoDocumento)
+    {
+        switch (idTipoDocumento)
+        {
+            case 1: return "FACTURA";
+            case 2: return "BOLETA";
+            case 4: return "COTIZACION";
+            case 5: return "VOUCHER DE VENTA";
+            default: return "DOCUMENTO";
+        }
+    }
+
+    private void LimpiarItems()
+    {
+        // El primer hijo es el encabezado de la lista
+        for (int i = 1; i < ItemsTransform.childCount; i++)
+        {
+            Destroy(ItemsTransform.GetChild(i).gameObject);
+        }
     }
     private void PopularDatosItem(FilaItem f, Item i)
     {
