@@ -61,7 +61,7 @@ public class PagoHandler : MonoBehaviour
         
         documentoActual = DataManager.Instance.documentoAEmitir;
         TotalAPagar = documentoActual.Total;
-
+        SaldoPendiente = TotalAPagar;
 
         
         UpdateTotalesText();

@@ -152,6 +152,8 @@ public class PosTests : Prueba
         escena.PosServicios.FiltroCategorias.value = 3;
         escena.PosServicios.EjecutarBusqueda();
         Assert.Equal("Alineación", Servicios().Single().Nombre.text);
+        escena.PosServicios.LimpiarFiltros();
+        Assert.Equal(3, Servicios().Count);
     }
 
     [Fact]

@@ -31,6 +31,7 @@ public class VentaTests : Prueba
         Assert.Equal(2 * 8990 + 3490, escena.Pos.TOTAL);
 
         string numero = Voucher();
+        Assert.Equal("Venta de repuestos y servicio automotriz", Datos.documentoConsultado.GiroEmisor);
         // Un segundo voucher desde el carro vaciado es otro documento
         escena.Vouchers.VaciarVoucher();
         Bujia().Agregar();
@@ -41,8 +42,10 @@ public class VentaTests : Prueba
 
         FilaVoucher fila = Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5");
         fila.Seleccionar();
+        Assert.Equal("Temuco Centro", Texto(escena.Vouchers, "SucursalText"));
         escena.Vouchers.ValidarVoucher();
         Assert.True(escena.Pago.gameObject.activeSelf);
+        Assert.Equal("21.470", escena.Pago.saldoPendienteText.text);
 
         escena.Pago.AgregarImporte();
         var importes = Filas<FilaImporte>(escena.Pago);

@@ -299,7 +299,7 @@ public class POSServiciosHandler : MonoBehaviour
         searchCodigo.text = string.Empty;
         searchInputField.text = string.Empty;
         serviciosActuales = new List<Servicio>(serviciosRegistrados);
-        ActualizarPagina();
+        ListarServicios();
     }
 
     public void AplicarFiltros()

@@ -268,7 +268,7 @@ public class VoucherHandler : MonoBehaviour
     }
     public void PopulateSucursal()
     {
-        SucursalText.text = documentoConsultado.RutReceptor;
+        SucursalText.text = DataManager.Instance.ObtenerNombreSucursalPorId(documentoConsultado.IdSucursal);
         VendedorText.text = documentoConsultado.NombreVendedor;
         ComunaEmisorText.text = documentoConsultado.ComunaEmisor;
         CiudadEmisorText.text = documentoConsultado.CiudadEmisor;

@@ -344,7 +344,7 @@ public class VistaDocumento : MonoBehaviour
         Empresa e = DataManager.Instance.CasaMatriz;
         documento.RutEmisor = e.rut_empresa;
         documento.NombreEmisor = e.razon_social;
-        documento.GiroEmisor = e.razon_social;
+        documento.GiroEmisor = e.giro;
         documento.DireccionEmisor = e.direccion.direccion;
         documento.ComunaEmisor = e.direccion.comuna;
         documento.CiudadEmisor = e.direccion.ciudad;
