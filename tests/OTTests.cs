@@ -23,13 +23,18 @@ public class OTTests : Prueba
         {
             IdCliente = 1, RutCliente = cliente.RutCliente, IdTipoCliente = cliente.TipoCliente, IdVehiculo = 1, IdEstadoOT = (int)estado_ot.LISTO,
             IdSupervisor = 1, IdSucursal = 1, Comentario = "Ruido en frenos", FechaEntrada = DateTime.Now, TiempoEstimado = 45,
-            Carro = new ListaItem { Items = { new Item { IdTipoItem = 2, Codigo = 2, Descripcion = "Diagnóstico scanner", Cantidad = 1, PrecioUnitario = 25000 } } }
+            Carro = new ListaItem { Items = { new Item { IdTipoItem = 2, Codigo = 2, Descripcion = "Diagnóstico scanner", Cantidad = 1, PrecioUnitario = 25000 } } },
+            OperadoresServicios = { new OperadorServicio { IdServicio = 2, IdOperador = 3, ValorServicio = 25000 } }
         });
         Assert.Equal("Orden de trabajo Guardada.", escena.UltimoMensaje);
         Assert.Equal((2, "12345678-5"), (Datos.ordenConsultada.NumeroOrden, Datos.ordenConsultada.RutCliente));
         Click(escena.OTConsulta, "BotonConsulta");
         Assert.False(escena.ClienteOT.TipoCliente.interactable);
         Assert.False(Campo<TMPro.TMP_InputField>(escena.OTConsulta, "Contenido").interactable);
+        api.ObtenerOperadoresPorOrdenDeTrabajo(Datos.ordenConsultada.Id);
+        Assert.Equal("Diagnóstico scanner", Datos.operadoresConsultados.Single().NombreServicio);
+        api.ObtenerServiciosPorOperador(3);
+        Assert.Equal("Diagnóstico scanner", Datos.operadoresConsultados.Last().NombreServicio);
         api.ObtenerOrdenesSemanaActual(1);
         Assert.Equal(2, Datos.ordenesConsultadas.Count);
         api.ObtenerTodasLasOrdenes(1);

@@ -98,12 +98,14 @@ public class PosTests : Prueba
         }
         Assert.Equal(new[] { "Nombre", "Descripcion", "Precio", "IdTipoServicio", "Minutos", "BonificacionPorcentaje", "BonificacionValor" }, columnas);
 
-        escena.Api.CargaMasivaServicios(new List<Servicio>
-        {
-            new Servicio { Nombre = "Rotación de neumáticos", Descripcion = "Rotación de las 4 ruedas", Precio = 8000, IdTipoServicio = 3, Minutos = 20, IdSucursal = 1 }
-        });
-        Assert.Equal("Carga masiva de servicios exitosa.", escena.UltimoMensaje);
+        Servicio rotacion = new Servicio { Nombre = "Rotación de neumáticos", Descripcion = "Rotación de las 4 ruedas", Precio = 8000, IdTipoServicio = 3, Minutos = 20, IdSucursal = 1 };
+        escena.Api.CargaMasivaServicios(new List<Servicio> { rotacion, new Servicio { Nombre = "Sin tipo", IdTipoServicio = 99, IdSucursal = 1 } });
+        Assert.Equal("Error en la carga masiva de servicios: HTTP/1.1 400 Bad Request", escena.UltimoMensaje);
         escena.Abrir(escena.PosServicios);
+        Assert.Equal(3, Servicios().Count);
+        escena.Api.CargaMasivaServicios(new List<Servicio> { rotacion });
+        Assert.Equal("Carga masiva de servicios exitosa.", escena.UltimoMensaje);
+        escena.PosServicios.SolicitarListaDeServicios();
         Assert.Equal("Alineación y balanceo", Servicios().Single(f => f.Nombre.text == "Rotación de neumáticos").Categoria.text);
     }
 
@@ -213,6 +215,8 @@ public class PosTests : Prueba
         Click(escena.DocumentoConsulta, "BotonConsulta");
         doc.GenerarCotizacion();
         Assert.False(doc.gameObject.activeSelf);
+        EngineHost.Frame();
+        Assert.DoesNotContain(Filas<FilaVoucher>(escena.Vouchers), f => f.Total.text == "7.990");
 
         escena.Cotizaciones.gameObject.SetActive(true);
         escena.Cotizaciones.SolicitarCotizaciones();
@@ -239,6 +243,8 @@ public class PosTests : Prueba
         Click(escena.DocumentoConsulta, "BotonConsulta");
         escena.Documento.GenerarVoucher();
         Assert.Equal((3, 5), (Datos.documentoConsultado.Id, Datos.documentoConsultado.IdTipoDocumento));
+        EngineHost.Frame();
+        Assert.Contains(Filas<FilaVoucher>(escena.Vouchers), f => f.Numero.text == "3" && f.Total.text == "93.980");
         cotizaciones.SolicitarCotizaciones();
         EngineHost.Frame();
         Assert.Empty(Filas<FilaVoucher>(cotizaciones));
@@ -270,7 +276,7 @@ public class PosTests : Prueba
         v.searchNombre.text = "";
         v.searchNDocumento.text = "2";
         v.AplicarFiltrosVoucher();
-        Assert.Equal(dia1 ? new[] { "2 77234567-4 65.980", "4512 76123456-0 64.000", "2 15678432-K 20.000" } : new[] { "2 77234567-4 65.980", "2 15678432-K 20.000" }, Vistas());
+        Assert.Equal(new[] { "2 77234567-4 65.980", "2 15678432-K 20.000" }, Vistas());
 
         v.LimpiarFiltrosVoucher();
         Lista()[0].Seleccionar();
@@ -283,7 +289,8 @@ public class PosTests : Prueba
         Assert.Equal(Datos.documentos[0].Id, Datos.documentoConsultado.Id);
 
         v.SolicitarVoucherSemana();
-        Assert.Contains(Lista(), f => f.RutCliente.text == "15678432-K" && f.Total.text == "93.980");
+        Assert.Equal(6, Lista().Count); // ventas: sin la cotización ni la factura de compra
+        Assert.DoesNotContain(Lista(), f => f.Total.text == "93.980");
         escena.Api.ObtenerDocumentosPorNumero(1, 2);
         Assert.Equal(2, Lista().Count(f => f.Numero.text == "2"));
         Assert.Equal(2, Lista().Count);

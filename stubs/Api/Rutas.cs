@@ -23,8 +23,8 @@ namespace Api
             // Documento: documentos y stock por documento
             C("Documento/ObtenerDocumentosPorTipoYSucursal", q => s.Docs(q.IdSucursal, x => x.IdTipoDocumento == q.IdTipoDocumento));
             C("Documento/ObtenerDocumentosPorNumero", q => s.Docs(q.IdSucursal, x => x.NumeroDocumento == q.NumeroDocumento));
-            C("Documento/ObtenerDocumentosDiaActual", q => s.Docs(q.IdSucursal, x => x.FechaEmision.Date == DateTime.Today));
-            C("Documento/ObtenerDocumentosSemanaActual", q => s.Docs(q.IdSucursal, x => x.FechaEmision.Date > DateTime.Today.AddDays(-7)));
+            C("Documento/ObtenerDocumentosDiaActual", q => s.Docs(q.IdSucursal, x => Store.Venta(x) && x.FechaEmision.Date == DateTime.Today));
+            C("Documento/ObtenerDocumentosSemanaActual", q => s.Docs(q.IdSucursal, x => Store.Venta(x) && x.FechaEmision.Date > DateTime.Today.AddDays(-7)));
             C("Documento/ObtenerFacturasPorProductoYSucursal", q => s.Docs(q.IdSucursal, x => x.IdTipoDocumento is 7 or 8 && x.ListaItem.Items.Any(i => i.Codigo == q.IdProducto)));
             P<DocReq>("Documento/CrearOModificarDocumento", r => s.GuardarDocumento(r, false));
             P<DocReq>("Documento/CrearOModificarFacturaCompra", r => s.GuardarDocumento(r, true));
@@ -50,7 +50,12 @@ namespace Api
             P<Servicio>("Servicio/AltaOModificarServicio", x => Backend.Msj(s.GuardarServicio(x), "Servicio guardado con éxito"));
             app.MapGet("/api/Servicio/GenerarPlantillaCargaMasivaServicios", () => Results.File(Backend.Plantilla(),
                 "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "PlantillaCargaMasivaServicios.xlsx"));
-            P<List<Servicio>>("Servicio/CargaMasivaServicios", l => l.Select(s.GuardarServicio).ToList());
+            // Carga masiva: todas las filas o ninguna; una carga fallida responde con estado de error
+            app.MapPost("/api/Servicio/CargaMasivaServicios", ([FromBody] List<Servicio> l) =>
+            {
+                try { return Results.Ok(Backend.Ok(s, () => s.CargarServicios(l ?? new List<Servicio>()))); }
+                catch (Falla e) { return Results.BadRequest(new Respuesta(false, e.Message, e.Message, null)); }
+            });
 
             // Categorías, marcas, orígenes, medidas
             G("Categoria/ListarCategorias", () => d.Categorias);

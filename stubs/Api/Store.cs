@@ -128,6 +128,8 @@ namespace Api
 
         // Documentos
         public List<Documento> Docs(int suc, Func<Documento, bool> f) => DeSuc(D.Documentos, suc, d => d.IdSucursal).Where(f).ToList();
+        // Documentos de venta: factura, boleta y voucher (no cotizaciones ni facturas de compra)
+        public static bool Venta(Documento d) => d.IdTipoDocumento is 1 or 2 or 5;
         int Numero(int tipo, int suc) => Sig(D.Documentos.Where(d => d.IdTipoDocumento == tipo && d.IdSucursal == suc), d => d.NumeroDocumento);
 
         public Documento GuardarDocumento(DocReq r, bool compra)
@@ -144,6 +146,7 @@ namespace Api
                 if (r.FechaActual != default) d.FechaEmision = r.FechaActual;
             }
             else if (d.Id == 0 || tipo != d.IdTipoDocumento || suc != d.IdSucursal) d.NumeroDocumento = Numero(d.IdTipoDocumento, d.IdSucursal);
+            if (d.Id > 0 && tipo != d.IdTipoDocumento) d.FechaEmision = Ahora; // p. ej. cotización convertida en voucher
             d.ListaItem = Lista(r.ListaItem ?? d.ListaItem, d.IdListaItem, d.IdSucursal, Ahora);
             d.IdListaItem = d.ListaItem.IdListaItem;
             if (d.Id == 0)
@@ -389,12 +392,26 @@ namespace Api
         }).ToList();
 
         // Servicios y categorías
-        public Servicio GuardarServicio(Servicio r)
+        Servicio ValidarServicio(Servicio r)
         {
             Pide(r, r.Nombre);
             Suc(r.IdSucursal);
             Buscar(D.TiposServicio, t => t.Id == r.IdTipoServicio, "Tipo de servicio no encontrado");
-            return Guardar(D.Servicios, r, "Servicio no encontrado");
+            if (r.Id > 0) Buscar(D.Servicios, x => x.Id == r.Id, "Servicio no encontrado");
+            return r;
+        }
+
+        public Servicio GuardarServicio(Servicio r) => Guardar(D.Servicios, ValidarServicio(r), "Servicio no encontrado");
+
+        // Se validan todas las filas antes de guardar la primera
+        public List<Servicio> CargarServicios(List<Servicio> l)
+        {
+            for (int i = 0; i < l.Count; i++)
+            {
+                try { ValidarServicio(l[i]); }
+                catch (Falla e) { throw new Falla($"Fila {i + 1}: {e.Message}. No se guardó ningún servicio"); }
+            }
+            return l.Select(GuardarServicio).ToList();
         }
 
         public Subcategoria GuardarSub(Subcategoria r)
@@ -429,7 +446,7 @@ namespace Api
             {
                 if (s.Id == 0) s.Id = Sig(D.Ordenes.Append(o).SelectMany(x => x.OperadoresServicios), x => x.Id);
                 s.IdOT = o.Id;
-                s.NombreServicio ??= D.Servicios.FirstOrDefault(x => x.Id == s.IdServicio)?.Nombre;
+                if (string.IsNullOrEmpty(s.NombreServicio)) s.NombreServicio = D.Servicios.FirstOrDefault(x => x.Id == s.IdServicio)?.Nombre;
             }
         }
 
