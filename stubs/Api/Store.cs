@@ -411,7 +411,7 @@ namespace Api
                 try { ValidarServicio(l[i]); }
                 catch (Falla e) { throw new Falla($"Fila {i + 1}: {e.Message}. No se guardó ningún servicio"); }
             }
-            return l.Select(GuardarServicio).ToList();
+            return l.Select(r => Guardar(D.Servicios, r, "Servicio no encontrado")).ToList();
         }
 
         public Subcategoria GuardarSub(Subcategoria r)
