@@ -46,7 +46,7 @@ public class PosTests : Prueba
         escena.Abrir(escena.PosServicios);
         Assert.Equal("1 Hora 30 min", Servicios().Single(f => f.Nombre.text == "Lavado de motor").HH.text);
         Assert.Equal(1500m, Datos.servicios.Single(s => s.Nombre == "Lavado de motor").BonificacionTotal);
-        FilaServicioVenta aceite = Servicios().Single(f => f.Nombre.text == "Cambio de aceite");
+        FilaServicioVenta aceite = Servicios().Single(f => f.Nombre.text == "Cambio de aceite"), scanner = Servicios().Single(f => f.Nombre.text == "Diagnóstico scanner");
         aceite.Seleccionar();
         Assert.True(v.gameObject.activeInHierarchy);
         Assert.Equal("1", Texto(v, "CodServicio"));
@@ -70,6 +70,9 @@ public class PosTests : Prueba
         Assert.Equal(45000m, Datos.ObtenerServicioPorId(1).Precio);
         Assert.Equal(12.5f, Datos.ObtenerServicioPorId(1).BonificacionPorcentaje);
         Assert.Equal(5625m, Datos.ObtenerServicioPorId(1).BonificacionTotal);
+
+        scanner.Seleccionar();
+        Assert.Equal(("2", "Diagnóstico scanner", "0"), (Texto(v, "CodServicio"), Campo<Campo>(v, "NombreServicio_field").GetInput(), Texto(v, "BonificacionTotalText")));
     }
 
     [Fact]
@@ -106,7 +109,10 @@ public class PosTests : Prueba
         escena.Api.CargaMasivaServicios(new List<Servicio> { rotacion });
         Assert.Equal("Carga masiva de servicios exitosa.", escena.UltimoMensaje);
         escena.PosServicios.SolicitarListaDeServicios();
-        Assert.Equal("Alineación y balanceo", Servicios().Single(f => f.Nombre.text == "Rotación de neumáticos").Categoria.text);
+        FilaServicioVenta fila = Servicios().Single(f => f.Nombre.text == "Rotación de neumáticos");
+        Assert.Equal("Alineación y balanceo", fila.Categoria.text);
+        fila.Seleccionar();
+        Assert.Equal("0", Texto(escena.Servicio, "BonificacionTotalText"));
     }
 
     [Fact]

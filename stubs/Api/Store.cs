@@ -398,6 +398,7 @@ namespace Api
             Suc(r.IdSucursal);
             Buscar(D.TiposServicio, t => t.Id == r.IdTipoServicio, "Tipo de servicio no encontrado");
             if (r.Id > 0) Buscar(D.Servicios, x => x.Id == r.Id, "Servicio no encontrado");
+            r.BonificacionTotal ??= 0;
             return r;
         }
 
