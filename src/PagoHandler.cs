@@ -199,7 +199,6 @@ public class PagoHandler : MonoBehaviour
         }
         if (Importes.Count == 0)
         {
-            warning += "Debe agregar y completar al menos un importe,";
             validado = false;
         }
         else

@@ -99,22 +99,32 @@ public class ClientesTests : Prueba
     [Fact]
     public void AltaCliente_ParticularYEmpresaAparecenEnLaLista()
     {
-        escena.Abrir(escena.Clientes);
+        // La pantalla de carga que abre quien da de alta se cierra con la respuesta, con o sin éxito
+        escena.Carga.SetActive(true);
         escena.Api.AltaClienteParticular(new ClienteParticular { id_rut = "", nombre = "Sin Rut" });
         Assert.Equal("Rut requerido", escena.UltimoMensaje);
+        Assert.False(escena.Carga.activeSelf);
 
+        escena.Carga.SetActive(true);
         escena.Api.AltaClienteParticular(new ClienteParticular { id_rut = "11111111-1", nombre = "Rosa Vidal", email = "rosa@correo.cl", telefono_principal = "+56977778888" });
         Assert.Equal("Cliente guardado con éxito", escena.UltimoMensaje);
+        Assert.False(escena.Carga.activeSelf);
+        escena.Carga.SetActive(true);
         escena.Api.AltaClienteEmpresa(new ClienteEmpresa
         {
             rut_empresa = "76543210-3", razon_social = "Frenos Araucanía SpA", giro = "Taller",
             direccion = new Direccion { direccion = "Prat 100", comuna = "Temuco", ciudad = "Temuco" },
             contacto = new Contacto { telefono_principal = "+56452000000", email = "frenos@correo.cl" }
         });
-        EngineHost.Frame();
+        Assert.False(escena.Carga.activeSelf);
+        // Un cliente sin nombre ni contacto también se lista, con su fila completa
+        escena.Api.AltaClienteParticular(new ClienteParticular { id_rut = "22222222-2", nombre = null });
+
+        escena.Abrir(escena.Clientes);
         Assert.Equal("Particular", Fila("Rosa Vidal").Tipo.text);
         Assert.Equal("76543210-3", Fila("Frenos Araucanía SpA").Rut.text);
         Assert.Equal("Empresa", Fila("Frenos Araucanía SpA").Tipo.text);
+        Assert.Equal("No", Filas<FilaCliente>(escena.Clientes).Single(f => f.Rut.text == "22222222-2").Credito.text);
     }
 
     [Fact]
@@ -158,7 +168,8 @@ public class ClientesTests : Prueba
         escena.Documento.FormularioAltaVoucher();
         Campo<Campo>(escena.Documento, "Rut_field").SetInput("12345678-5");
         Campo<Campo>(escena.Documento, "NombreRazonSocial_field").SetInput("Juan Pérez Soto");
-        Campo<Campo>(escena.Documento, "Email_field").SetInput("juan@correo");
+        var email = Campo<Campo>(escena.Documento, "Email_field");
+        email.SetInput("juan@correo.cl");
         var telefono = Campo<Campo>(escena.Documento, "telefono_principal_field");
 
         telefono.SetInput("56955556666");
@@ -170,6 +181,11 @@ public class ClientesTests : Prueba
         Assert.Contains("solo debe tener números despues del '+'", escena.UltimoMensaje);
 
         telefono.SetInput("+56955556666");
+        email.SetInput("juan@correo");
+        escena.Documento.GenerarVoucher();
+        Assert.Equal("Revisar los siguientes valores :  Email no válido.", escena.UltimoMensaje);
+
+        email.SetInput("");
         escena.Documento.GenerarVoucher();
         Assert.Equal("+56955556666", Datos.documentoConsultado.TelefonoReceptor);
         Assert.True(string.IsNullOrEmpty(Datos.documentoConsultado.EmailReceptor));

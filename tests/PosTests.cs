@@ -122,8 +122,14 @@ public class PosTests : Prueba
         Assert.Equal(8, Codigos().Count);
         FilaProductoVenta filtro = Producto("FIL-001");
         Assert.Equal(("26", "Bodega Central", "8.990"), (filtro.Stock.text, filtro.Ubicacion.text, filtro.Precio.text));
+        // Desde la última página, la búsqueda vuelve a la primera
+        typeof(POSProductosHandler).GetField("elementosPorPagina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(escena.PosProductos, 3);
+        escena.PosProductos.ActualizarListaProductos();
+        Click(escena.PosProductos, "botonPaginaSiguiente");
+        Click(escena.PosProductos, "botonPaginaSiguiente");
         escena.PosProductos.searchInputField.text = "bosch";
         Assert.Equal(new[] { "BOB-001", "FIL-003" }, Codigos());
+        Assert.Equal(("1", "1", "2"), (Texto(escena.PosProductos, "paginaActualText"), Texto(escena.PosProductos, "TotalPaginasText"), Texto(escena.PosProductos, "totalElementosText")));
         escena.PosProductos.searchInputField.text = "japón";
         Assert.Equal(new[] { "BUJ-001" }, Codigos());
         escena.PosProductos.searchInputField.text = "";
@@ -141,6 +147,8 @@ public class PosTests : Prueba
         Assert.Equal(new[] { "FIL-001", "FIL-002", "FIL-003" }, Codigos());
         codigo.text = "*2"; // FIL-001 por su referencia MANN-W712
         Assert.Equal(new[] { "ACE-002", "FIL-001", "FIL-002", "FIL-003" }, Codigos());
+        codigo.text = "\"";
+        Assert.Empty(Codigos());
         codigo.text = "\"5w30\"";
         Assert.Empty(Codigos());
         codigo.text = "5w30";
@@ -154,6 +162,8 @@ public class PosTests : Prueba
         FilaServicioVenta diagnostico = Servicios().Single(f => f.Nombre.text == "Diagnóstico scanner");
         Assert.Equal(("Diagnóstico", "25.000", "45 min"), (diagnostico.Categoria.text, diagnostico.Precio.text, diagnostico.HH.text));
         Assert.Equal(3, Servicios().Count);
+        escena.PosServicios.searchInputField.text = "\"";
+        Assert.Empty(Servicios());
         escena.PosServicios.searchInputField.text = "ACEITE";
         Assert.Equal("Cambio de aceite", Servicios().Single().Nombre.text);
         escena.PosServicios.searchInputField.text = "";

@@ -69,5 +69,11 @@ public class ReportesTests : Prueba
         fecha.SetDate(new DateTime(2024, 2, 1));
         fecha.dayInput.text = "30";
         Assert.Equal("Fecha inválida: combinación de día, mes y año no válida.", Assert.Throws<Exception>(() => fecha.GetSelectedDate()).Message);
+
+        // Con dropdowns, el año en curso está en la lista
+        fecha.usarInputFields = false;
+        fecha.gameObject.SetActive(false);
+        fecha.gameObject.SetActive(true);
+        Assert.Equal(DateTime.Today, fecha.GetSelectedDate());
     }
 }

@@ -75,7 +75,24 @@ public class VentaTests : Prueba
     public void Pago_FacturaSinNumeroYAbonoIncompleto_LuegoImprime()
     {
         escena.Abrir(escena.Vouchers);
+        // Un voucher cargado y luego vaciado no se reescribe con la venta siguiente
         Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == "2" && f.RutCliente.text == "77234567-4").Seleccionar();
+        escena.Vouchers.VaciarVoucher();
+        Bujia().Agregar();
+        escena.Vouchers.TipoCliente.value = 0;
+        Escribir(escena.VoucherConsulta, "Contenido", "123456785");
+        Click(escena.VoucherConsulta, "BotonConsulta");
+        escena.Vouchers.ValidarVoucher();
+        escena.Vouchers.VaciarVoucher();
+        escena.Vouchers.SolicitarVouchersDia();
+        EngineHost.Frame();
+
+        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == "2" && f.RutCliente.text == "77234567-4").Seleccionar();
+        // El email del voucher cargado no sigue si se borra o queda mal escrito
+        Campo<Campo>(escena.Vouchers, "Email_field").SetInput("compras@transsur");
+        escena.Vouchers.ValidarVoucher();
+        Assert.Equal("Revisar los siguientes valores :  Email no válido.", escena.UltimoMensaje);
+        Campo<Campo>(escena.Vouchers, "Email_field").SetInput("");
         escena.Vouchers.TipoDocumento.value = 1;
         escena.Vouchers.ValidarVoucher();
         FilaImporte importe = Filas<FilaImporte>(escena.Pago).Single();
@@ -90,6 +107,7 @@ public class VentaTests : Prueba
         importe.UpdateAbono("65980");
         escena.Pago.RegistrarPago();
         Assert.Equal(1, Datos.documentoParaImpresion.IdTipoDocumento);
+        Assert.Equal("", Datos.documentoParaImpresion.EmailReceptor);
         VistaImpresionDocumento v = escena.Impresion;
         Assert.True(v.gameObject.activeSelf);
         Assert.Equal(("RalRetro SpA", "77234567-4", "Transportes del Sur Ltda."),

@@ -184,9 +184,9 @@ public class ClientesHandler : MonoBehaviour
         f.IdCliente.text = c.id.ToString();
         f.Tipo.text = ParseTipoCliente(c.id_tipoCliente);
         f.Rut.text = c.id_rut.ToString();
-        f.Nombre.text = c.nombre.ToString();
-        f.Email.text = c.email.ToString();
-        f.Telefono.text = c.telefono_principal.ToString();
+        f.Nombre.text = c.nombre;
+        f.Email.text = c.email;
+        f.Telefono.text = c.telefono_principal;
         f.Credito.text = c.posee_credito ? "Si" : "No";
         f.Estado.text = c.estado ? "De Alta" : "De Baja";
         f.SetRut(c.id_rut);

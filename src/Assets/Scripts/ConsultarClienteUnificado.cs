@@ -41,7 +41,7 @@ public class ConsultarCliente: MonoBehaviour
         {
             SetInput(_rut);
             OutText.text = "";
-            BotonConsulta.interactable = true;
+            BotonConsulta.interactable = _rut != "";
             return;
         }
         int cursorPosition = Contenido.caretPosition;

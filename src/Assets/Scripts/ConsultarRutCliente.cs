@@ -27,7 +27,7 @@ public class ConsultarRutCliente: MonoBehaviour
         
         int cursorPosition = Contenido.caretPosition;
         _rut = _rut.Replace("-", "");
-        if (_rut.All(c => c == '0') )
+        if (_rut.Length > 0 && _rut.All(c => c == '0') )
         {
             OutText.text = "Rut inválido - solo contiene ceros";
             BotonConsulta.interactable = false;

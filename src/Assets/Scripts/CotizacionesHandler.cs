@@ -104,7 +104,11 @@ public class CotizacionesHandler : MonoBehaviour
         if (documentosActuales.Count == 0)
         {
             TituloText.text = "0 Cotizaciones encontrados.";
-
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            totalElementosText.text = "0";
+            botonPaginaSiguiente.interactable = false;
+            botonPaginaAnterior.interactable = false;
             return;
         }
 

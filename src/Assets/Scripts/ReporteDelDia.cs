@@ -149,6 +149,11 @@ public class ReporteDelDia : MonoBehaviour
         
         if (importesActuales.Count == 0) {
             RespuestaConsulta("0 Ventas encontradas.");
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            totalElementosText.text = "0";
+            botonPaginaSiguiente.interactable = false;
+            botonPaginaAnterior.interactable = false;
             return;
         }
         InicializarPaginacion(importesActuales.Count); 

@@ -104,7 +104,7 @@ public class VistaServicio : MonoBehaviour
         DescripcionServicio_field.SetInput(ServicioSelecionado.Descripcion);
         PrecioNeto_field.SetInput(ServicioSelecionado.Precio.ToString());
         HH_field.SetInput(ServicioSelecionado.Minutos.ToString());
-        decimal bonifTotal = (decimal)ServicioSelecionado.BonificacionTotal.Value;
+        decimal bonifTotal = (decimal)ServicioSelecionado.BonificacionTotal.GetValueOrDefault();
         BonificacionTotalText.text = bonifTotal.ToString("N0",CultureInfo.GetCultureInfo("es-ES"));
     }
 
@@ -147,7 +147,7 @@ public class VistaServicio : MonoBehaviour
 
     private void PopulateDatosDescuento(int pos, FilaDescuentoProducto f, DescuentoActivoServicioViewModel s){
         decimal precioNeto = ServicioSelecionado.Precio;
-        decimal descuentoValor = precioNeto * ((decimal)(int)s.ProcentajeDescuento / 100);
+        decimal descuentoValor = precioNeto * ((decimal)s.ProcentajeDescuento / 100);
         decimal costoFinal = precioNeto - descuentoValor;
 
         f.SetId(s.IdDescuento);

@@ -60,7 +60,7 @@ public class POSProductosHandler : MonoBehaviour
         botonPaginaSiguiente.onClick.AddListener(SiguientePagina);
         botonPaginaAnterior.onClick.AddListener(PaginaAnterior);
 
-        FiltroCategorias.onValueChanged.AddListener(value => OnCategoriaChanged());
+        FiltroCategorias.onValueChanged.AddListener(OnCambioCategoria);
 
         ActualizarDropdowns();
     }
@@ -71,6 +71,7 @@ public class POSProductosHandler : MonoBehaviour
         botonPaginaAnterior.onClick.RemoveListener(PaginaAnterior);
         searchInputField.onValueChanged.RemoveListener(OnCambioBusquedaGeneral);
         searchCodigo.onValueChanged.RemoveListener(OnCambioBusquedaCodigo);
+        FiltroCategorias.onValueChanged.RemoveListener(OnCambioCategoria);
     }
 
     private void OnCambioBusquedaGeneral(string a)
@@ -81,6 +82,11 @@ public class POSProductosHandler : MonoBehaviour
     private void OnCambioBusquedaCodigo(string a)
     {
         AplicarFiltros();
+    }
+
+    private void OnCambioCategoria(int a)
+    {
+        OnCategoriaChanged();
     }
 
     /// <summary>
@@ -186,6 +192,7 @@ public class POSProductosHandler : MonoBehaviour
             .ToList();
 
         productosActuales = filtrados;
+        InicializarPaginacion(productosActuales.Count);
         ActualizarPagina();
     }
 
@@ -257,7 +264,7 @@ public class POSProductosHandler : MonoBehaviour
     private bool MatchesWildcard(string input, string pattern)
     {
         // Si el patrón está encerrado entre comillas, se espera una coincidencia exacta.
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length > 1 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exactPattern = pattern.Substring(1, pattern.Length - 2);
             string regexExacto = "^" + Regex.Escape(exactPattern).Replace("\\*", ".*") + "$";
@@ -284,7 +291,7 @@ public class POSProductosHandler : MonoBehaviour
         if (endsWithWildcard && basePattern.Length > 0)
             basePattern = basePattern.Substring(0, basePattern.Length - 1);
 
-        string escapedBase = Regex.Escape(basePattern);
+        string escapedBase = Regex.Escape(basePattern).Replace("\\*", ".*");
 
         string finalPattern;
         if (startsWithWildcard && !endsWithWildcard)

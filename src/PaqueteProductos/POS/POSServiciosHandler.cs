@@ -238,7 +238,7 @@ public class POSServiciosHandler : MonoBehaviour
     private bool MatchesWildcard(string input, string pattern)
     {
         // 1) Si pattern empieza y termina con comillas, exige COINCIDENCIA EXACTA (sin distinguir mayúsculas y minúsculas):
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length > 1 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exactPattern = pattern.Substring(1, pattern.Length - 2);
             string regexExacto = "^" + Regex.Escape(exactPattern).Replace("\\*", ".*") + "$";
@@ -258,7 +258,7 @@ public class POSServiciosHandler : MonoBehaviour
         if (endsWithWildcard && basePattern.Length > 0)
             basePattern = basePattern.Substring(0, basePattern.Length - 1);
 
-        string escapedBase = Regex.Escape(basePattern);
+        string escapedBase = Regex.Escape(basePattern).Replace("\\*", ".*");
 
         string finalPattern;
         if (startsWithWildcard && !endsWithWildcard)

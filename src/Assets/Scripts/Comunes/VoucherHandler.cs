@@ -125,6 +125,7 @@ public class VoucherHandler : MonoBehaviour
         LimpiarTextos();
         LimpiarFormulario();
         POS.LimpiarCarro();
+        documentoAEmitir = new AltaOModificacionDocumentoViewModel();
     }
     void OnEnable()
     {
@@ -210,7 +211,7 @@ public class VoucherHandler : MonoBehaviour
     {
         List<Documento> documentos = DataManager.Instance.documentos;
         int indiceActual = documentos.FindIndex(o => o.Id == documentoConsultado.Id);
-        if (indiceActual < documentos.Count - 1)
+        if (indiceActual >= 0 && indiceActual < documentos.Count - 1)
         {
             int nuevoId = documentos[indiceActual + 1].Id.Value;
             CargarVoucher(nuevoId);
@@ -555,9 +556,14 @@ public class VoucherHandler : MonoBehaviour
             isValid = false;
 
         }
-        if (email != "" && EmailValidator.IsValidEmail(email))
+        if (email == "" || EmailValidator.IsValidEmail(email))
         {
             documentoAEmitir.EmailReceptor = email;
+        }
+        else
+        {
+            warning += " Email no válido,";
+            isValid = false;
         }
         documentoAEmitir.DireccionReceptor = calle;
         documentoAEmitir.ComunaReceptor = comuna;

@@ -292,9 +292,14 @@ public class VistaDocumento : MonoBehaviour
             }
             isValid = false;
         }
-        if (EmailReceptor != "" && EmailValidator.IsValidEmail(EmailReceptor))
+        if (EmailReceptor == "" || EmailValidator.IsValidEmail(EmailReceptor))
         {
             documento.EmailReceptor = EmailReceptor;
+        }
+        else
+        {
+            warning += " Email no válido,";
+            isValid = false;
         }
 
         documento.DireccionReceptor = DireccionReceptor;

@@ -23,7 +23,7 @@ public class DatePicker : MonoBehaviour
     private int currentMonth = DateTime.Now.Month;
     private int currentDay = DateTime.Now.Day;
 
-    private List<int> years = new List<int> { 2024, 2025 };
+    private List<int> years = new List<int> { DateTime.Now.Year - 1, DateTime.Now.Year };
 
     public bool preselectCurrentDay = true;
     public bool preselectFirstDayCurrentMonth = false;
@@ -103,7 +103,9 @@ public class DatePicker : MonoBehaviour
     {
         int selectedYear = years[yearDropdown.value];
         int selectedMonth = monthDropdown.value + 1;
+        int selectedDay = dayDropdown.value;
         PopulateDayDropdown(selectedYear, selectedMonth);
+        dayDropdown.value = selectedDay;
 
         if (dayDropdown.value >= dayDropdown.options.Count)
         {

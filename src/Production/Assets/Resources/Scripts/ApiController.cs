@@ -61,9 +61,9 @@ public partial class ApiController : MonoBehaviour
 
                     DataManager.Instance.servicios.Add(s);
                 }
+                ServiciosRecibidos.Raise();
             }
             OffCargaScreen.Raise();
-            ServiciosRecibidos.Raise();
         }
         catch (Exception e)
         {
@@ -661,6 +661,7 @@ public partial class ApiController : MonoBehaviour
                 Modal.Raise(Respuesta["mensaje"]);
                 AltaClientesExitosa.Raise();
             }
+            OffCargaScreen.Raise();
         }
         catch (Exception e)
         {
@@ -692,6 +693,7 @@ public partial class ApiController : MonoBehaviour
 
                 AltaClientesExitosa.Raise();
             }
+            OffCargaScreen.Raise();
         }
         catch (Exception e)
         {
@@ -733,7 +735,7 @@ public partial class ApiController : MonoBehaviour
         yield return ClientesRequest.SendWebRequest();
         string responseText = ClientesRequest.downloadHandler.text;
 
-        DataManager.clienteConsultado = null;
+        DataManager.ParticularConsultado = null;
         try
         {
             JSONObject Respuesta = (JSONObject)JSON.Parse(responseText);
