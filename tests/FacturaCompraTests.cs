@@ -58,12 +58,17 @@ public class FacturaCompraTests : Prueba
     [Fact]
     public void FacturaCompra_IngresaEmisorFilaYGuarda()
     {
+        Catalogo("FIL-001"); // facturas guardadas del producto
         escena.Abrir(F);
         Emisor("78345678-8");
         Assert.Equal("Repuestos Andes S.A.", Valor("NombreRazonSocial_field"));
         Llenar(Fila(0), "buj-001", 10, 1500);
         Assert.Equal("Bujía NGK BKR6E níquel", Fila(0).Descripcion_Input.text);
         Assert.Equal("15.000", Fila(0).Valor_Input.text);
+        // PageDown en una factura nueva no carga una guardada encima
+        EngineHost.Press(KeyCode.PageDown);
+        EngineHost.Frame();
+        Assert.Equal(("", "BUJ-001"), (Valor("NumeroFactura_field"), Fila(0).CodInterno_Input.text));
 
         F.SubirFacturaDeCompra();
         Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Numero de la Factura.", escena.UltimoMensaje);
@@ -162,9 +167,14 @@ public class FacturaCompraTests : Prueba
     {
         CargarStock4512();
         escena.Abrir(escena.Negocio);
+        // Un item por página: los precios de todas las páginas se validan y se suben
+        typeof(NegocioFacturaHandler).GetField("elementosPorPagina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(escena.Negocio, 1);
         escena.Negocio.PopulateItemList();
         var filas = Filas<FilaNegocioFactura>(escena.Negocio);
-        Assert.Equal(new[] { "FIL-001", "FIL-002" }, filas.Select(f => f.CodInterno_Text.text));
+        Assert.Equal("FIL-001", filas.Single().CodInterno_Text.text);
+        escena.Negocio.SiguientePagina();
+        Assert.Equal("FIL-002", Filas<FilaNegocioFactura>(escena.Negocio).Single().CodInterno_Text.text);
+        escena.Negocio.PaginaAnterior();
         Assert.Equal("8.990", filas[0].PrecioFinalActual_Text.text);
         Assert.Equal("4.500", filas[0].PrecioUnitarioAnterior_Text.text);
 
@@ -217,5 +227,12 @@ public class FacturaCompraTests : Prueba
         Assert.Equal(("Repuestos Andes S.A.", "19.000", "6"), (filas[1].Proveedor.text, filas[1].PrecioUnitario.text, filas[1].Cantidad.text));
         FacturasNegocioHandler h = escena.FacturasNegocio;
         Assert.Equal(new[] { "20.500", "19.500", "175.500" }, new[] { h.CostoUltimaFacturaText, h.CostoPromedioPonderadoText, h.ValorEnStockText }.Select(t => t.text));
+
+        // Un producto sin facturas no muestra los costos ni las facturas del anterior
+        Catalogo("BUJ-001");
+        Assert.Equal(new[] { "0", "0" }, new[] { h.CostoUltimaFacturaText, h.CostoPromedioPonderadoText }.Select(t => t.text));
+        h.SiguientePagina();
+        EngineHost.Frame();
+        Assert.Empty(Filas<FilaFacturaProducto>(h));
     }
 }

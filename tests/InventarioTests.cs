@@ -45,6 +45,7 @@ public class InventarioTests : Prueba
     [InlineData("\"filtro aire c2774\"", "FIL-002")]
     [InlineData("\"filtro\"", "")]
     [InlineData("\"alemania\"", "BOB-001,FIL-001,FIL-002,FIL-003")]
+    [InlineData("\"", "")]
     public void Busqueda_ComodinesYFraseExacta(string busqueda, string esperados)
     {
         escena.Abrir(escena.Productos);
@@ -136,6 +137,12 @@ public class InventarioTests : Prueba
         Assert.Equal("20", m.StockOrigen.text);
         Assert.Equal("6", m.StockDestino.text);
 
+        Campo<Campo>(m, "CantidadAMover_field").SetInput("2,5");
+        m.IntentarMoverStock();
+        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", escena.UltimoMensaje);
+        Campo<Campo>(m, "CantidadAMover_field").SetInput("");
+        m.IntentarMoverStock();
+        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", escena.UltimoMensaje);
         Campo<Campo>(m, "CantidadAMover_field").SetInput("21");
         m.IntentarMoverStock();
         Assert.Equal("Revisar los siguientes valores :  El Stock a Mover debe ser menor o igual que el Stock Disponible.", escena.UltimoMensaje);

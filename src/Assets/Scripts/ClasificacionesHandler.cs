@@ -74,6 +74,7 @@ public class ClasificacionesHandler : MonoBehaviour
     public void ListarMarcas()
     {
         if (DataManager.Instance.marcas.Count == 0) {
+            LimpiarLista(MarcasTransform);
             return;
         }
         LimpiarLista(MarcasTransform);

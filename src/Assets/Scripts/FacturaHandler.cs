@@ -169,7 +169,7 @@ public class FacturaHandler : MonoBehaviour
     {
         List<Documento> documentos = DataManager.Instance.factrurasIngresadas;
         int currentIndex = documentos.FindIndex(o => o.Id == facturaConsultada.Id);
-        if (currentIndex < documentos.Count - 1)
+        if (currentIndex >= 0 && currentIndex < documentos.Count - 1)
         {
             int nextDocumentId = documentos[currentIndex + 1].Id.Value;
             PopulateFacturaSeleccionada(nextDocumentId);
@@ -185,7 +185,7 @@ public class FacturaHandler : MonoBehaviour
         documento.IdTipoAfecto = facturaConsultada.IdTipoAfecto;
         documento.NombreVendedor = facturaConsultada.NombreVendedor;
         documento.RutReceptor = facturaConsultada.RutReceptor;
-        documento.NombreReceptor = facturaConsultada.NombreEmisor;
+        documento.NombreReceptor = facturaConsultada.NombreReceptor;
         documento.TelefonoReceptor = facturaConsultada.TelefonoReceptor;
         documento.EmailReceptor = facturaConsultada.EmailReceptor;
         documento.DireccionReceptor = facturaConsultada.DireccionReceptor;
@@ -910,7 +910,7 @@ public class FacturaHandler : MonoBehaviour
             item.Codigo = _pro.Id;
 
 
-            if (item.Cantidad < 0)
+            if (item.Cantidad <= 0)
             {
                 output = false;
                 warning += "Item con Cantidad 0,";
@@ -963,7 +963,7 @@ public class FacturaHandler : MonoBehaviour
             }
             item.Codigo = _pro.Id;
 
-            if (item.Cantidad < 0)
+            if (item.Cantidad <= 0)
             {
                 output = false;
                 warning += "Item con Cantidad 0,";

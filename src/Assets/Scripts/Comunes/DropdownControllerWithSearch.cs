@@ -55,6 +55,7 @@ public class DropdownControllerWithSearch : MonoBehaviour
 
     private void Filtrar(string texto)
     {
+        SelectedId = -1;
         Mostrar(opciones.FindAll(o => o.Text.IndexOf(texto, StringComparison.OrdinalIgnoreCase) >= 0));
         lista.gameObject.SetActive(true);
     }

@@ -233,9 +233,8 @@ public class MoverStock : MonoBehaviour
     StockIngresado.IdUbicacionStockOrigen = Origen_UbicacionesDropdown.SelectedId.Value;
 
 
-    if (CantidadAMover != "")
+    if (CantidadAMover != "" && int.TryParse(CantidadAMover, out int CantidadParseada))
     {
-      int CantidadParseada = System.Convert.ToInt32(CantidadAMover);
       if (CantidadParseada > 0)
       {
         if (CantidadParseada > stockOrigen.Cantidad)
@@ -252,6 +251,12 @@ public class MoverStock : MonoBehaviour
         DatosValidos = false;
         return DatosValidos;
       }
+    }
+    else
+    {
+      warning += " Debe ingresar el Stock a Mover como numero entero,";
+      DatosValidos = false;
+      return DatosValidos;
     }
     return DatosValidos;
   }

@@ -82,6 +82,7 @@ public class NegocioFacturaHandler : MonoBehaviour
   {
 
     NegociosAConsultar.IdSucursal = DataManager.Instance.sucursalActual.id;
+    NegociosAConsultar.IdProductos.Clear();
     foreach (Item item in itemsEnFactura)
     {
       NegociosAConsultar.IdProductos.Add(item.Codigo.Value);
@@ -92,6 +93,9 @@ public class NegocioFacturaHandler : MonoBehaviour
 
   public void NegociosRecibidos()
   {
+    // Una fila por item de la factura; las de otras paginas quedan ocultas con lo ingresado, para validarlas y subirlas todas
+    LimpiarLista(ItemsTransform);
+    FilasUI.Clear();
     InicializarPaginacion(itemsEnFactura.Count);
     ActualizarPagina();
   }
@@ -99,14 +103,10 @@ public class NegocioFacturaHandler : MonoBehaviour
   public void ActualizarPagina()
   {
 
-    LimpiarLista(ItemsTransform);
-
     botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();
     botonPaginaSiguiente.interactable = !paginacion.EsUltimaPagina();
 
-    FilasUI.Clear();
-
-    for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), itemsEnFactura.Count); i++)
+    for (int i = FilasUI.Count; i < itemsEnFactura.Count; i++)
     {
       Item item = itemsEnFactura[i];
       FilaNegocioFactura fila = Instantiate(filaNegocio, ItemsTransform);
@@ -116,6 +116,13 @@ public class NegocioFacturaHandler : MonoBehaviour
       fila.AgregarNavegacion();
       FilasUI.Add(fila);
 
+    }
+
+    for (int i = 0; i < FilasUI.Count; i++)
+    {
+      bool enPagina = i >= paginacion.ObtenerIndiceInicio() && i < paginacion.ObtenerIndiceFinal();
+      FilasUI[i].gameObject.SetActive(enPagina);
+      if (enPagina) FilasUI[i].AgregarNavegacion();
     }
 
     ActualizarTextoPaginacion();

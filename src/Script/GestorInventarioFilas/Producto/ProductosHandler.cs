@@ -314,7 +314,7 @@ public class ProductosHandler : MonoBehaviour
             return false;
 
         // Si el patrón está entre comillas, buscar exactamente esa frase
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length > 1 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exactPhrase = pattern.Substring(1, pattern.Length - 2);
             string exactMatchRegex = "^" + Regex.Escape(exactPhrase).Replace("\\*", ".*") + "$";
@@ -340,7 +340,7 @@ public class ProductosHandler : MonoBehaviour
         if (containsAtEnd && cleanPattern.Length > 0) cleanPattern = cleanPattern.Substring(0, cleanPattern.Length - 1);
 
         // Escape de los caracteres especiales para regex
-        string escapedPattern = Regex.Escape(cleanPattern);
+        string escapedPattern = Regex.Escape(cleanPattern).Replace("\\*", ".*");
 
         // Convertir el patrón de wildcard a expresión regular
         string regexPattern;

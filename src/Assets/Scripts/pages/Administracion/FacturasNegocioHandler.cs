@@ -81,6 +81,7 @@ public class FacturasNegocioHandler : MonoBehaviour
         if (DataManager.Instance.factrurasIngresadas.Count == 0)
         {
             facturasOutText.text = "0 Facturas de Compra encontradas.";
+            LimpiarFormulario();
             CostoUltimaFactura = 0;
             CostoPromedioPonderado = 0;
             ValorTotalEnStock = 0;

@@ -196,7 +196,7 @@ public class FilaFactura : MonoBehaviour
     {
         if (int.TryParse(text, out int newValue))
         {
-            cantidadItem = newValue;
+            cantidadItem = Mathf.Max(1, newValue);
             Cantidad_Input.text = cantidadItem.ToString();
             AutoCalcularValor();
         }
@@ -235,7 +235,7 @@ public class FilaFactura : MonoBehaviour
     public void UpdateValor(string text)
     {
         UpdateNumericFieldWithCaret(text, ref valorTotal, Valor_Input);
-        AutoCalcularValor();
+        Handler.CalcularTotales();
     }
 
     private void UpdateNumericFieldWithCaret(string text, ref decimal field, TMP_InputField inputField)
@@ -255,7 +255,7 @@ public class FilaFactura : MonoBehaviour
         {
             field = result;
             string formattedText = field.ToString("N0", new CultureInfo("es-CL"));
-            int lengthDifference = formattedText.Length - numericText.Length;
+            int lengthDifference = formattedText.Length - text.Length;
 
             inputField.SetTextWithoutNotify(formattedText);
 

@@ -73,7 +73,7 @@ public class FilaImporte : MonoBehaviour
 
             string formattedText = result.ToString("N0", new CultureInfo("es-CL"));
 
-            int lengthDifference = formattedText.Length - numericText.Length;
+            int lengthDifference = formattedText.Length - text.Length;
 
             AbonoInput.text = formattedText;
 
