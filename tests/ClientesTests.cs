@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,7 +9,7 @@ public class ClientesTests : Prueba
     [Fact]
     public void ListaClientes_PaginaYBuscaPorNombre()
     {
-        typeof(ClientesHandler).GetField("elementosPorPagina", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(escena.Clientes, 2);
+        PorPagina(escena.Clientes, 2);
         escena.Abrir(escena.Clientes);
         Assert.Equal(2, Filas<FilaCliente>(escena.Clientes).Count);
         Assert.Equal("Particular", Fila("Juan Pérez Soto").Tipo.text);

@@ -168,7 +168,7 @@ public class FacturaCompraTests : Prueba
         CargarStock4512();
         escena.Abrir(escena.Negocio);
         // Un item por página: los precios de todas las páginas se validan y se suben
-        typeof(NegocioFacturaHandler).GetField("elementosPorPagina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(escena.Negocio, 1);
+        PorPagina(escena.Negocio, 1);
         escena.Negocio.PopulateItemList();
         var filas = Filas<FilaNegocioFactura>(escena.Negocio);
         Assert.Equal("FIL-001", filas.Single().CodInterno_Text.text);

@@ -137,18 +137,16 @@ public class InventarioTests : Prueba
         Assert.Equal("20", m.StockOrigen.text);
         Assert.Equal("6", m.StockDestino.text);
 
-        Campo<Campo>(m, "CantidadAMover_field").SetInput("2,5");
-        m.IntentarMoverStock();
-        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", escena.UltimoMensaje);
-        Campo<Campo>(m, "CantidadAMover_field").SetInput("");
-        m.IntentarMoverStock();
-        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", escena.UltimoMensaje);
-        Campo<Campo>(m, "CantidadAMover_field").SetInput("21");
-        m.IntentarMoverStock();
-        Assert.Equal("Revisar los siguientes valores :  El Stock a Mover debe ser menor o igual que el Stock Disponible.", escena.UltimoMensaje);
-        Campo<Campo>(m, "CantidadAMover_field").SetInput("5");
-        m.IntentarMoverStock();
-        Assert.Equal("Operación realizada con éxito", escena.UltimoMensaje);
+        string Mover(string cantidad)
+        {
+            Campo<Campo>(m, "CantidadAMover_field").SetInput(cantidad);
+            m.IntentarMoverStock();
+            return escena.UltimoMensaje;
+        }
+        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", Mover("2,5"));
+        Assert.Equal("Revisar los siguientes valores :  Debe ingresar el Stock a Mover como numero entero.", Mover(""));
+        Assert.Equal("Revisar los siguientes valores :  El Stock a Mover debe ser menor o igual que el Stock Disponible.", Mover("21"));
+        Assert.Equal("Operación realizada con éxito", Mover("5"));
 
         escena.Abrir(escena.Productos);
         Filas<FilaProducto>(escena.Productos).Single(f => f.CodInterno.text == "FIL-001").Seleccionar();

@@ -123,7 +123,7 @@ public class PosTests : Prueba
         FilaProductoVenta filtro = Producto("FIL-001");
         Assert.Equal(("26", "Bodega Central", "8.990"), (filtro.Stock.text, filtro.Ubicacion.text, filtro.Precio.text));
         // Desde la última página, la búsqueda vuelve a la primera
-        typeof(POSProductosHandler).GetField("elementosPorPagina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(escena.PosProductos, 3);
+        PorPagina(escena.PosProductos, 3);
         escena.PosProductos.ActualizarListaProductos();
         Click(escena.PosProductos, "botonPaginaSiguiente");
         Click(escena.PosProductos, "botonPaginaSiguiente");

@@ -57,6 +57,10 @@ public abstract class Prueba : IDisposable
         throw new ArgumentException(nombre);
     }
 
+    // Cambia el tamaño de página que el inspector fija en una pantalla con paginación
+    protected static void PorPagina(Component pantalla, int elementos) =>
+        pantalla.GetType().GetField("elementosPorPagina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pantalla, elementos);
+
     protected static string Texto(object o, string nombre) => Campo<TMP_Text>(o, nombre).text;
 
     protected static void Escribir(object o, string nombre, string texto) => Campo<TMP_InputField>(o, nombre).text = texto;
