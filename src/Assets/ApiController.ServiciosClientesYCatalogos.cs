@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using SimpleJSON;
 using System;
 using System.IO;
-using zxing;
+using ZXing;
 using UnityEngine.UI;
-using zxing.common;
+using ZXing.Common;
 using SFB;
 
 public partial class ApiController : MonoBehaviour

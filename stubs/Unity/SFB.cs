@@ -1,4 +1,4 @@
-// Stand-in for the UnityStandaloneFileBrowser plug-in (SFB) and for the unused zxing namespaces.
+// Stand-in for the UnityStandaloneFileBrowser plug-in (SFB).
 using System;
 
 namespace SFB
@@ -9,9 +9,4 @@ namespace SFB
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
             => Environment.GetEnvironmentVariable("SFB_SAVE_PATH") ?? "";
     }
-}
-
-namespace zxing.common
-{
-    internal class Vacio { }
 }
