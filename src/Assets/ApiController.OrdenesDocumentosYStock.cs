@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 
 public partial class ApiController : MonoBehaviour
 {
-    private System.Collections.IEnumerator ObtenerOrdenesSemanaActualAPI(int idSucursal)
+    private IEnumerator ObtenerOrdenesSemanaActualAPI(int idSucursal)
     {
         string uri = DEFAULT_API + TRAER_OTS_SEMANA;
         var payload = new IdSucursalViewModel { IdSucursal = idSucursal };
@@ -20,7 +20,7 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+            var result = (JSONObject)JSON.Parse(json);
 
             if (!result["success"].AsBool)
             {
@@ -48,7 +48,7 @@ public partial class ApiController : MonoBehaviour
         OffCargaScreen.Raise();
     }
 
-    private System.Collections.IEnumerator ObtenerTodasLasOrdenesAPI(int idSucursal)
+    private IEnumerator ObtenerTodasLasOrdenesAPI(int idSucursal)
     {
         string uri = DEFAULT_API + TRAER_OTS;
         var payload = new IdSucursalViewModel { IdSucursal = idSucursal };
@@ -60,7 +60,7 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+            var result = (JSONObject)JSON.Parse(json);
 
             if (!result["success"].AsBool)
             {
@@ -87,7 +87,7 @@ public partial class ApiController : MonoBehaviour
         OffCargaScreen.Raise();
     }
 
-    private OrdenDeTrabajo ConvertirJSONAOrden(SimpleJSON.JSONNode ordenNode)
+    private OrdenDeTrabajo ConvertirJSONAOrden(JSONNode ordenNode)
     {
         var ot = new OrdenDeTrabajo
         {
@@ -173,7 +173,7 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerOperadoresPorOrdenDeTrabajoAPI(idOrdenTrabajo));
     }
 
-    private System.Collections.IEnumerator ObtenerOperadoresPorOrdenDeTrabajoAPI(int idOrdenTrabajo)
+    private IEnumerator ObtenerOperadoresPorOrdenDeTrabajoAPI(int idOrdenTrabajo)
     {
         string uri = DEFAULT_API + TRAER_OPERADORES;
         var payload = new IdOrdenTrabajoViewModel { IdOrdenTrabajo = idOrdenTrabajo };
@@ -185,7 +185,7 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+            var result = (JSONObject)JSON.Parse(json);
             if (!result["success"].AsBool)
             {
                 Modal.Raise("Sin Operadores ingresado en esta OT");
@@ -232,7 +232,7 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerServiciosPorOperadorAPI(idOperario));
     }
 
-    private System.Collections.IEnumerator ObtenerServiciosPorOperadorAPI(int idOperario)
+    private IEnumerator ObtenerServiciosPorOperadorAPI(int idOperario)
     {
         string uri = DEFAULT_API + TRAER_SERVICIOS_OPERADOR;
         var payload = new IdOperarioViewModel { IdOperario = idOperario };
@@ -244,7 +244,7 @@ public partial class ApiController : MonoBehaviour
 
         try
         {
-            var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+            var result = (JSONObject)JSON.Parse(json);
 
             if (!result["success"].AsBool)
             {
@@ -293,19 +293,19 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(AltaVehiculoAPI(vehiculo));
     }
 
-    public System.Collections.IEnumerator AltaVehiculoAPI(Vehiculo vehiculo)
+    public IEnumerator AltaVehiculoAPI(Vehiculo vehiculo)
     {
         string uri = DEFAULT_API + ALTA_VEHICULO;
 
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, vehiculo))
+        using (UnityWebRequest vehiculoRequest = CreateRequestData(uri, RequestType.POST, vehiculo))
         {
-            yield return _request.SendWebRequest();
+            yield return vehiculoRequest.SendWebRequest();
 
-            var json = _request.downloadHandler.text;
+            var json = vehiculoRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
 
                 if (!result["success"].AsBool)
                 {
@@ -332,16 +332,16 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerVehiculoPorPatenteAPI(patente));
     }
 
-    public System.Collections.IEnumerator ObtenerVehiculoPorPatenteAPI(string patente)
+    public IEnumerator ObtenerVehiculoPorPatenteAPI(string patente)
     {
         string uri = DEFAULT_API + TRAER_VEHICULO_PATENTE;
         var request = new TraerVehiculoViewModel { Patente = patente };
 
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest vehiculoRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
+            yield return vehiculoRequest.SendWebRequest();
 
-            var result = SimpleJSON.JSON.Parse(_request.downloadHandler.text);
+            var result = JSON.Parse(vehiculoRequest.downloadHandler.text);
             try
             {
                 if (!result["success"].AsBool)
@@ -383,16 +383,16 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerVehiculoPorIdAPI(idVehiculo));
     }
 
-    public System.Collections.IEnumerator ObtenerVehiculoPorIdAPI(int idVehiculo)
+    public IEnumerator ObtenerVehiculoPorIdAPI(int idVehiculo)
     {
         string uri = DEFAULT_API + TRAER_VEHICULO_ID;
         var request = new IdVehiculoViewModel { IdVehiculo = idVehiculo };
 
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest vehiculoRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
+            yield return vehiculoRequest.SendWebRequest();
 
-            var result = SimpleJSON.JSON.Parse(_request.downloadHandler.text);
+            var result = JSON.Parse(vehiculoRequest.downloadHandler.text);
             try
             {
                 if (!result["success"].AsBool)
@@ -425,7 +425,7 @@ public partial class ApiController : MonoBehaviour
             OffCargaScreen.Raise();
         }
     }
-    private Vehiculo MapVehiculoFromNode(SimpleJSON.JSONNode node)
+    private Vehiculo MapVehiculoFromNode(JSONNode node)
     {
         var vehiculo = new Vehiculo
         {
@@ -480,7 +480,7 @@ public partial class ApiController : MonoBehaviour
             Neto = docNode["neto"].AsDecimal,
             Iva = docNode["iva"].AsDecimal,
             Total = docNode["total"].AsDecimal,
-            FechaEmision = DateTime.Parse((string)docNode["fechaEmision"]),
+            FechaEmision = DateTime.Parse(docNode["fechaEmision"]),
             FechaVencimiento = FechaONula(docNode["fechaVencimiento"]),
             IdListaItem = docNode["idListaItem"].AsInt,
             IdTipoDocumento = docNode["idTipoDocumento"].AsInt,
@@ -492,7 +492,7 @@ public partial class ApiController : MonoBehaviour
             {
                 IdListaItem = docNode["listaItem"]["idListaItem"].AsInt,
                 Comentario = docNode["listaItem"]["comentario"],
-                FechaModificacion = DateTime.Parse((string)docNode["listaItem"]["fechaModificacion"]),
+                FechaModificacion = DateTime.Parse(docNode["listaItem"]["fechaModificacion"]),
                 IdSucursal = docNode["listaItem"]["idSucursal"].AsInt,
                 Estado = docNode["listaItem"]["estado"].AsBool,
                 Items = new List<Item>()
@@ -513,10 +513,10 @@ public partial class ApiController : MonoBehaviour
                 CodigoInterno = itemNode["codigoInterno"],
                 Descripcion = itemNode["descripcion"],
                 Cantidad = itemNode["cantidad"].AsInt,
-                PrecioUnitario = decimal.TryParse((string)itemNode["precioUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out precioUnitario) ? precioUnitario : 0.0m,
-                DescuentoUnitario = decimal.TryParse((string)itemNode["descuentoUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoUnitario) ? descuentoUnitario : 0.0m,
-                DescuentoTotal = decimal.TryParse((string)itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoTotal) ? descuentoTotal : 0.0m,
-                ValorTotal = decimal.TryParse((string)itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out valorTotal) ? valorTotal : 0.0m,
+                PrecioUnitario = decimal.TryParse(itemNode["precioUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out precioUnitario) ? precioUnitario : 0.0m,
+                DescuentoUnitario = decimal.TryParse(itemNode["descuentoUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoUnitario) ? descuentoUnitario : 0.0m,
+                DescuentoTotal = decimal.TryParse(itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out descuentoTotal) ? descuentoTotal : 0.0m,
+                ValorTotal = decimal.TryParse(itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out valorTotal) ? valorTotal : 0.0m,
                 Estado = itemNode["estado"].AsBool,
                 IdUbicacionStock = EnteroONulo(itemNode["idUbicacionStock"])
             };
@@ -531,20 +531,20 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerDocumentosPorTipoYSucursalAPI(idSucursal, idTipoDocumento));
     }
 
-    private System.Collections.IEnumerator ObtenerDocumentosPorTipoYSucursalAPI(int idSucursal, int idTipoDocumento)
+    private IEnumerator ObtenerDocumentosPorTipoYSucursalAPI(int idSucursal, int idTipoDocumento)
     {
         string uri = DEFAULT_API + OBTENER_DOCUMENTOS_POR_TIPO;
         var request = new DocumentoPorTipoViewModel { IdSucursal = idSucursal, IdTipoDocumento = idTipoDocumento };
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest documentosRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
-            PrintResult(_request, uri); 
+            yield return documentosRequest.SendWebRequest();
+            PrintResult(documentosRequest, uri); 
 
-            var json = _request.downloadHandler.text;
+            var json = documentosRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
                 if (!result["success"].AsBool)
                 {
                     Modal.Raise(result["error"]);
@@ -581,18 +581,18 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerDocumentosPorNumeroAPI(idSucursal, numeroDocumento));
     }
 
-    private System.Collections.IEnumerator ObtenerDocumentosPorNumeroAPI(int idSucursal, int numeroDocumento)
+    private IEnumerator ObtenerDocumentosPorNumeroAPI(int idSucursal, int numeroDocumento)
     {
         string uri = DEFAULT_API + OBTENER_DOCUMENTO_POR_NUMERO;
         var request = new DocumentoPorNumeroViewModel { IdSucursal = idSucursal, NumeroDocumento = numeroDocumento };
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest documentosRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
-            var json = _request.downloadHandler.text;
+            yield return documentosRequest.SendWebRequest();
+            var json = documentosRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
                 if (!result["success"].AsBool)
                 {
                     Modal.Raise(result["error"]);
@@ -627,18 +627,18 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ActualizarStockPorDocumentoAPI(idDocumento));
     }
 
-    private System.Collections.IEnumerator ActualizarStockPorDocumentoAPI(int idDocumento)
+    private IEnumerator ActualizarStockPorDocumentoAPI(int idDocumento)
     {
         string uri = DEFAULT_API + UPDATE_STOCK;
         var request = new IdDocumentoViewModel { IdDocumento = idDocumento };
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest stockRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
-            var json = _request.downloadHandler.text;
+            yield return stockRequest.SendWebRequest();
+            var json = stockRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
                 if (!result["success"].AsBool)
                 {
                     Modal.Raise(result["error"]);
@@ -664,19 +664,19 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerDocumentosDiaActualAPI(idSucursal));
     }
 
-    private System.Collections.IEnumerator ObtenerDocumentosDiaActualAPI(int idSucursal)
+    private IEnumerator ObtenerDocumentosDiaActualAPI(int idSucursal)
     {
         string uri = DEFAULT_API + GET_DOCUMENTOS_DIA;
         var request = new IdSucursalViewModel { IdSucursal = idSucursal };
 
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest documentosRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
-            var json = _request.downloadHandler.text;
+            yield return documentosRequest.SendWebRequest();
+            var json = documentosRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
                 if (!result["success"].AsBool)
                 {
                     Modal.Raise(result["error"]);
@@ -707,19 +707,19 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(ObtenerDocumentosSemanaActualAPI(idSucursal));
     }
 
-    private System.Collections.IEnumerator ObtenerDocumentosSemanaActualAPI(int idSucursal)
+    private IEnumerator ObtenerDocumentosSemanaActualAPI(int idSucursal)
     {
         string uri = DEFAULT_API + GET_DOCUMENTOS_SEMANA;
         var request = new IdSucursalViewModel { IdSucursal = idSucursal };
 
-        using (UnityWebRequest _request = CreateRequestData(uri, RequestType.POST, request))
+        using (UnityWebRequest documentosRequest = CreateRequestData(uri, RequestType.POST, request))
         {
-            yield return _request.SendWebRequest();
-            var json = _request.downloadHandler.text;
+            yield return documentosRequest.SendWebRequest();
+            var json = documentosRequest.downloadHandler.text;
 
             try
             {
-                var result = (SimpleJSON.JSONObject)SimpleJSON.JSON.Parse(json);
+                var result = (JSONObject)JSON.Parse(json);
                 if (!result["success"].AsBool)
                 {
                     Modal.Raise(result["error"]);
@@ -1088,8 +1088,8 @@ public partial class ApiController : MonoBehaviour
             IdCategoria = EnteroONulo(nodo["idCategoria"]),
             IdSubcategoria = EnteroONulo(nodo["idSubcategoria"]),
             Medida = nodo["medida"],
-            FechaAlta = DateTime.Parse((string)nodo["fechaAlta"]),
-            FechaModificacion = DateTime.Parse((string)nodo["fechaModificacion"]),
+            FechaAlta = DateTime.Parse(nodo["fechaAlta"]),
+            FechaModificacion = DateTime.Parse(nodo["fechaModificacion"]),
             Estado = nodo["estado"].AsBool,
             Oems = ConvertirListaDeTextos(nodo["oems"]),
             NumerosParte = ConvertirListaDeTextos(nodo["numerosParte"])
@@ -1138,7 +1138,7 @@ public partial class ApiController : MonoBehaviour
             IdTipoOperacion = nodo["idTipoOperacion"].AsInt,
             CantidadAnterior = nodo["cantidadAnterior"].AsInt,
             StockCritico = nodo["stockCritico"].AsInt,
-            FechaModificacion = DateTime.Parse((string)nodo["fechaModificacion"]),
+            FechaModificacion = DateTime.Parse(nodo["fechaModificacion"]),
             IdDocumento = EnteroONulo(nodo["idDocumento"])
         };
     }
@@ -1185,7 +1185,7 @@ public partial class ApiController : MonoBehaviour
                 Iva = nodo["iva"].AsDecimal,
                 PrecioFinal = nodo["precioFinal"].AsDecimal,
                 CreditoPorcentaje = nodo["creditoPorcentaje"].AsFloat,
-                FechaRegistro = DateTime.Parse((string)nodo["fechaRegistro"]),
+                FechaRegistro = DateTime.Parse(nodo["fechaRegistro"]),
                 PermiteDescuentos = nodo["permiteDescuentos"].AsBool
             });
             NegociosConsultadosRecibido.Raise();

@@ -44,22 +44,22 @@ public partial class ApiController : MonoBehaviour
                 DataManager.Instance.servicios.Clear();
                 foreach (JSONNode item in response["objetoGenerico"].AsArray)
                 {
-                    Servicio s =
+                    Servicio servicio =
                             new Servicio()
                             {
                                 Id = item["id"].AsInt,
                                 Nombre = item["nombre"],
                                 Descripcion = item["descripcion"],
                                 Precio = item["precio"].AsDecimal,
-                                IdSucursal = (int)item["idSucursal"],
+                                IdSucursal = item["idSucursal"],
                                 Minutos = item["minutos"] != null && !item["minutos"].IsNull ? item["minutos"].AsInt : (int?)null,
-                                IdTipoServicio = (int)item["idTipoServicio"],
+                                IdTipoServicio = item["idTipoServicio"],
                                 BonificacionPorcentaje = item["bonificacionPorcentaje"] != null && !item["bonificacionPorcentaje"].IsNull ? (float)item["bonificacionPorcentaje"].AsDouble : (float?)null,
                                 BonificacionValor = item["bonificacionValor"] != null && !item["bonificacionValor"].IsNull ? item["bonificacionValor"].AsDecimal : (decimal?)null,
                                 BonificacionTotal = item["bonificacionTotal"] != null && !item["bonificacionTotal"].IsNull ? item["bonificacionTotal"].AsDecimal : (decimal?)null
                             };
 
-                    DataManager.Instance.servicios.Add(s);
+                    DataManager.Instance.servicios.Add(servicio);
                 }
                 ServiciosRecibidos.Raise();
             }
@@ -137,13 +137,13 @@ public partial class ApiController : MonoBehaviour
                 DataManager.Instance.tiposServicios.Clear();
                 foreach (JSONNode item in response["objetoGenerico"].AsArray)
                 {
-                    TipoServicio ss =
+                    TipoServicio tipoServicio =
                         new TipoServicio()
                         {
                             Id = item["id"].AsInt,
                             TipoServicioNombre = item["tipoServicioNombre"]
                         };
-                    DataManager.Instance.tiposServicios.Add(ss);
+                    DataManager.Instance.tiposServicios.Add(tipoServicio);
                 }
                 TiposServiciosRecibidos.Raise();
             }
@@ -824,20 +824,20 @@ public partial class ApiController : MonoBehaviour
 
             Persona persona = new Persona
             {
-                rut_persona = (string)data["rut_persona"],
-                nombre_completo = (string)data["nombre_completo"],
-                fecha_nacimiento = (string)data["fecha_nacimiento"],
+                rut_persona = data["rut_persona"],
+                nombre_completo = data["nombre_completo"],
+                fecha_nacimiento = data["fecha_nacimiento"],
                 Direccion = new Direccion()
                 {
-                    direccion = (string)data["direccion"]["direccion"],
-                    comuna = (string)data["direccion"]["comuna"],
-                    ciudad = (string)data["direccion"]["ciudad"]
+                    direccion = data["direccion"]["direccion"],
+                    comuna = data["direccion"]["comuna"],
+                    ciudad = data["direccion"]["ciudad"]
                 },
                 Contacto = new Contacto()
                 {
-                    telefono_principal = (string)data["contacto"]["telefono_principal"],
-                    telefono_secundario = (string)data["contacto"]["telefono_secundario"],
-                    email = (string)data["contacto"]["email"]
+                    telefono_principal = data["contacto"]["telefono_principal"],
+                    telefono_secundario = data["contacto"]["telefono_secundario"],
+                    email = data["contacto"]["email"]
                 }
             };
 
@@ -967,8 +967,8 @@ public partial class ApiController : MonoBehaviour
             {
                 IdDescuento = item["idDescuento"].AsInt,
                 NombreDescuento = item["nombreDescuento"],
-                ProcentajeDescuento = item["porcentajeDescuento"].AsFloat,
-                FechaModificacion = DateTime.Parse((string)item["fechaModificacion"])
+                PorcentajeDescuento = item["porcentajeDescuento"].AsFloat,
+                FechaModificacion = DateTime.Parse(item["fechaModificacion"])
             });
             DescuentosServiciosParticularRecibidos.Raise();
         }
@@ -1238,7 +1238,7 @@ public partial class ApiController : MonoBehaviour
         {
             id = item["id"].AsInt,
             rut_persona = item["rut_persona"],
-            fecha_alta = DateTime.Parse((string)item["fecha_alta"]),
+            fecha_alta = DateTime.Parse(item["fecha_alta"]),
             fecha_baja = FechaONula(item["fecha_baja"]),
             password = item["password"],
             id_cargo = item["id_cargo"].AsInt,

@@ -510,9 +510,7 @@ public partial class ApiController : MonoBehaviour
 
     private IEnumerator ObtenerPagoPorIdDocumentoAPI(int idDocumento)
     {
-        string endpoint = GET_PAGO;
-        string generic = "";
-        string fullApiUrl = DEFAULT_API + endpoint + generic;
+        string fullApiUrl = DEFAULT_API + GET_PAGO;
 
         IdDocumentoViewModel request = new IdDocumentoViewModel
         {
@@ -563,7 +561,7 @@ public partial class ApiController : MonoBehaviour
             IdCaja = data["id_caja"].AsInt,
             IdListaItem = data["id_ListaItem"].AsInt,
             IdEstadoPago = data["id_estado_pago"].AsInt,
-            FechaModificacion = DateTime.Parse((string)data["fecha_modificacion"]),
+            FechaModificacion = DateTime.Parse(data["fecha_modificacion"]),
             TotalPagado = data["total_Pagado"].AsDecimal
         };
     }
@@ -785,12 +783,11 @@ public partial class ApiController : MonoBehaviour
     {
         List<TotalesRecaudadosPorDiaViewModel> totalesPorDia = new List<TotalesRecaudadosPorDiaViewModel>();
 
-        foreach (JSONNode jsonNode in data.AsArray)
+        foreach (JSONNode nodo in data.AsArray)
         {
-            var nodo = (JSONNode)jsonNode;
             totalesPorDia.Add(new TotalesRecaudadosPorDiaViewModel
             {
-                Fecha = DateTime.Parse((string)nodo["fecha"]),
+                Fecha = DateTime.Parse(nodo["fecha"]),
                 TotalRecaudado = nodo["totalRecaudado"].AsDecimal,
                 Efectivo = nodo["efectivo"].AsDecimal,
                 TarjetaCredito = nodo["tarjetaCredito"].AsDecimal,
@@ -808,12 +805,11 @@ public partial class ApiController : MonoBehaviour
     {
         List<PagosPorCajaYDiaViewModel> pagosPorCajaYDia = new List<PagosPorCajaYDiaViewModel>();
 
-        foreach (JSONNode jsonNode in data.AsArray)
+        foreach (JSONNode nodo in data.AsArray)
         {
-            var nodo = (JSONNode)jsonNode;
             pagosPorCajaYDia.Add(new PagosPorCajaYDiaViewModel
             {
-                FechaHoraPago = DateTime.Parse((string)nodo["fechaHoraPago"]),
+                FechaHoraPago = DateTime.Parse(nodo["fechaHoraPago"]),
                 TotalPagado = nodo["totalPagado"].AsDecimal,
                 IdDocumento = nodo["idDocumento"].AsInt,
                 IdSucursal = nodo["idSucursal"].AsInt,
@@ -853,7 +849,7 @@ public partial class ApiController : MonoBehaviour
 
     private static DateTime? FechaONula(JSONNode nodo)
     {
-        return nodo == null || nodo.IsNull ? (DateTime?)null : DateTime.Parse((string)nodo);
+        return nodo == null || nodo.IsNull ? (DateTime?)null : DateTime.Parse(nodo);
     }
 
     #endregion
@@ -867,9 +863,7 @@ public partial class ApiController : MonoBehaviour
 
     private IEnumerator ObtenerOTPorIdAPI(int idOrdenTrabajo)
     {
-        string endpoint = TRAER_OT_ID;
-        string generic = "";
-        string fullApiUrl = DEFAULT_API + endpoint + generic;
+        string fullApiUrl = DEFAULT_API + TRAER_OT_ID;
 
         var ordenTrabajoRequest = new IdOrdenTrabajoViewModel
         {
@@ -970,9 +964,7 @@ public partial class ApiController : MonoBehaviour
 
     private IEnumerator ObtenerOrdenesDiaActualAPI(int idSucursal)
     {
-        string endpoint = TRAER_OTS_DIA;
-        string generic = "";
-        string fullApiUrl = DEFAULT_API + endpoint + generic;
+        string fullApiUrl = DEFAULT_API + TRAER_OTS_DIA;
 
         var sucursalRequest = new IdSucursalViewModel
         {
@@ -997,11 +989,10 @@ public partial class ApiController : MonoBehaviour
                 JSONNode objetoGenerico = jsonResponse["objetoGenerico"];
                 DataManager.Instance.ordenesConsultadas.Clear();
 
-                foreach (JSONNode jsonNode in objetoGenerico.AsArray)
+                foreach (JSONNode nodo in objetoGenerico.AsArray)
                 {
-                    var nodo = (JSONNode)jsonNode;
-                    OrdenDeTrabajo myClass = ConvertirJSONAOrden(nodo);
-                    DataManager.Instance.ordenesConsultadas.Add(myClass);
+                    OrdenDeTrabajo ot = ConvertirJSONAOrden(nodo);
+                    DataManager.Instance.ordenesConsultadas.Add(ot);
                 }
                 OrdenesRecibidas.Raise();
             }

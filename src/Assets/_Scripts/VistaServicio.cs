@@ -147,13 +147,13 @@ public class VistaServicio : MonoBehaviour
 
     private void PopulateDatosDescuento(int pos, FilaDescuentoProducto f, DescuentoActivoServicioViewModel s){
         decimal precioNeto = ServicioSelecionado.Precio;
-        decimal descuentoValor = precioNeto * ((decimal)s.ProcentajeDescuento / 100);
+        decimal descuentoValor = precioNeto * ((decimal)s.PorcentajeDescuento / 100);
         decimal costoFinal = precioNeto - descuentoValor;
 
         f.SetId(s.IdDescuento);
         f.Numero.text = pos.ToString();
         f.Descuento.text = s.NombreDescuento;
-        f.Procentaje.text = s.ProcentajeDescuento.ToString() + "%";
+        f.Procentaje.text = s.PorcentajeDescuento.ToString() + "%";
         f.Fecha.text = s.FechaModificacion.ToString("dd-MM-yyyy");
         f.ValorConDescuento.text = costoFinal.ToString("F0");
     }
