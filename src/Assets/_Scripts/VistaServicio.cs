@@ -41,7 +41,7 @@ public class VistaServicio : MonoBehaviour
     
     // Servicio
     private AltaModificarServicioViewModel ServicioIngresado = new AltaModificarServicioViewModel();
-    private Servicio ServicioSelecionado = new Servicio();
+    private Servicio ServicioSeleccionado = new Servicio();
 
     // Inict del Panel
     private void OnEnable()
@@ -82,8 +82,8 @@ public class VistaServicio : MonoBehaviour
         DesactivarBotones();
         DatosSucursalPanel.SetActive(true);
         SeleccionSucursalPanel.SetActive(false);
-        ServicioSelecionado = DataManager.Instance.ObtenerServicioPorId(id);
-        DataManager.Instance.ServicioConsultado = ServicioSelecionado;
+        ServicioSeleccionado = DataManager.Instance.ObtenerServicioPorId(id);
+        DataManager.Instance.ServicioConsultado = ServicioSeleccionado;
         BotonGuardar.SetActive(true);
         DescuentosPanel.SetActive(true);
         CargarDatosServicios();
@@ -91,27 +91,27 @@ public class VistaServicio : MonoBehaviour
     }
 
     public void CargarDatosServicios(){
-        CodServicio.text = ServicioSelecionado.Id.ToString();
-        int idSucursal = ServicioSelecionado.IdSucursal;
+        CodServicio.text = ServicioSeleccionado.Id.ToString();
+        int idSucursal = ServicioSeleccionado.IdSucursal;
 
         NombrePlaza.text = DataManager.Instance.ObtenerNombrePlazaPorIdSucursal(idSucursal);
         NombreSucursal.text = DataManager.Instance.ObtenerNombreSucursalPorId(idSucursal);
-        float bonifPorcentaje = (float)ServicioSelecionado.BonificacionPorcentaje.GetValueOrDefault();
+        float bonifPorcentaje = ServicioSeleccionado.BonificacionPorcentaje.GetValueOrDefault();
         BonificacionPorcentaje_field.SetInput(bonifPorcentaje.ToString());
-        BonificacionValor_field.SetInput(ServicioSelecionado.BonificacionValor.ToString());
-        CategoriaDropdown.SelectById(ServicioSelecionado.IdTipoServicio);
-        NombreServicio_field.SetInput(ServicioSelecionado.Nombre);
-        DescripcionServicio_field.SetInput(ServicioSelecionado.Descripcion);
-        PrecioNeto_field.SetInput(ServicioSelecionado.Precio.ToString());
-        HH_field.SetInput(ServicioSelecionado.Minutos.ToString());
-        decimal bonifTotal = (decimal)ServicioSelecionado.BonificacionTotal.GetValueOrDefault();
+        BonificacionValor_field.SetInput(ServicioSeleccionado.BonificacionValor.ToString());
+        CategoriaDropdown.SelectById(ServicioSeleccionado.IdTipoServicio);
+        NombreServicio_field.SetInput(ServicioSeleccionado.Nombre);
+        DescripcionServicio_field.SetInput(ServicioSeleccionado.Descripcion);
+        PrecioNeto_field.SetInput(ServicioSeleccionado.Precio.ToString());
+        HH_field.SetInput(ServicioSeleccionado.Minutos.ToString());
+        decimal bonifTotal = ServicioSeleccionado.BonificacionTotal.GetValueOrDefault();
         BonificacionTotalText.text = bonifTotal.ToString("N0",CultureInfo.GetCultureInfo("es-ES"));
     }
 
     public void SolicitarDescuentos(){
         Debug.Log("SolicitarDescuentos");
         CargaDescuentosPanel.SetActive(true);
-        ApiController.Instance.ObtenerDescuentosActivosPorServicioYSucursal(ServicioSelecionado.Id, DataManager.Instance.sucursalActual.id);
+        ApiController.Instance.ObtenerDescuentosActivosPorServicioYSucursal(ServicioSeleccionado.Id, DataManager.Instance.sucursalActual.id);
     }
 
     // Lista Listado de descuento
@@ -146,7 +146,7 @@ public class VistaServicio : MonoBehaviour
     }
 
     private void PopulateDatosDescuento(int pos, FilaDescuentoProducto f, DescuentoActivoServicioViewModel s){
-        decimal precioNeto = ServicioSelecionado.Precio;
+        decimal precioNeto = ServicioSeleccionado.Precio;
         decimal descuentoValor = precioNeto * ((decimal)s.PorcentajeDescuento / 100);
         decimal costoFinal = precioNeto - descuentoValor;
 
@@ -160,8 +160,8 @@ public class VistaServicio : MonoBehaviour
 
     public void DarBajaDescuento(int id){
 
-        DescuentoActivoServicioViewModel D = DataManager.Instance.ObtenerDescuentoServicioParticularPorId(id);
-        ApiController.Instance.DarBajaDescuento(D.IdDescuento);
+        DescuentoActivoServicioViewModel descuento = DataManager.Instance.ObtenerDescuentoServicioParticularPorId(id);
+        ApiController.Instance.DarBajaDescuento(descuento.IdDescuento);
     }
 
     // Limpiar Lista 
@@ -210,11 +210,11 @@ public class VistaServicio : MonoBehaviour
 
     // Valida los campos del formulario del Servicio
     public bool ValidarModificarServicio(){
-        bool flag = true;
+        bool valido = true;
         ServicioIngresado = new AltaModificarServicioViewModel();
         warning = "Revisar los siguientes valores: ";
-        ServicioIngresado.IdSucursal = ServicioSelecionado.IdSucursal;
-        ServicioIngresado.Id = ServicioSelecionado.Id;
+        ServicioIngresado.IdSucursal = ServicioSeleccionado.IdSucursal;
+        ServicioIngresado.Id = ServicioSeleccionado.Id;
         // Obtenemos los datos
         string NombreServicio = NombreServicio_field.GetInput();
         string DescripcionServicio = DescripcionServicio_field.GetInput();
@@ -240,7 +240,7 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.Precio = Convert.ToDecimal(PrecioNeto);
         }else{
             warning += "El precio neto no puede estar vacío,";
-            flag = false;
+            valido = false;
         }
 
         // Campos de Texto
@@ -248,32 +248,32 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.Nombre = NombreServicio;
         }else{
             warning += "Debe ingresar un nombre para el servicio,";
-            flag = false;
+            valido = false;
         }
 
         if(!string.IsNullOrEmpty(DescripcionServicio)){
             ServicioIngresado.Descripcion = DescripcionServicio;
         }else{
             warning += "Debe ingresar una descripción para el servicio,";
-            flag = false;
+            valido = false;
         }
 
         if(!string.IsNullOrEmpty(HH)){
             ServicioIngresado.Minutos = Convert.ToInt32(HH);
         }else{
             warning += "HH en minutos, no puede estar vacío,";
-            flag = false;
+            valido = false;
         }
 
         // Dropdowns
         if(CategoriaDropdown.SelectedId == null|| CategoriaDropdown.SelectedId == -1){
             warning += "Debe seleccionar una categoria,";
-            flag = false;
+            valido = false;
         }else{
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
          ServicioIngresado.BonificacionTotal = BonificacionTotal;
-        return flag;
+        return valido;
 
 
     }
@@ -281,7 +281,7 @@ public class VistaServicio : MonoBehaviour
 
     // Valida los campos del formulario del Servicio
     public bool ValidarAltaServicio(){
-        bool flag = true;
+        bool valido = true;
         ServicioIngresado = new AltaModificarServicioViewModel();
         warning = "Revisar los siguientes valores: ";
        
@@ -310,7 +310,7 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.Precio = Convert.ToDecimal(PrecioNeto);
         }else{
             warning += "El precio neto no puede estar vacío,";
-            flag = false;
+            valido = false;
         }
 
         // Campos de Texto
@@ -318,39 +318,39 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.Minutos = Convert.ToInt32(HH);
         }else{
             warning += "HH en minutos, no puede estar vacío,";
-            flag = false;
+            valido = false;
         }
 
         if(!string.IsNullOrEmpty(NombreServicio)){
             ServicioIngresado.Nombre = NombreServicio;
         }else{
             warning += "Debe ingresar un nombre para el servicio,";
-            flag = false;
+            valido = false;
         }
 
         if(!string.IsNullOrEmpty(DescripcionServicio)){
             ServicioIngresado.Descripcion = DescripcionServicio;
         }else{
             warning += "Debe ingresar una descripción para el servicio,";
-            flag = false;
+            valido = false;
         }
 
         // Dropdowns
         if(SucursalDropdown.SelectedId == null|| SucursalDropdown.SelectedId == -1){
             warning += "Debe seleccionar una sucursal,";
-            flag = false;
+            valido = false;
         }else{
             ServicioIngresado.IdSucursal = (int)SucursalDropdown.SelectedId;
         }
 
         if(CategoriaDropdown.SelectedId == null|| CategoriaDropdown.SelectedId == -1){
             warning += "Debe seleccionar una categoria,";
-            flag = false;
+            valido = false;
         }else{
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
         ServicioIngresado.BonificacionTotal = BonificacionTotal;
-        return flag;
+        return valido;
 
 
     }
@@ -372,8 +372,8 @@ public class VistaServicio : MonoBehaviour
         if (!decimal.TryParse(bonifVStr, estilos, es, out bonifV)) bonifV = 0m;
         if (!decimal.TryParse(bonifPStr, estilos, es, out bonifP)) bonifP = 0m;
 
-        var porcentaje = precio * (bonifP / 100m);
-        BonificacionTotal = bonifV + porcentaje; // decimal
+        var bonifPorPorcentaje = precio * (bonifP / 100m);
+        BonificacionTotal = bonifV + bonifPorPorcentaje; // decimal
         BonificacionTotalText.text = BonificacionTotal.ToString("N0", es);
     }
 
@@ -411,15 +411,15 @@ public class VistaServicio : MonoBehaviour
        List<DropdownOption> options = new();
         int idPlaza = PlazasDropdown.SelectedId.Value;
 
-        List<Sucursal> IdSucursales = DataManager.Instance.ObtenerSucursalesPorPlaza(idPlaza);
-        if (IdSucursales == null || IdSucursales.Count <= 0)
+        List<Sucursal> sucursales = DataManager.Instance.ObtenerSucursalesPorPlaza(idPlaza);
+        if (sucursales == null || sucursales.Count <= 0)
         {
             OutConsultaText.text = "No hay sucursales disponibles";
         }else{
             OutConsultaText.text = "";
         }
 
-        foreach (var s in IdSucursales)
+        foreach (var s in sucursales)
         {
             DropdownOption option = new DropdownOption(s.Nombre,s.id);
             options.Add(option);

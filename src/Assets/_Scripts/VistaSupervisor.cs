@@ -59,18 +59,18 @@ public class VistaSupervisor : MonoBehaviour
 
     // Valida el Dropdown
     public bool ValidarColaborador(){
-        bool flag = true;
+        bool valido = true;
         warning = "Revisar los siguientes valores : ";
 
         if(ColaboradoresDropdown.SelectedId == null || ColaboradoresDropdown.SelectedId == -1){
             warning += " Debe seleccionar un Colaborador.";
-            flag = false;
+            valido = false;
         }else{
             IdColaborador = (int)ColaboradoresDropdown.SelectedId;
         }
 
 
-        return flag;
+        return valido;
     }
 
 

@@ -34,7 +34,7 @@ public class MoverStock : MonoBehaviour
   public GameObject Origen;
   public GameObject BotonMoverStock;
   public GameObject DocumentoOrigen;
-  private int IdUbicionDestino;
+  private int IdUbicacionDestino;
   private void OnEnable()
   {
     PopulateDropdownOrigenSucursales();
@@ -58,7 +58,7 @@ public class MoverStock : MonoBehaviour
 
   public void FormularioMoverSotckPorDocumento()
   {
-    IdUbicionDestino = 0;
+    IdUbicacionDestino = 0;
     Origen.SetActive(false);
     BotonMoverStock.SetActive(false);
     DocumentoOrigen.SetActive(true);
@@ -74,7 +74,7 @@ public class MoverStock : MonoBehaviour
   {
     foreach (var item in facturaConsultada.ListaItem.Items)
     {
-      item.IdUbicacionStock = IdUbicionDestino;
+      item.IdUbicacionStock = IdUbicacionDestino;
     }
     Debug.Log("ActualizarDocumentoConStockTrasladado");
     ApiController.Instance.CrearOModificarDocumento(DocumentoMapper.ConvertirADocumentoViewModel(facturaConsultada));
@@ -183,8 +183,8 @@ public class MoverStock : MonoBehaviour
       return DatosValidos;
     }
 
-    IdUbicionDestino = Destino_UbicacionesDropdown.SelectedId.Value;
-    moverStockMultipleViewModel.IdUbicacionStockDestino = IdUbicionDestino;
+    IdUbicacionDestino = Destino_UbicacionesDropdown.SelectedId.Value;
+    moverStockMultipleViewModel.IdUbicacionStockDestino = IdUbicacionDestino;
 
 
     return DatosValidos;
@@ -405,10 +405,10 @@ public class MoverStock : MonoBehaviour
     Debug.LogWarning("OnDestinoUbicacionDropdownValueChanged id :" + selectedId);
     if (selectedId != null)
     {
-      Stock stockOrigen = DataManager.Instance.ObtenerStockPorIdUbicacionStock(selectedId.Value);
-      if (stockOrigen != null)
+      Stock stockDestino = DataManager.Instance.ObtenerStockPorIdUbicacionStock(selectedId.Value);
+      if (stockDestino != null)
       {
-        StockDestino.text = stockOrigen.Cantidad.ToString();
+        StockDestino.text = stockDestino.Cantidad.ToString();
 
       }
       else

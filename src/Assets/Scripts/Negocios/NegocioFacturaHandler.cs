@@ -181,42 +181,42 @@ public class NegocioFacturaHandler : MonoBehaviour
 
   public void ApplyFleteToAll()
   {
-    float result = 0;
-    if (float.TryParse(flete_porcentaje_Input.text, NumberStyles.Any, CultureInfo.CurrentCulture, out result))
+    float porcentaje = 0;
+    if (float.TryParse(flete_porcentaje_Input.text, NumberStyles.Any, CultureInfo.CurrentCulture, out porcentaje))
     {
       foreach (FilaNegocioFactura f in FilasUI)
       {
-        f.SetFletePorcentaje((decimal)result);
+        f.SetFletePorcentaje((decimal)porcentaje);
       }
     }
 
-    float result2 = 0;
-    if (float.TryParse(Flete_field.GetValue(), NumberStyles.Any, CultureInfo.CurrentCulture, out result2))
+    float valor = 0;
+    if (float.TryParse(Flete_field.GetValue(), NumberStyles.Any, CultureInfo.CurrentCulture, out valor))
     {
       foreach (FilaNegocioFactura f in FilasUI)
       {
-        f.SetFleteValor((decimal)result2);
+        f.SetFleteValor((decimal)valor);
       }
     }
   }
 
   public void ApplyLeyRepToAll()
   {
-    float result = 0;
-    if (float.TryParse(leyRep_porcentaje_Input.text, NumberStyles.Any, CultureInfo.CurrentCulture, out result))
+    float porcentaje = 0;
+    if (float.TryParse(leyRep_porcentaje_Input.text, NumberStyles.Any, CultureInfo.CurrentCulture, out porcentaje))
     {
       foreach (FilaNegocioFactura f in FilasUI)
       {
-        f.SetLeyRepPorcentaje((decimal)result);
+        f.SetLeyRepPorcentaje((decimal)porcentaje);
       }
     }
 
-    float result2 = 0;
-    if (float.TryParse(LeyRep_field.GetValue(), NumberStyles.Any, CultureInfo.CurrentCulture, out result2))
+    float valor = 0;
+    if (float.TryParse(LeyRep_field.GetValue(), NumberStyles.Any, CultureInfo.CurrentCulture, out valor))
     {
       foreach (FilaNegocioFactura f in FilasUI)
       {
-        f.SetLeyRepValor((decimal)result2);
+        f.SetLeyRepValor((decimal)valor);
       }
     }
   }
@@ -282,7 +282,7 @@ public class NegocioFacturaHandler : MonoBehaviour
   public void CargarPreciosDeFacturaDeCompra()
   {
 
-    if (ValidadCargaNegocio())
+    if (ValidarCargaNegocio())
     {
       ApiController.Instance.CargarNegocioFactura(CargaDePrecios);
     }
@@ -294,7 +294,7 @@ public class NegocioFacturaHandler : MonoBehaviour
     }
   }
 
-  public bool ValidadCargaNegocio()
+  public bool ValidarCargaNegocio()
   {
     bool DatosValidos = true;
     warning = "Revisar los siguientes valores : ";

@@ -394,11 +394,11 @@ public class VistaDocumento : MonoBehaviour
     {
         if (TipoCliente.value == 0)
         {
-            documento.IdTipoCliente = 1003;
+            documento.IdTipoCliente = (int)tipo_cliente.Particular;
         }
         else if (TipoCliente.value == 1)
         {
-            documento.IdTipoCliente = 1004;
+            documento.IdTipoCliente = (int)tipo_cliente.Empresa;
         }
 
     }

@@ -22,7 +22,7 @@ public class FilaFactura : MonoBehaviour
     private decimal precioUnitario = 0;
     private decimal totalDescuento = 0;
     private decimal valorTotal = 0;
-    private string Descripccion = "";
+    private string Descripcion = "";
     private string codInterno = "";
     private string codProveedor = "";
     public int cantidadItem = 1;
@@ -69,11 +69,11 @@ public class FilaFactura : MonoBehaviour
         int idSucursal = DataManager.Instance.sucursalActual.id;
 
         // Convertir las ubicaciones en una lista de DropdownOption
-        List<UbicacionStock> listaOptions = DataManager.Instance
+        List<UbicacionStock> ubicaciones = DataManager.Instance
             .ObtenerUbicacionesPorSucursal(idSucursal)
             .ToList();
 
-        if (listaOptions.Count <= 0)
+        if (ubicaciones.Count <= 0)
         {
             Debug.LogWarning($"No se encontraron ubicaciones activas para la sucursal con ID {idSucursal}.");
             return;
@@ -82,7 +82,7 @@ public class FilaFactura : MonoBehaviour
         ubicacionOptions.Clear();
         List<TMP_Dropdown.OptionData> dropdownOptions = new List<TMP_Dropdown.OptionData>();
 
-        foreach (UbicacionStock ubicacion in listaOptions)
+        foreach (UbicacionStock ubicacion in ubicaciones)
         {
             DropdownOption option = new DropdownOption(ubicacion.NombreUbicacion, ubicacion.Id);
             ubicacionOptions.Add(option);
@@ -214,7 +214,7 @@ public class FilaFactura : MonoBehaviour
 
     public void UpdateDescuento(string text)
     {
-        if (decimal.TryParse(text, System.Globalization.NumberStyles.Number, new CultureInfo("es-CL"), out decimal result))
+        if (decimal.TryParse(text, NumberStyles.Number, new CultureInfo("es-CL"), out decimal result))
         {
             totalDescuento = result;
             Descuento_Input.SetTextWithoutNotify(result.ToString("N0", new CultureInfo("es-CL")));
@@ -302,13 +302,13 @@ public class FilaFactura : MonoBehaviour
     //Busqueda en la base data local
     public void SetDescripcion(string desc)
     {
-        Descripccion = desc;
+        Descripcion = desc;
         Descripcion_Input.text = desc;
     }
 
     public string GetDescripcion()
     {
-        return Descripccion;
+        return Descripcion;
     }
 
     public void SetCodigoInterno(string cod)
@@ -389,7 +389,7 @@ public class FilaFactura : MonoBehaviour
 
     public decimal GetDiscountPercentageValue()
     {
-        if (decimal.TryParse(Descuento_Porcentaje_Input.text, System.Globalization.NumberStyles.Number, new CultureInfo("es-CL"), out decimal discountPercent))
+        if (decimal.TryParse(Descuento_Porcentaje_Input.text, NumberStyles.Number, new CultureInfo("es-CL"), out decimal discountPercent))
         {
             if (discountPercent > 100)
             {
