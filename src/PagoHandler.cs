@@ -123,7 +123,7 @@ public class PagoHandler : MonoBehaviour
             ImporteViewModel importe = new ImporteViewModel();
             importe.IdTipoPago = fila.GetTipoPago();
             importe.Monto = fila.GetAbono();
-            importe.NumeroComprobante = fila.GetComprovante();
+            importe.NumeroComprobante = fila.GetComprobante();
             
             Importes.Add(importe);
             sumatoria = sumatoria + fila.GetAbono();
@@ -205,7 +205,7 @@ public class PagoHandler : MonoBehaviour
         {
             foreach (FilaImporte fila in ImportesUI)
             {
-                if (fila.GetComprovante() == "")
+                if (fila.GetComprobante() == "")
                 {
                     warning += "Debe ingresar comprobate para el importe,";
                     validado = false;
@@ -299,7 +299,6 @@ public class PagoHandler : MonoBehaviour
     string FormatToThousands(decimal value)
     {
         
-        CultureInfo customCulture = new CultureInfo("es-CL");
-        return value.ToString("N0", customCulture); 
+        return value.ToString("N0", new CultureInfo("es-CL"));
     }
 }

@@ -852,7 +852,7 @@ public partial class ApiController : MonoBehaviour
                 yield break;
             }
 
-            DataManager.Instance.factrurasIngresadas = ConvertirLista(result["objetoGenerico"], ConvertirJSONADocumento);
+            DataManager.Instance.facturasIngresadas = ConvertirLista(result["objetoGenerico"], ConvertirJSONADocumento);
             FacturasPorProductoYSucursalRecibidas.Raise();
         }
         catch (Exception ex)

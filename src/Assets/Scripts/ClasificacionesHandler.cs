@@ -59,11 +59,11 @@ public class ClasificacionesHandler : MonoBehaviour
 
         for (int i = 0; i < DataManager.Instance.categorias.Count; i++) {
             Categoria cat = DataManager.Instance.categorias[i];
-            PanelCategoria cate = Instantiate(pc, CategoriaTransform);
-            cate.SetText(cat.Nombre);
+            PanelCategoria panel = Instantiate(pc, CategoriaTransform);
+            panel.SetText(cat.Nombre);
 
             foreach (var item in cat.Subcategorias) {
-                Instantiate(texto, cate.transform).SetText(item.Nombre);
+                Instantiate(texto, panel.transform).SetText(item.Nombre);
             }
         }
 

@@ -305,9 +305,9 @@ public class ClienteOTHandler : MonoBehaviour
         consultarCliente.TipoCliente.interactable = true;
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Output_Text.text = _string;
+        Output_Text.text = mensaje;
     }
 }
 

@@ -117,10 +117,10 @@ public class ClientesHandler : MonoBehaviour
         ActualizarPagina();
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log(_string);
-        OutConsultaText.text = _string;
+        Debug.Log(mensaje);
+        OutConsultaText.text = mensaje;
     }
 
     public void ListarCliente()
@@ -164,13 +164,13 @@ public class ClientesHandler : MonoBehaviour
         for (int i = indiceInicio; i < indiceFinal; i++)
         {
             Cliente c = ClientesActuales[i];
-            FilaCliente n = Instantiate(clientePrefab, ColumnTransform);
-            int x = i + 1;
-            PopularDatosCliente(x, n, c);
+            FilaCliente fila = Instantiate(clientePrefab, ColumnTransform);
+            int pos = i + 1;
+            PopularDatosCliente(pos, fila, c);
             if (i % 2 == 0) {
-                n.Background.color = evenColor;
+                fila.Background.color = evenColor;
             }else{
-                n.Background.color = oddColor;
+                fila.Background.color = oddColor;
             }
         }
 
@@ -214,7 +214,6 @@ public class ClientesHandler : MonoBehaviour
     public string ParseTipoCliente(int num)
     {
         tipo_cliente tipo = (tipo_cliente)num;
-        string result = "";
         switch (tipo) {
             case tipo_cliente.Empresa:
                 return "Empresa";
@@ -223,7 +222,7 @@ public class ClientesHandler : MonoBehaviour
             case tipo_cliente.Colaborador:
                 return "Colaborador";
             default:
-                return result;
+                return "";
         }
     }
 }

@@ -26,7 +26,7 @@ public class ColaboradoresHandler : MonoBehaviour
     Paginacion paginacion;
 
     private List<Colaborador> ColaboradoresRegistrados = new List<Colaborador>();
-    private List<Colaborador> ColabroadoresActuales = new List<Colaborador>();
+    private List<Colaborador> ColaboradoresActuales = new List<Colaborador>();
 
 
     private void OnDisable()
@@ -59,15 +59,15 @@ public class ColaboradoresHandler : MonoBehaviour
             return;
         }
         ColaboradoresRegistrados = DataManager.Instance.colaboradores;
-        ColabroadoresActuales = ColaboradoresRegistrados;
-        InicializarPaginacion(ColabroadoresActuales.Count);
+        ColaboradoresActuales = ColaboradoresRegistrados;
+        InicializarPaginacion(ColaboradoresActuales.Count);
         ActualizarPagina();
     }
 
     public void ActualizarPagina()
     {
         LimpiarLista();
-        if (ColabroadoresActuales.Count == 0) {
+        if (ColaboradoresActuales.Count == 0) {
             RespuestaConsulta("0 Colaboradores encontrados.");
             return;
         }
@@ -79,15 +79,15 @@ public class ColaboradoresHandler : MonoBehaviour
         int indiceFinal = paginacion.ObtenerIndiceFinal();
 
         for (int i = indiceInicio; i < indiceFinal; i++) {
-            Colaborador c = ColabroadoresActuales[i];
-            FilaColaborador n = Instantiate(filaColaborador, ColumnTransform);
-            int x = i + 1;
-            PopularDatosColaborador(x, n, c);
+            Colaborador c = ColaboradoresActuales[i];
+            FilaColaborador fila = Instantiate(filaColaborador, ColumnTransform);
+            int pos = i + 1;
+            PopularDatosColaborador(pos, fila, c);
             if (i % 2 == 0) {
-                n.Background.color = evenColor;
+                fila.Background.color = evenColor;
             }
             else {
-                n.Background.color = oddColor;
+                fila.Background.color = oddColor;
             }
         }
 
@@ -131,10 +131,10 @@ public class ColaboradoresHandler : MonoBehaviour
         ActualizarPagina();
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " + _string);
-        OutConsultaText.text = _string;
+        Debug.Log("RespuestaConsulta " + mensaje);
+        OutConsultaText.text = mensaje;
     }
 
     public void SiguientePagina()

@@ -72,14 +72,14 @@ public class ConsultarCliente: MonoBehaviour
             BotonConsulta.interactable = false;
         }
     }
-    public void AssingStringValue(string _string)
+    public void AssingStringValue(string texto)
     {
-        rut = _string;
+        rut = texto;
     }
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " + _string);
-        Modal.Raise(_string);
+        Debug.Log("RespuestaConsulta " + mensaje);
+        Modal.Raise(mensaje);
     }
     public void ConsultarRutIngresado()
     {

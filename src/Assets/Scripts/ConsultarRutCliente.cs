@@ -59,14 +59,14 @@ public class ConsultarRutCliente: MonoBehaviour
             BotonConsulta.interactable = false;
         }
     }
-    public void AssingStringValue(string _string)
+    public void AssingStringValue(string texto)
     {
-        rut = _string;
+        rut = texto;
     }
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " + _string);
-        OutConsultaText.text = _string;
+        Debug.Log("RespuestaConsulta " + mensaje);
+        OutConsultaText.text = mensaje;
     }
     public void ConsultarRutIngresado()
     {

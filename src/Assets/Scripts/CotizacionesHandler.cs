@@ -94,11 +94,11 @@ public class CotizacionesHandler : MonoBehaviour
     public void ActualizarListaCotizaciones()
     {
         documentosActuales = DataManager.Instance.documentos;
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
 
 
-    public void ListarVotizaciones()
+    public void ListarCotizaciones()
     {
         LimpiarLista();
         if (documentosActuales.Count == 0)
@@ -272,7 +272,7 @@ public class CotizacionesHandler : MonoBehaviour
         documentosActuales = filteredDocumentos;
 
         // Listar los documentos filtrados
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
 
 
@@ -287,7 +287,7 @@ public class CotizacionesHandler : MonoBehaviour
         documentosActuales = DataManager.Instance.documentos;
 
         // Volver a listar todos los documentos sin filtros
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
 
 

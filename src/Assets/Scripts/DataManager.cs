@@ -50,7 +50,7 @@ public class DataManager : MonoBehaviour
 
     // Documentos y pagos
     public List<Documento> documentos = new List<Documento>();
-    public List<Documento> factrurasIngresadas = new List<Documento>();
+    public List<Documento> facturasIngresadas = new List<Documento>();
     public Documento documentoConsultado = new Documento();
     public Documento documentoParaImpresion;
     public AltaOModificacionDocumentoViewModel documentoAEmitir;
@@ -243,7 +243,7 @@ public class DataManager : MonoBehaviour
 
     public Documento ObtenerFacturaIngresadaPorId(int idDocumento)
     {
-        return factrurasIngresadas.Find(d => d.Id == idDocumento);
+        return facturasIngresadas.Find(d => d.Id == idDocumento);
     }
 
     public Servicio ObtenerServicioPorId(int idServicio)

@@ -148,7 +148,7 @@ public class FacturaHandler : MonoBehaviour
     private void ActualizarBotonesNavegacion()
     {
         // Verifica si hay un documento anterior o siguiente para habilitar o deshabilitar los botones
-        List<Documento> documentos = DataManager.Instance.factrurasIngresadas;
+        List<Documento> documentos = DataManager.Instance.facturasIngresadas;
         int currentIndex = documentos.FindIndex(o => o.Id == facturaConsultada.Id);
         BotonAnteriorDocumento.SetActive(currentIndex > 0);
         BotonSiguienteDocumento.SetActive(currentIndex < documentos.Count - 1);
@@ -156,7 +156,7 @@ public class FacturaHandler : MonoBehaviour
 
     public void CargarDocumentoAnterior()
     {
-        List<Documento> documentos = DataManager.Instance.factrurasIngresadas;
+        List<Documento> documentos = DataManager.Instance.facturasIngresadas;
         int currentIndex = documentos.FindIndex(o => o.Id == facturaConsultada.Id);
         if (currentIndex > 0)
         {
@@ -167,7 +167,7 @@ public class FacturaHandler : MonoBehaviour
 
     public void CargarDocumentoSiguiente()
     {
-        List<Documento> documentos = DataManager.Instance.factrurasIngresadas;
+        List<Documento> documentos = DataManager.Instance.facturasIngresadas;
         int currentIndex = documentos.FindIndex(o => o.Id == facturaConsultada.Id);
         if (currentIndex >= 0 && currentIndex < documentos.Count - 1)
         {
@@ -599,9 +599,9 @@ public class FacturaHandler : MonoBehaviour
         }
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Output_Text.text = _string;
+        Output_Text.text = mensaje;
     }
 
     public void RemoverFila(FilaFactura fila)

@@ -185,8 +185,8 @@ public class ReporteDelDia : MonoBehaviour
             PagosPorCajaYDiaViewModel pago = importesActuales[i];
             FilaVenta fila = Instantiate(filaVenta, ventasTransform);
             
-            int numeroCuentaPorPagina = i + 1;
-            PopularDatosVenta(numeroCuentaPorPagina,fila, pago);
+            int pos = i + 1;
+            PopularDatosVenta(pos,fila, pago);
             if (i % 2 == 0) {
                 fila.Background.color = evenColor;
             } else {
@@ -229,9 +229,9 @@ public class ReporteDelDia : MonoBehaviour
         f.TotalGeneral.text = p.TotalPagado.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        OutConsultaText.text = _string;
+        OutConsultaText.text = mensaje;
     }
     
     public void CalcularYActualizarTotales()

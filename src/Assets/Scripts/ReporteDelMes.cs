@@ -161,8 +161,8 @@ public class ReporteDelMes : MonoBehaviour
             TotalesRecaudadosPorDiaViewModel pago = importesActuales[i];
             FilaVentaMes fila = Instantiate(filaVenta, ventasTransform);
             
-            int numeroCuentaPorPagina = i + 1;
-            PopularDatosVenta(numeroCuentaPorPagina,fila, pago);
+            int pos = i + 1;
+            PopularDatosVenta(pos,fila, pago);
             if (i % 2 == 0) {
                 fila.Background.color = evenColor;
             } else {
@@ -203,10 +203,10 @@ public class ReporteDelMes : MonoBehaviour
         f.TotalGeneral.text = p.TotalRecaudado.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
     }
 
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " +_string);
-        OutConsultaText.text = _string;
+        Debug.Log("RespuestaConsulta " +mensaje);
+        OutConsultaText.text = mensaje;
     }
     
     public void CalcularYActualizarTotales()

@@ -229,10 +229,10 @@ public class ReporteDelMesCaja : MonoBehaviour
         f.TotalCheque.text = p.Cheque.ToString("N0", System.Globalization.CultureInfo.GetCultureInfo("es-ES"));
         f.TotalGeneral.text = p.TotalRecaudado.ToString("N0", System.Globalization.CultureInfo.GetCultureInfo("es-ES"));
     }
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Debug.Log("RespuestaConsulta " + _string);
-        OutConsultaText.text = _string;
+        Debug.Log("RespuestaConsulta " + mensaje);
+        OutConsultaText.text = mensaje;
     }
 
     public void CalcularYActualizarTotales()

@@ -20,7 +20,7 @@ public class FilaStock : MonoBehaviour
     }
 
     // Solo lectura (detalle de producto en el POS)
-    public void DesabiltiarEdicion()
+    public void DeshabilitarEdicion()
     {
         foreach (GameObject g in Edicion)
         {

@@ -181,7 +181,7 @@ public class VistaDettalleProducto : MonoBehaviour
         f.NombreUbicacion.text = DataManager.Instance.ObtenerNombreUbicacionPorId(s.IdUbicacionStock).ToString();
         f.Cantidad.text = s.Cantidad.ToString();
         f.CantidadCritica.text = s.StockCritico.ToString();
-        f.DesabiltiarEdicion();
+        f.DeshabilitarEdicion();
     }
 
 }

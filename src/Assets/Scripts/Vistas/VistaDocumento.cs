@@ -402,9 +402,9 @@ public class VistaDocumento : MonoBehaviour
         }
 
     }
-    public void RespuestaConsulta(string _string)
+    public void RespuestaConsulta(string mensaje)
     {
-        Output_Text.text = _string;
+        Output_Text.text = mensaje;
     }
 
     public void DesactivarBotones()

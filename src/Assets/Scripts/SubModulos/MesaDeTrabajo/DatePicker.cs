@@ -103,9 +103,9 @@ public class DatePicker : MonoBehaviour
     {
         int selectedYear = years[yearDropdown.value];
         int selectedMonth = monthDropdown.value + 1;
-        int selectedDay = dayDropdown.value;
+        int selectedDayIndex = dayDropdown.value;
         PopulateDayDropdown(selectedYear, selectedMonth);
-        dayDropdown.value = selectedDay;
+        dayDropdown.value = selectedDayIndex;
 
         if (dayDropdown.value >= dayDropdown.options.Count)
         {

@@ -48,7 +48,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     {
         return CostoPromedioPonderado;
     }
-    public decimal GetCostoCostoUltimaFactura()
+    public decimal GetCostoUltimaFactura()
     {
         return CostoUltimaFactura;
     }
@@ -78,7 +78,7 @@ public class FacturasNegocioHandler : MonoBehaviour
     {
         LimpiarLista(facturasContent);
 
-        if (DataManager.Instance.factrurasIngresadas.Count == 0)
+        if (DataManager.Instance.facturasIngresadas.Count == 0)
         {
             facturasOutText.text = "0 Facturas de Compra encontradas.";
             LimpiarFormulario();
@@ -88,7 +88,7 @@ public class FacturasNegocioHandler : MonoBehaviour
             return;
         }
 
-        facturasConsultadas = DataManager.Instance.factrurasIngresadas
+        facturasConsultadas = DataManager.Instance.facturasIngresadas
             .OrderByDescending(f => f.FechaEmision)
             .ToList();
         
@@ -123,10 +123,10 @@ public class FacturasNegocioHandler : MonoBehaviour
     {
         foreach (var documento in facturasConsultadas.OrderByDescending(f => f.FechaEmision))
         {
-            var itemes = documento.ListaItem.Items.FirstOrDefault(i => i.Codigo == idProducto);
-            if (itemes != null)
+            var item = documento.ListaItem.Items.FirstOrDefault(i => i.Codigo == idProducto);
+            if (item != null)
             {
-                return itemes.PrecioUnitario;
+                return item.PrecioUnitario;
             }
         }
         return 0;
@@ -157,13 +157,13 @@ public class FacturasNegocioHandler : MonoBehaviour
             var DatosFactura = facturasConsultadas[i];
             var fila = Instantiate(filaFacturaProducto, facturasContent);
             int pos = i + 1;
-            PopulateDatosStock(pos, fila, DatosFactura);
+            PopulateDatosFactura(pos, fila, DatosFactura);
         }
 
         ActualizarTextoPaginacion();
     }
 
-    private void PopulateDatosStock(int pos, FilaFacturaProducto f, Documento d)
+    private void PopulateDatosFactura(int pos, FilaFacturaProducto f, Documento d)
     {
         if (d.Id.HasValue)
         {
@@ -181,7 +181,7 @@ public class FacturasNegocioHandler : MonoBehaviour
         Item item = ObtenerItemPorCodigo(d, idProducto);
         if (item != null)
         {
-            f.PrecioUnitario.text = item.PrecioUnitario.ToString("N0", new System.Globalization.CultureInfo("es-CL"));
+            f.PrecioUnitario.text = item.PrecioUnitario.ToString("N0", new CultureInfo("es-CL"));
             f.Cantidad.text = item.Cantidad.ToString();
         }
 
@@ -189,8 +189,7 @@ public class FacturasNegocioHandler : MonoBehaviour
 
     private Item ObtenerItemPorCodigo(Documento documento, int idProducto)
     {
-        var lista =  documento.ListaItem.Items.FirstOrDefault(item => item.Codigo == idProducto);
-        return lista;
+        return documento.ListaItem.Items.FirstOrDefault(item => item.Codigo == idProducto);
     }
 
     #region paginacion

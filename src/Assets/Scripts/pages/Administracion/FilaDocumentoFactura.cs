@@ -11,15 +11,15 @@ public class FilaDocumentoFactura : MonoBehaviour
 
     [SerializeField] public Image Background;
     [SerializeField] private GameEventIntSO SeleccionarDocumentoFactura;
-    private int idVoucher;
+    private int idDocumento;
 
     public void SetId(int _id)
     {
-        idVoucher = _id;
+        idDocumento = _id;
     }
 
     public void Seleccionar()
     {
-        SeleccionarDocumentoFactura.Raise(idVoucher);
+        SeleccionarDocumentoFactura.Raise(idDocumento);
     }
 }

@@ -39,7 +39,7 @@ public class FilaImporte : MonoBehaviour
         return tipoPago + 1;
     }
 
-    public string GetComprovante()
+    public string GetComprobante()
     {
         return comprobante;
     }
