@@ -271,9 +271,9 @@ public class Escena
         ClienteOT.Extranjero.onValueChanged.AddListener(ClienteOT.EsExtranjero);
         ClienteOT.Extranjero.onValueChanged.AddListener(OTConsulta.EsExtranjero);
         // Precio y bonificaciones recalculan la bonificación total del servicio.
-        foreach (string c in new[] { "PrecioNeto_field", "BonificacionValor_field", "BonificacionPorcentaje_field" })
+        foreach (string nombre in new[] { "PrecioNeto_field", "BonificacionValor_field", "BonificacionPorcentaje_field" })
         {
-            Campo campo = (Campo)typeof(VistaServicio).GetField(c, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Servicio);
+            Campo campo = (Campo)typeof(VistaServicio).GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Servicio);
             campo.inputField.onValueChanged.AddListener(t => Servicio.CalcularBonificacionTotal());
         }
     }

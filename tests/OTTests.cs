@@ -14,7 +14,7 @@ public class OTTests : Prueba
         Escribir(escena.OTConsulta, "Contenido", "12345678-5");
         Click(escena.OTConsulta, "BotonConsulta");
         ClienteGenerico cliente = escena.ClienteOT.GetCliente();
-        Assert.Equal(("Juan Pérez Soto", 1003), (cliente.NombreCliente, cliente.TipoCliente));
+        Assert.Equal(("Juan Pérez Soto", (int)tipo_cliente.Particular), (cliente.NombreCliente, cliente.TipoCliente));
 
         ApiController api = escena.Api;
         api.ObtenerOrdenesDiaActual(1);

@@ -40,8 +40,7 @@ public class VentaTests : Prueba
         EngineHost.Frame();
         Assert.Equal(2, Filas<FilaVoucher>(escena.Vouchers).Count(f => f.Numero.text == numero || f.Numero.text == segundo));
 
-        FilaVoucher fila = Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5");
-        fila.Seleccionar();
+        Filas<FilaVoucher>(escena.Vouchers).Single(f => f.Numero.text == numero && f.RutCliente.text == "12345678-5").Seleccionar();
         Assert.Equal("Temuco Centro", Texto(escena.Vouchers, "SucursalText"));
         escena.Vouchers.ValidarVoucher();
         Assert.True(escena.Pago.gameObject.activeSelf);

@@ -97,10 +97,10 @@ namespace Api
             C("Descuento/ObtenerDescuentosActivosPorServicioYSucursal", q => s.DeSuc(d.Descuentos, q.IdSucursal, x => x.IdSucursal).Where(x => x.Estado && x.IdServicio == q.IdServicio));
             C("Descuento/DarBajaDescuento", q =>
             {
-                var x = s.Buscar(d.Descuentos, x => x.IdDescuento == q.IdDescuento, "Descuento no encontrado");
-                x.Estado = false;
-                x.FechaModificacion = DateTime.Now;
-                return Backend.Msj(x, "Descuento dado de baja");
+                var descuento = s.Buscar(d.Descuentos, x => x.IdDescuento == q.IdDescuento, "Descuento no encontrado");
+                descuento.Estado = false;
+                descuento.FechaModificacion = DateTime.Now;
+                return Backend.Msj(descuento, "Descuento dado de baja");
             });
 
             // Retiros

@@ -212,7 +212,7 @@ namespace UnityEngine
             var l = new List<FieldInfo>();
             for (var k = t; k != typeof(MonoBehaviour) && k != typeof(Component) && k != null; k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(System.NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType))
                         l.Add(f);
             return campos[t] = l.ToArray();
         }

@@ -44,7 +44,7 @@ namespace SimpleJSON
         public virtual int AsInt => (int)AsDouble;
         public virtual float AsFloat => (float)AsDouble;
         public virtual bool AsBool => bool.TryParse(Value, out var v) ? v : !string.IsNullOrEmpty(Value);
-        // SimpleJSONDotNetTypes: con la cultura actual, como el original.
+        // SimpleJSONDotNetTypes: con cultura invariante, como AsDouble.
         public virtual decimal AsDecimal => decimal.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0m;
         public virtual short AsShort => short.TryParse(Value, out var v) ? v : (short)0;
         public virtual JSONArray AsArray => this as JSONArray;
@@ -78,7 +78,7 @@ namespace SimpleJSON
         public JSONArray() : this(new JArray()) { }
         internal JSONArray(JArray a) { tok = a; }
 
-        // A diferencia del original, `foreach (var n in arreglo)` entrega JSONNode (ver gaps.md c-1).
+        // A diferencia del original, `foreach (var n in arreglo)` entrega JSONNode.
         public IEnumerator<JSONNode> GetEnumerator() => ((JArray)tok).Select(Envolver).GetEnumerator();
     }
 
