@@ -122,7 +122,7 @@ public class FacturaHandler : MonoBehaviour
     {
         facturaConsultada = DataManager.Instance.documentoConsultado;
         PopulateFactura();
-        DeshabilitarBotonesNavegacion(false);
+        MostrarBotonesNavegacion(false);
     }
 
 
@@ -135,11 +135,11 @@ public class FacturaHandler : MonoBehaviour
         DataManager.Instance.documentoConsultado = new Documento();
         DataManager.Instance.documentoConsultado = facturaConsultada;
         PopulateFactura();
-        DeshabilitarBotonesNavegacion(true);
+        MostrarBotonesNavegacion(true);
         ActualizarBotonesNavegacion();
     }
 
-    private void DeshabilitarBotonesNavegacion(bool state)
+    private void MostrarBotonesNavegacion(bool state)
     {
         BotonAnteriorDocumento.SetActive(state);
         BotonSiguienteDocumento.SetActive(state);
@@ -309,7 +309,7 @@ public class FacturaHandler : MonoBehaviour
     #region/Clean Functions
     public void LimpiarFactura()
     {
-        DeshabilitarBotonesNavegacion(false);
+        MostrarBotonesNavegacion(false);
         LimpiarListaItems();
         LimpiarFormulario();
         EnableFields();
@@ -480,9 +480,8 @@ public class FacturaHandler : MonoBehaviour
         }
         f.SetDescripcion(i.Descripcion);
         f.Cantidad_Input.text = i.Cantidad.ToString();
-        decimal precio = i.PrecioUnitario;
         decimal desct = (decimal)i.DescuentoTotal;
-        f.PrecioUnitario_Input.text  = precio.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
+        f.PrecioUnitario_Input.text  = i.PrecioUnitario.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
         f.UpdateDescuento(desct.ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
         f.Valor_Input.text = i.ValorTotal.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
     }
@@ -498,8 +497,8 @@ public class FacturaHandler : MonoBehaviour
             }
             if (filaUIActual.GetDescripcion() != "")
             {
-                string descripccion = filaUIActual.GetDescripcion();
-                itemAsociado.Descripcion = descripccion.Length > 30 ? descripccion.Substring(0, 30) : descripccion;
+                string descripcion = filaUIActual.GetDescripcion();
+                itemAsociado.Descripcion = descripcion.Length > 30 ? descripcion.Substring(0, 30) : descripcion;
             }
             if (filaUIActual.cantidadItem > 0)
             {
@@ -534,7 +533,7 @@ public class FacturaHandler : MonoBehaviour
         decimal TotalNeto = 0;
         decimal TotalDescuentos = 0;
         decimal tasaIva = 0.19m;
-        decimal IVA = 0;
+        decimal iva = 0;
 
         foreach (Item item in ListaActual)
         {
@@ -542,14 +541,14 @@ public class FacturaHandler : MonoBehaviour
             TotalDescuentos += (decimal)item.DescuentoTotal;
         }
 
-        this.NETO = TotalNeto;
-        this.TOTALDESCUENTOS = TotalDescuentos;
-        IVA = NETO * tasaIva;
-        TOTAL = NETO + IVA;
-        this.IVA = IVA;
+        NETO = TotalNeto;
+        TOTALDESCUENTOS = TotalDescuentos;
+        iva = NETO * tasaIva;
+        TOTAL = NETO + iva;
+        IVA = iva;
         Descuentos_field.SetInput((TOTALDESCUENTOS).ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
         Neto_field.SetInput((NETO).ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
-        IVA_field.SetInput((IVA).ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
+        IVA_field.SetInput((iva).ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
         Total_field.SetInput((TOTAL).ToString("N0", CultureInfo.GetCultureInfo("es-ES")));
     }
 
@@ -632,7 +631,7 @@ public class FacturaHandler : MonoBehaviour
 
     public void CargarStockDeFacturaDeCompra()
     {
-        if (ValidadCargaStock())
+        if (ValidarCargaStock())
         {
             ApiController.Instance.AumentarStockPorDocumento(documento.Id.Value);
             return;
@@ -644,7 +643,7 @@ public class FacturaHandler : MonoBehaviour
     #endregion
 
     #region Validaciones
-    public bool ValidadCargaStock()
+    public bool ValidarCargaStock()
     {
         bool output = true;
         warning = "Revisar los siguientes valores : ";
@@ -701,7 +700,7 @@ public class FacturaHandler : MonoBehaviour
         bool output = true;
         warning = "Revisar los siguientes valores : ";
         documento.IdTipoDocumento = 7;
-        documento.IdTipoCliente = 1004;
+        documento.IdTipoCliente = (int)tipo_cliente.Empresa;
         documento.IdSucursal = DataManager.Instance.sucursalActual.id;
         PopulateEmpresaData();
         RecogerFilas();
@@ -761,9 +760,9 @@ public class FacturaHandler : MonoBehaviour
         string comentarioF = ComentarioFactura_field.GetInput();
         string vendedor = Vendedor_field.GetInput();
 
-        string dec = Descuentos_field.GetValue();
+        string descuentos = Descuentos_field.GetValue();
         string net = Neto_field.GetValue();
-        string i = IVA_field.GetValue();
+        string iva = IVA_field.GetValue();
         string tot = Total_field.GetValue();
 
         if (numF != "")
@@ -832,18 +831,18 @@ public class FacturaHandler : MonoBehaviour
             documento.GiroEmisor = Giro;
         }
 
-        if (dec != "")
+        if (descuentos != "")
         {
-            documento.TotalDescuentos = System.Decimal.Parse(dec);
+            documento.TotalDescuentos = System.Decimal.Parse(descuentos);
         }
         else
         {
             documento.TotalDescuentos = 0;
         }
 
-        if (i != "")
+        if (iva != "")
         {
-            documento.IVA = System.Decimal.Parse(i);
+            documento.IVA = System.Decimal.Parse(iva);
         }
         else
         {
@@ -897,17 +896,17 @@ public class FacturaHandler : MonoBehaviour
                 return output;
             }
 
-            Producto _pro = null;
-                _pro = DataManager.Instance.productos.FirstOrDefault(p => p.CodigoInterno != null && p.CodigoInterno.Equals(item.CodigoInterno, System.StringComparison.OrdinalIgnoreCase));
+            Producto producto = null;
+                producto = DataManager.Instance.productos.FirstOrDefault(p => p.CodigoInterno != null && p.CodigoInterno.Equals(item.CodigoInterno, System.StringComparison.OrdinalIgnoreCase));
             
 
-            if (_pro == null)
+            if (producto == null)
             {
                 output = false;
                 warning += "Item con Codigo Interno invalido,";
                 return output;
             }
-            item.Codigo = _pro.Id;
+            item.Codigo = producto.Id;
 
 
             if (item.Cantidad <= 0)
@@ -952,16 +951,16 @@ public class FacturaHandler : MonoBehaviour
                 return output;
             }
 
-            Producto _pro = null;
-            _pro = DataManager.Instance.productos.FirstOrDefault(p => p.CodigoInterno != null && p.CodigoInterno.Equals(item.CodigoInterno, System.StringComparison.OrdinalIgnoreCase));
+            Producto producto = null;
+            producto = DataManager.Instance.productos.FirstOrDefault(p => p.CodigoInterno != null && p.CodigoInterno.Equals(item.CodigoInterno, System.StringComparison.OrdinalIgnoreCase));
 
-            if (_pro == null)
+            if (producto == null)
             {
                 output = false;
                 warning += "Item con Codigo Interno invalido,";
                 return output;
             }
-            item.Codigo = _pro.Id;
+            item.Codigo = producto.Id;
 
             if (item.Cantidad <= 0)
             {

@@ -46,7 +46,7 @@ public class POSProductosHandler : MonoBehaviour
     [Space]
     private List<ProductoResultado> productosActuales = new List<ProductoResultado>();
     private List<ProductoResultado> productosRegistrados = new List<ProductoResultado>();
-    private DescuentoActivoProductoViewModel DescuentoSeleccioando = new();
+    private DescuentoActivoProductoViewModel DescuentoSeleccionado = new();
 
     public GameEventStringSO Modal;
 
@@ -74,17 +74,17 @@ public class POSProductosHandler : MonoBehaviour
         FiltroCategorias.onValueChanged.RemoveListener(OnCambioCategoria);
     }
 
-    private void OnCambioBusquedaGeneral(string a)
+    private void OnCambioBusquedaGeneral(string texto)
     {
         AplicarFiltros();
     }
 
-    private void OnCambioBusquedaCodigo(string a)
+    private void OnCambioBusquedaCodigo(string texto)
     {
         AplicarFiltros();
     }
 
-    private void OnCambioCategoria(int a)
+    private void OnCambioCategoria(int valor)
     {
         OnCategoriaChanged();
     }
@@ -152,7 +152,7 @@ public class POSProductosHandler : MonoBehaviour
         string codigoFiltro = searchCodigo.text.Trim();
         string busquedaGeneral = searchInputField.text.Trim().ToLower();
 
-        var filtrados = productosRegistrados
+        productosActuales = productosRegistrados
             .Where(p =>
             {
                 // Filtrado por código: si se ingresa algo en searchCodigo se compara con los campos de código del producto.
@@ -191,7 +191,6 @@ public class POSProductosHandler : MonoBehaviour
             .ThenBy(p => p.DescripcionProducto)
             .ToList();
 
-        productosActuales = filtrados;
         InicializarPaginacion(productosActuales.Count);
         ActualizarPagina();
     }

@@ -182,10 +182,10 @@ public class VoucherHandler : MonoBehaviour
         PopulateSucursal();
         PopulateClienteData();
         BotonIngresarPago.SetActive(true);
-        DeshabilitarBotonesNavegacion(true);
+        MostrarBotonesNavegacion(true);
         ActualizarBotonesNavegacion();
     }
-    private void DeshabilitarBotonesNavegacion(bool state)
+    private void MostrarBotonesNavegacion(bool state)
     {
         BotonAnteriorVoucher.SetActive(state);
         BotonSiguienteVoucher.SetActive(state);
@@ -281,22 +281,22 @@ public class VoucherHandler : MonoBehaviour
     {
         if (TipoCliente.value == 0)
         {
-            return 1003;
+            return (int)tipo_cliente.Particular;
         }
         else if (TipoCliente.value == 1)
         {
-            return 1004;
+            return (int)tipo_cliente.Empresa;
         }
         else return 0;
     }
     public void SetTipoClienteDropdown(int _tipoCliente)
     {
-        if (_tipoCliente == 1003)
+        if (_tipoCliente == (int)tipo_cliente.Particular)
         {
             TipoCliente.value = 0;
             TipoCliente.RefreshShownValue();  // Esto fuerza la actualización visual del texto
         }
-        else if (_tipoCliente == 1004)
+        else if (_tipoCliente == (int)tipo_cliente.Empresa)
         {
             TipoCliente.value = 1;
             TipoCliente.RefreshShownValue();  // Esto fuerza la actualización visual del texto
@@ -306,11 +306,11 @@ public class VoucherHandler : MonoBehaviour
     {
         if (TipoCliente.value == 0)
         {
-            documentoAEmitir.IdTipoCliente = 1003;
+            documentoAEmitir.IdTipoCliente = (int)tipo_cliente.Particular;
         }
         else if (TipoCliente.value == 1)
         {
-            documentoAEmitir.IdTipoCliente = 1004;
+            documentoAEmitir.IdTipoCliente = (int)tipo_cliente.Empresa;
         }
     }
     public void AsignarTipoDocumento()
@@ -338,7 +338,7 @@ public class VoucherHandler : MonoBehaviour
         CiudadScroll.CerrarDropdown();
         idTipoDocumento = 2;
         ComunaScroll.CerrarDropdown();
-        DeshabilitarBotonesNavegacion(false);
+        MostrarBotonesNavegacion(false);
         dniExtranjero = false;
         Extranjero.isOn = dniExtranjero;
     }
@@ -381,7 +381,7 @@ public class VoucherHandler : MonoBehaviour
         ciudad_field.SetInput(ParticularConsultado.Direccion.ciudad);
         CiudadScroll.CerrarDropdown();
         ComunaScroll.CerrarDropdown();
-        ClienteActual.TipoCliente = 1003;
+        ClienteActual.TipoCliente = (int)tipo_cliente.Particular;
     }
     public void PopulateClienteEmpresaData()
     {
@@ -394,7 +394,7 @@ public class VoucherHandler : MonoBehaviour
         calle_field.SetInput(EmpresaConsultada.direccion.direccion);
         comuna_field.SetInput(EmpresaConsultada.direccion.comuna);
         ciudad_field.SetInput(EmpresaConsultada.direccion.ciudad);
-        ClienteActual.TipoCliente = 1004;
+        ClienteActual.TipoCliente = (int)tipo_cliente.Empresa;
         CiudadScroll.CerrarDropdown();
         ComunaScroll.CerrarDropdown();
     }
@@ -431,16 +431,16 @@ public class VoucherHandler : MonoBehaviour
         for (int i = indiceInicio; i < indiceFinal; i++)
         {
             Documento documento = documentosActuales[i];
-            FilaVoucher btnVoucherTemp = Instantiate(filaVoucher, ColumnTransform);
-            int rowIndex = i + 1;
-            PopularDatosVoucher(rowIndex, btnVoucherTemp, documento);
+            FilaVoucher fila = Instantiate(filaVoucher, ColumnTransform);
+            int pos = i + 1;
+            PopularDatosVoucher(pos, fila, documento);
             if (i % 2 == 0)
             {
-                btnVoucherTemp.Background.color = evenColor;
+                fila.Background.color = evenColor;
             }
             else
             {
-                btnVoucherTemp.Background.color = oddColor;
+                fila.Background.color = oddColor;
             }
 
         }
@@ -673,13 +673,12 @@ public class VoucherHandler : MonoBehaviour
         string filtroNDocumento = searchNDocumento.text.Trim();
         string filtroNRut = searchNRut.text.Trim().ToLower();
         // Filtrar la lista combinada según los campos llenados
-        var resultado = DataManager.Instance.documentos
+        documentosActuales = DataManager.Instance.documentos
             .Where(doc =>
                 (string.IsNullOrEmpty(filtroNombre) || (!string.IsNullOrEmpty(doc.NombreEmisor) && doc.NombreEmisor.ToLower().Contains(filtroNombre)) || (!string.IsNullOrEmpty(doc.NombreReceptor) && doc.NombreReceptor.ToLower().Contains(filtroNombre))) &&
                 (string.IsNullOrEmpty(filtroNDocumento) || doc.NumeroDocumento.ToString().Contains(filtroNDocumento)) &&
                 (string.IsNullOrEmpty(filtroNRut) || (!string.IsNullOrEmpty(doc.RutEmisor) && doc.RutEmisor.ToLower().Contains(filtroNRut)) || (!string.IsNullOrEmpty(doc.RutReceptor) &&doc.RutReceptor.ToLower().Contains(filtroNRut)))
             ).ToList();
-        documentosActuales = resultado;
         ListarVoucher();
     }
 

@@ -323,11 +323,11 @@ public class ProductosHandler : MonoBehaviour
         
         // No usar TrimStart/TrimEnd con caracteres, ya que eliminaría todos los asteriscos consecutivos
         pattern = pattern.Trim();
-        bool containsAtStart = pattern.StartsWith("*");
-        bool containsAtEnd = pattern.EndsWith("*");
+        bool startsWithWildcard = pattern.StartsWith("*");
+        bool endsWithWildcard = pattern.EndsWith("*");
         
         // Si hay asteriscos en medio del patrón, usar búsqueda insensible a mayúsculas/minúsculas
-        if (!containsAtStart && !containsAtEnd && pattern.Contains("*"))
+        if (!startsWithWildcard && !endsWithWildcard && pattern.Contains("*"))
         {
             // Patrón con asteriscos en medio (ej. "v*xx")
             string midPatternRegex = ".*" + Regex.Escape(pattern).Replace("\\*", ".*") + ".*";
@@ -336,25 +336,25 @@ public class ProductosHandler : MonoBehaviour
         
         // Patrones simples con asteriscos al inicio o final
         string cleanPattern = pattern;
-        if (containsAtStart) cleanPattern = cleanPattern.Substring(1);
-        if (containsAtEnd && cleanPattern.Length > 0) cleanPattern = cleanPattern.Substring(0, cleanPattern.Length - 1);
+        if (startsWithWildcard) cleanPattern = cleanPattern.Substring(1);
+        if (endsWithWildcard && cleanPattern.Length > 0) cleanPattern = cleanPattern.Substring(0, cleanPattern.Length - 1);
 
         // Escape de los caracteres especiales para regex
         string escapedPattern = Regex.Escape(cleanPattern).Replace("\\*", ".*");
 
         // Convertir el patrón de wildcard a expresión regular
         string regexPattern;
-        if (containsAtStart && !containsAtEnd)
+        if (startsWithWildcard && !endsWithWildcard)
         {
             // Búsqueda al final: *texto
             regexPattern = ".*" + escapedPattern + "$";
         }
-        else if (!containsAtStart && containsAtEnd)
+        else if (!startsWithWildcard && endsWithWildcard)
         {
             // Búsqueda al inicio: texto*
             regexPattern = "^" + escapedPattern + ".*";
         }
-        else if (containsAtStart && containsAtEnd)
+        else if (startsWithWildcard && endsWithWildcard)
         {
             // Búsqueda en medio: *texto*
             regexPattern = ".*" + escapedPattern + ".*";
